@@ -1,0 +1,23 @@
+using System;
+
+namespace Plugin.BluetoothLE
+{
+    [Flags]
+    public enum AdapterFeatures
+    {
+        /// <summary>
+        /// None has every bit set, so None.HasFlag(x) is true for any x; compare with == instead.
+        /// </summary>
+        None                = -1,
+        ControlAdapterState = 1 << 0,
+        OpenSettings        = 1 << 1,
+        ViewPairedDevices   = 1 << 2,
+        LowPoweredScan      = 1 << 3,
+        ServerAdvertising   = 1 << 4,
+        ServerGatt          = 1 << 5,
+        AllClient           = ViewPairedDevices | LowPoweredScan,
+        AllServer           = ServerAdvertising | ServerGatt,
+        AllControls         = ControlAdapterState | OpenSettings,
+        All                 = AllClient | AllServer | AllControls
+    }
+}

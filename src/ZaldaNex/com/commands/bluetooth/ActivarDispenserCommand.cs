@@ -1,0 +1,36 @@
+using ZaldaNex.com.utils;
+
+
+namespace ZaldaNex.com.commands.bluetooth
+{
+    /// <summary>
+    /// Bluetooth dispenser enable. The payload is one byte.
+    /// </summary>
+    public class ActivarDispenserCommand : BaseBluetoothCommand
+    {
+        public const ushort COMANDO = 8449;
+
+        public byte Activar { get; set; }
+
+        public ActivarDispenserCommand()
+        {
+            Comando = 8449;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+            // An empty payload throws on this index.
+            Activar = bytes[0];
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            byte[] bytesR = new byte[1];
+
+            bytesR[0] = Activar;
+
+            return bytesR;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using ZaldaNex.com.utils;
+
+namespace ZaldaNex.com.commands.wifi
+{
+    /// <summary>
+    /// CRC error reply. The payload is stored raw and not parsed.
+    /// </summary>
+    public class ErrorCRC : BaseCommand
+    {
+        public const ushort COMANDO = 82;
+
+        public ErrorCRC()
+        {
+            Comando = 82;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            byte[] bytesRet = new byte[0];
+
+            return bytesRet;
+        }
+    }
+}

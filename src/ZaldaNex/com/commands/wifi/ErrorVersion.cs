@@ -1,0 +1,30 @@
+using ZaldaNex.com.utils;
+
+namespace ZaldaNex.com.commands.wifi
+{
+    /// <summary>
+    /// Version error reply. The payload is stored raw and not parsed.
+    /// </summary>
+    public class ErrorVersion : BaseCommand
+    {
+        public const ushort COMANDO = 84;
+
+        public ErrorVersion()
+        {
+            Comando = 84;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            byte[] bytesRet = new byte[0];
+
+            return bytesRet;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using ZaldaNex.com.utils;
+
+namespace ZaldaNex.com.commands.wifi
+{
+    /// <summary>
+    /// WiFi disconnect order. The command code alone carries the meaning.
+    /// </summary>
+    public class EscrituraDesconectarseWifi : BaseCommand
+    {
+        public const ushort COMANDO = 272;
+
+        public EscrituraDesconectarseWifi()
+        {
+            Comando = 272;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            // The payload is always empty.
+            byte[] bytesRet = new byte[0];
+            return bytesRet;
+        }
+    }
+}

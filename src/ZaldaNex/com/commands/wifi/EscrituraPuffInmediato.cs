@@ -1,0 +1,29 @@
+using ZaldaNex.com.utils;
+
+namespace ZaldaNex.com.commands.wifi
+{
+    /// <summary>
+    /// Immediate puff order. It has no payload, only the command code.
+    /// </summary>
+    public class EscrituraPuffInmediato : BaseCommand
+    {
+        public const ushort COMANDO = 271;
+
+        public EscrituraPuffInmediato()
+        {
+            Comando = 271;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            // The payload is always empty.
+            byte[] bytesRet = new byte[0];
+            return bytesRet;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using ZaldaNex.com.utils;
+
+namespace ZaldaNex.com.commands.wifi
+{
+    /// <summary>
+    /// URL 1 read reply. The whole payload is the string, with no port field.
+    /// </summary>
+    public class LecturaURL_1 : BaseCommand
+    {
+        public const ushort COMANDO = 70;
+
+        public string URL { get; set; }
+
+        public LecturaURL_1()
+        {
+            Comando = 70;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+            URL = Utils.GetString(bytes);
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            return Utils.GetBytes(URL);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using ZaldaNex.com.utils;
+
+namespace ZaldaNex.com.commands.wifi
+{
+    /// <summary>
+    /// Board online notice. It carries no payload beyond the command code.
+    /// </summary>
+    public class PlacaOnline : BaseCommand
+    {
+        public const ushort COMANDO = 73;
+
+        public PlacaOnline()
+        {
+            Comando = 73;
+        }
+
+        public override void ProsesarReadMensaje(byte[] bytes)
+        {
+            Mensaje = bytes;
+        }
+
+        public override byte[] ProsesarWriteMensaje()
+        {
+            byte[] bytesRet = new byte[0];
+            return bytesRet;
+        }
+    }
+}

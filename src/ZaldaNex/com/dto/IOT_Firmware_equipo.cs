@@ -1,0 +1,3 @@
+namespace ZaldaNex.com.dto
+{
+}
