@@ -5,7 +5,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 
 using Xamarin.Forms;
-using ZaldaNex.com.layout.App;
+using static ZaldaNex.com.layout.App;
 using static ZaldaNex.com.style.StyleApp;
 
 namespace ZaldaNex.com.component{

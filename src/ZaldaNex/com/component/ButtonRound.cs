@@ -1,4 +1,4 @@
-using ZaldaNex.com.layout.App;
+using static ZaldaNex.com.layout.App;
 using ZaldaNex.com.style;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

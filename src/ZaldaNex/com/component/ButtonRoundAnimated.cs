@@ -1,4 +1,4 @@
-using ZaldaNex.com.layout.App;
+using static ZaldaNex.com.layout.App;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

@@ -36,5 +36,14 @@ namespace ZaldaNex.com.component
 			}
 			return _color.ToSKColor();
 		} 
+
+		/// <summary>
+		/// Adds a state and returns this map, so that states can be chained.
+		/// </summary>
+		public new ColorState Add(string state, Color color)
+		{
+			base.Add(state, color);
+			return this;
+		}
 	}
 }

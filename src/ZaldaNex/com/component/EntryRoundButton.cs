@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using System.Runtime.CompilerServices;
-using ZaldaNex.com.layout.App;
+using static ZaldaNex.com.layout.App;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using SkiaSharp.Extended.Iconify;
@@ -276,7 +276,7 @@ namespace ZaldaNex.com.component
             {
                 
                 // This is the fallback used when IconName is null or empty.
-                canvas.DrawIconifiedText(FontAwesome.IconNames.ChevronDown, x + width - height, height - height * 0.35f, paint);
+                canvas.DrawIconifiedText("{{fa-chevron-down}}", x + width - height, height - height * 0.35f, paint);
             }
 
         }

@@ -6,9 +6,8 @@ using ZaldaNex.com.layout;
 using ZaldaNex.com.layout.device;
 using ZaldaNex.com.model;
 using ZaldaNex.com.style;
-using ZaldaNex.com.style.MediaApp;
+using static ZaldaNex.com.style.MediaApp;
 using ZaldaNex.gq.localize;
-using ZaldaNexMobile.Android.xal.popup;
 using Microsoft.AppCenter.Crashes;
 using System;
 using Xamarin.Auth;
@@ -144,7 +143,7 @@ namespace ZaldaNex.com.component
         {
 
             NavigationPageComponent.Instance.ShowDialog("", L10n.Traslate("dialog_message_delete_fragrance"), "", async (result) => {
-                if ((YesNo)result == YesNo.YES)
+                if ((int)result == 1)
                 {
                     NavigationPageComponent.Instance.ShowHourglass();
                     // The fragrance deleted is the recognizer's CommandParameter, not the

@@ -2,8 +2,8 @@ using System;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
-using ZaldaNex.com.layout.App;
-using ZaldaNex.com.style.MediaApp;
+using static ZaldaNex.com.layout.App;
+using static ZaldaNex.com.style.MediaApp;
 
 namespace ZaldaNex.com.component
 {

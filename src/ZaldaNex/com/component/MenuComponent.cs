@@ -1,19 +1,12 @@
 using ZaldaNex.com.controller;
 using ZaldaNex.com.layout;
-using ZaldaNex.com.layout.app;
-using ZaldaNex.com.layout.balance;
 using ZaldaNex.com.layout.device;
 using ZaldaNex.com.layout.device.bluetooth;
 using ZaldaNex.com.layout.device.wifi;
 using ZaldaNex.com.layout.login;
 using ZaldaNex.com.layout.profile;
-using ZaldaNex.com.layout.Record;
 using ZaldaNex.com.layout.shop;
-using ZaldaNex.com.layout.smart;
-using ZaldaNex.com.layout.smart.Patter;
-using ZaldaNex.com.layout.system;
 using ZaldaNex.com.manager;
-using ZaldaNex.com.manager.bluetooth.data;
 using ZaldaNex.com.model;
 using ZaldaNex.com.style;
 using ZaldaNex.gq.localize;
@@ -170,8 +163,7 @@ namespace ZaldaNex.com.component
                 
                 Margin = new Thickness(0, 10),
             };
-            // The logout button is wired here, but it is not placed in any container below. It
-            // only shows if someone adds it to the layout.
+            // The logout button is wired here and placed above the version below.
             btnLogout.OnClick += BtnLogout_OnClick;
 
             // Configuramos el Listner de los Botones y Labels
@@ -321,6 +313,7 @@ namespace ZaldaNex.com.component
                                     HorizontalOptions = LayoutOptions.Center,
                                     Orientation = StackOrientation.Vertical,
                                     Children = {
+                                        btnLogout,
                                         LblVersion
                                     }
                                 }

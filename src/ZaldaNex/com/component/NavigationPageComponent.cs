@@ -8,12 +8,10 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Linq;
 using ZaldaNex.com.controller;
-using ZaldaNex.com.layout.App;
 using Microsoft.AppCenter.Crashes;
 using ZaldaNex.com.manager;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.dto;
-using static ZaldaNex.com.layout.App.Screen;
 
 namespace ZaldaNex.com.component
 {
@@ -92,6 +90,17 @@ namespace ZaldaNex.com.component
             }
         }
         public bool FooterIsVisible { get { return FooterLayout.IsVisible; } set { FooterLayout.IsVisible = value; } }
+
+        /// <summary>
+        /// The screen values this component reads by their bare names, from App.Screen.
+        /// </summary>
+        static float ScreenHeight { get { return App.Screen.ScreenHeight; } }
+        static float ScreenWidthCol_2 { get { return App.Screen.ScreenWidthCol_2; } }
+        static float ScreenWidthCol_4 { get { return App.Screen.ScreenWidthCol_4; } }
+        static float ScreenWidthCol_5 { get { return App.Screen.ScreenWidthCol_5; } }
+        static float ScreenWidthCol_6 { get { return App.Screen.ScreenWidthCol_6; } }
+        static float ScreenWidthCol_8 { get { return App.Screen.ScreenWidthCol_8; } }
+        static float ScreenWidthCol_10 { get { return App.Screen.ScreenWidthCol_10; } }
 
         /// <summary>
         /// This is evaluated once, when the field is initialised. For example, a ScreenHeight of

@@ -1,6 +1,5 @@
 using ZaldaNex.com.layout;
 using ZaldaNex.com.style;
-using ZaldaNex.com.style.MediaApp;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

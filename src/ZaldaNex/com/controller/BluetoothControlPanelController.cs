@@ -1753,7 +1753,7 @@ namespace ZaldaNex.com.controller
 
         public async Task<IOT_FirmwareDto> GetFirmwareVersionWeb()
         {
-            ReturnData datafirmware = await ManagerController.Http.GetFirmwareVersion((byte)EnumPlataform.Bluetooth);
+            ReturnData datafirmware = await ManagerController.Http.GetFirmwareVersion((byte)ZaldaNex.com.constantes.Constantes.PRODUCTO_BLUETOOTH);
 
             if (!datafirmware.isError)
             {

@@ -311,7 +311,7 @@ namespace ZaldaNex.com.controller
                 }
 
                 //Registrar Nuevo Dispoisitivo
-                ResultMessage result;
+                ReturnData result;
                 RegistrarDevice registrarDevice;
 
                 registrarDevice = new RegistrarDevice();

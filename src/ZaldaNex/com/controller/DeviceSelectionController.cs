@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using ZaldaNex.com.component.container;
 using ZaldaNex.com.component;
-using ZaldaNex.com.component.content;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.manager;

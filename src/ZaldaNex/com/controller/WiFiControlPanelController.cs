@@ -504,7 +504,7 @@ namespace ZaldaNex.com.controller
                                 senData.Intervalos = item.Value;
                                 senData.Days = dias.ToArray();
                                 senData.EquipoId = ModelData.EquipoSeleccionado.Id;
-                                ReturnData result = await ManagerController.Http.SendSchedule(senData);
+                                await ManagerController.Http.SendSchedule(senData);
                             }
                             catch(Exception ex)
                             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZaldaNex.gq.localize;
-using ZaldaNex.com.style.MediaApp;
 namespace ZaldaNex.com.dto
 {
     public class GQ_UsuarioDto

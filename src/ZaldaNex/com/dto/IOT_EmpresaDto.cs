@@ -1,5 +1,4 @@
 using ZaldaNex.gq.localize;
-using ZaldaNex.com.style.MediaApp;
 
 
 namespace ZaldaNex.com.dto

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZaldaNex.gq.localize;
-using ZaldaNex.com.style.MediaApp;
+using static ZaldaNex.com.style.MediaApp;
 
 namespace ZaldaNex.com.dto
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-using ZaldaNex.com.style.MediaApp;
 using ZaldaNex.gq.localize;
 
 namespace ZaldaNex.com.dto

@@ -1,5 +1,4 @@
 using System;
-using ZaldaNex.com.style.MediaApp;
 using ZaldaNex.gq.localize;
 
 // no olvidar que cuando el server envia una fragancia a la aplicacion le forme una propiedad FraganciaId por un case en vez de tomar el campo directamente de la tabla para que TelviLio pueda manejarlo 

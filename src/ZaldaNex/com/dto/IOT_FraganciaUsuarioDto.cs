@@ -1,7 +1,6 @@
 using System;
 
 using ZaldaNex.gq.localize;
-using ZaldaNex.com.style.MediaApp;
 
 
 namespace ZaldaNex.com.dto

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZaldaNex.com.style.MediaApp;
 using ZaldaNex.gq.localize;
 
 namespace ZaldaNex.com.dto

@@ -1,4 +1,3 @@
-using ZaldaNex.com.style.MediaApp;
 using ZaldaNex.gq.localize;
 using System.Collections.Generic;
 

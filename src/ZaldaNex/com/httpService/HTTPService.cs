@@ -9,7 +9,6 @@ using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using static ZaldaNex.com.info.ZaldaNexInfo;
 
 
 
@@ -59,11 +58,11 @@ namespace ZaldaNex.com.httpService
 
         /// <summary>
         /// The constructor overwrites the property initializer, so every instance starts out
-        /// pointing at this base address.
+        /// pointing at the base address of the setting ZALDANEX_API_URL, else at this one.
         /// </summary>
         public HTTPService()
         {
-            URL = "https://api.scent-devices.example/mobile/";
+            URL = Environment.GetEnvironmentVariable("ZALDANEX_API_URL") ?? "https://api.scent-devices.example/mobile/";
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using MediaApp;
+using static ZaldaNex.com.style.MediaApp;
 using SkiaSharp;
 using Xamarin.Forms;
 using SkiaSharp.Extended.Iconify;

@@ -9,7 +9,7 @@ namespace ZaldaNex.gq.wifi
         /// Takes object so shared code needs no platform socket type.
         /// </summary>
         void BindSocketToWifi(object socket);
-        void Connect(string SSID, string PASS, string TIPO);
+        void Connect(string SSID, string PASS, string TIPO = "WPA-PSK");
 
         string SSIDConected();
 

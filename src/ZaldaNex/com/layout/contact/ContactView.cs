@@ -1,6 +1,6 @@
 using ZaldaNex.com.component;
 using ZaldaNex.com.style;
-using ZaldaNex.com.style.MediaApp;
+using static ZaldaNex.com.style.MediaApp;
 using ZaldaNex.gq.localize;
 using Xamarin.Forms;
 

@@ -7,18 +7,12 @@ using ZaldaNex.com.layout.device.wifi;
 using ZaldaNex.com.manager;
 using ZaldaNex.com.model;
 using ZaldaNex.com.style;
-using ZaldaNex.com.style.MediaApp;
+using static ZaldaNex.com.style.MediaApp;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
-using CPVData = ZaldaNex.com.model.ControlPanelViewData;
-using AData = ZaldaNex.com.model.AdvanceSetupViewData;
-using IData = ZaldaNex.com.model.InformationViewData;
-using WData = ZaldaNex.com.model.WifiSetupViewData;
-using MData = ZaldaNex.com.model.ManualModeViewData;
 using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.gq.localize;
-using ZaldaNex.com.database.table;
 
 namespace ZaldaNex.com.layout.device
 {
@@ -461,7 +455,7 @@ namespace ZaldaNex.com.layout.device
                                                 "",
                                                 (result) =>
                                                 {
-                                                    if ((MessageResult)result == MessageResult.OK)
+                                                    if ((int)result == 1)
                                                     {
                                                         NavigationPageComponent.Instance.HideHourglass();
                                                     }
@@ -482,7 +476,7 @@ namespace ZaldaNex.com.layout.device
                                                 "",
                                                 (result) =>
                                                 {
-                                                    if ((MessageResult)result == MessageResult.OK)
+                                                    if ((int)result == 1)
                                                     {
                                                         NavigationPageComponent.Instance.HideHourglass();
                                                     }
@@ -505,7 +499,7 @@ namespace ZaldaNex.com.layout.device
                                     // Only the "take me to library" choice navigates. The
                                     // hourglass is hidden again after the check, so "not now" also
                                     // clears it.
-                                    if ((MessageResult)result == MessageResult.OK)
+                                    if ((int)result == 1)
                                     {
                                         NavigationPageComponent.Instance.HideHourglass();
                                         NavigationPageComponent.Instance.GotoNextPage(new FragranceSelectionView(false), false, true);
@@ -528,7 +522,7 @@ namespace ZaldaNex.com.layout.device
                                                 "",
                                                 (result) =>
                                                 {
-                                                    if ((MessageResult)result == MessageResult.OK)
+                                                    if ((int)result == 1)
                                                     {
                                                         NavigationPageComponent.Instance.HideHourglass();
                                                     }
@@ -556,7 +550,7 @@ namespace ZaldaNex.com.layout.device
                                                 "",
                                                 (result) =>
                                                 {
-                                                    if ((MessageResult)result == MessageResult.OK)
+                                                    if ((int)result == 1)
                                                     {
                                                         NavigationPageComponent.Instance.HideHourglass();
                                                     }

@@ -147,7 +147,7 @@ namespace ZaldaNex.com.layout.pair
 		            }
 
 		            if (!IsCancelTask) {
-		                if (((BluetoothPairController.ResultScan)taskScan.Result).ScanState == BluetoothPairController.ScanState.Ok) {
+		                if (((BluetoothPairController.ResultScan)taskScan.Result).ScanState == BluetoothPairController.ScanState.OK) {
 		                    IsBluetooth = true;
 							Device.BeginInvokeOnMainThread(() => {
 							    btnContinue.IsEnabled = true;

@@ -10,11 +10,10 @@ using ZaldaNex.com.model;
 using ZaldaNex.com.style;
 using Xamarin.Forms;
 using System.Threading.Tasks;
-using ZaldaNex.com.style.MediaApp;
+using static ZaldaNex.com.style.MediaApp;
 using ZaldaNex;
 using System.Collections.Generic;
 using System.Threading;
-using ZaldaNex.com.layout.settings;
 using Microsoft.AppCenter.Crashes;
 
 namespace ZaldaNex.com.layout.device.bluetooth
@@ -382,7 +381,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                                     },
                                 }
                             },
-                            BtnAirFlow = new ButtonRoundAnimated()
+                            (BtnAirFlow = new ButtonRoundAnimated()
                             {
                                 Style = StyleApp.ButtonRoundAnimatedStyle,
                                 VerticalOptions = LayoutOptions.End,
@@ -427,7 +426,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                                     }
                                 },
                                 IsVisible = false
-                            }
+                            })
                         }
             };
             BtnAirFlow.OnClick += new EventHandler(BtnAirFlow_OnClick);
@@ -504,7 +503,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                                 Orientation = StackOrientation.Horizontal,
                                 Children =
                                 {
-                                     BtnPause = new ButtonCircle()
+                                     (BtnPause = new ButtonCircle()
                                      {
                                          Style = StyleApp.ButtonCircleOffToggleStyle,
                                          HorizontalOptions = LayoutOptions.Start,
@@ -513,8 +512,8 @@ namespace ZaldaNex.com.layout.device.bluetooth
                                           VerticalOptions = LayoutOptions.Center,
                                           ButtonType =  TipoBoton.NONE,
                                           Text = L10n.Traslate("device.wifi.devicecontrolpanelview.lblpause")
-                                     },
-                                      BtnIntensity = new ButtonIntensity()
+                                     }),
+                                      (BtnIntensity = new ButtonIntensity()
                                       {
                                           Style = StyleApp.ButtonIntensityStyle,
                                           HeightRequest = 40,
@@ -522,7 +521,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                                           VerticalOptions = LayoutOptions.Center,
                                           Elements =
                                           new string[]{"1", "2", "3", "4", "5" }
-                                      }
+                                      })
                                 }
                             }
                     }
@@ -761,7 +760,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             }
             else
             {
-                IOT_EquipoDto _Equipo = await BluetoothControlPanelController.Instance.SetDeviceParams(ModelData.EquipoSeleccionado, TxtNombre.Text.Trim().ToUpper(), ModelData.EquipoSeleccionado.LocacionId, ModelData.EquipoSeleccionado.UbicacionId, buscarkey: true);
+                IOT_EquipoDto _Equipo = await BluetoothControlPanelController.Instance.SetDeviceParams(ModelData.EquipoSeleccionado, TxtNombre.Text.Trim().ToUpper(), ModelData.EquipoSeleccionado.LocacionId, ModelData.EquipoSeleccionado.UbicacionId, actualizarBluetooth: true);
                 // If the save returns null, the local device is kept, and the entry is closed and
                 // the label refreshed anyway.
                 if (_Equipo != null)

@@ -2,7 +2,7 @@ using ZaldaNex.com.component;
 using ZaldaNex.com.controller;
 using ZaldaNex.com.model;
 using ZaldaNex.com.style;
-using ZaldaNex.com.style.MediaApp.Fonts;
+using static ZaldaNex.com.style.MediaApp.Fonts;
 using ZaldaNex.gq.localize;
 using System;
 using System.Threading.Tasks;
@@ -218,7 +218,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             // 7 matches the length of Days; a left swipe on the last day does nothing.
             if (Index + 1 < 7)
             {
-                NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionDayView(Index + 1), animated: true, autoDispokeAfterAnimation: true);
+                NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionDayView(Index + 1), animation: true);
             }
 
         }
@@ -292,7 +292,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
         {
             if (BluetoothControlPanelController.Instance.BluetoothIsConnected())
             {
-                NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionView(), animated: true, autoDispokeAfterAnimation: true);
+                NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionView(), animation: true);
             }
             else
             {

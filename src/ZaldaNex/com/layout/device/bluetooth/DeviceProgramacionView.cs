@@ -172,7 +172,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             if (BluetoothControlPanelController.Instance.BluetoothIsConnected())
             {
                 // Always opens on the first day, index 0, whatever day it is.
-                NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionDayView(0), animated: true, autoDispokeAfterAnimation: true);
+                NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionDayView(0), animation: true);
             }
             else
             {

@@ -1,0 +1,344 @@
+// Stand-in for Mono.Android's Android.Content (Context services, intents, broadcast receivers), Android.Content.PM
+// and Android.Content.Res: one phone, whose system services, receivers and resources all contexts share.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Bluetooth;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Locations;
+using Android.Net;
+using Android.Net.Wifi;
+
+namespace Android.Content
+{
+    public partial class Context
+    {
+        public const string LocationService = "location";
+        public const string BluetoothService = "bluetooth";
+        public const string ConnectivityService = "connectivity";
+        public const string WifiService = "wifi";
+        public const string NotificationService = "notification";
+
+        private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>
+        {
+            { LocationService, new LocationManager() },
+            { BluetoothService, new BluetoothManager() },
+            { ConnectivityService, new ConnectivityManager() },
+            { WifiService, new WifiManager() },
+            { NotificationService, new NotificationManager() }
+        };
+        private static readonly Dictionary<BroadcastReceiver, IntentFilter> receivers = new Dictionary<BroadcastReceiver, IntentFilter>();
+        private static readonly PackageManager packageManager = new PackageManager();
+        private static readonly ContentResolver contentResolver = new ContentResolver();
+        private static readonly Resources resources = new Resources("com.gq.zaldanex");
+
+        public Context ApplicationContext => Android.App.Application.Context;
+        public string PackageName => "com.gq.zaldanex";
+        public PackageManager PackageManager => packageManager;
+        public ContentResolver ContentResolver => contentResolver;
+        public Resources Resources => resources;
+
+        public string GetString(int resId)
+        {
+            return Resources.GetString(resId);
+        }
+
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            return services.TryGetValue(name, out Java.Lang.Object service) ? service : null;
+        }
+
+        /// <summary>
+        /// The phone opens a URL (ACTION_VIEW with data) in its browser, any other action as a settings page.
+        /// </summary>
+        public virtual void StartActivity(Intent intent)
+        {
+            if (intent.Component != null)
+            {
+                // One of the app's activities (Intent(Context, Type)): the phone starts none here.
+                return;
+            }
+            AndroidSystem.Print(intent.Action == Intent.ActionView && intent.Data != null ? "open url: " + intent.Data : "open settings: " + intent.Action);
+        }
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (receivers)
+            {
+                receivers[receiver] = filter;
+            }
+            return null;
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers)
+            {
+                receivers.Remove(receiver);
+            }
+        }
+
+        /// <summary>
+        /// Delivers the intent, on the calling thread, to a new instance of the receiver it names, or else to the
+        /// registered receivers and the app's [IntentFilter] receivers listing its action.
+        /// </summary>
+        public void SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> targets;
+            if (intent.Component != null)
+            {
+                targets = new List<BroadcastReceiver> { (BroadcastReceiver)Activator.CreateInstance(intent.Component) };
+            }
+            else
+            {
+                lock (receivers)
+                {
+                    targets = receivers.Where(r => r.Value.Actions.Contains(intent.Action)).Select(r => r.Key).ToList();
+                }
+                targets.AddRange(AppTypes.All()
+                    .Where(t => t.IsSubclassOf(typeof(BroadcastReceiver)) && !t.IsAbstract
+                        && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
+                    .Select(t => (BroadcastReceiver)Activator.CreateInstance(t)));
+            }
+            foreach (BroadcastReceiver receiver in targets)
+            {
+                receiver.OnReceive(this, intent);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The types of the assemblies built against this Mono.Android (the app's).
+    /// </summary>
+    internal static class AppTypes
+    {
+        public static IEnumerable<Type> All()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(n => n.Name == "Mono.Android"))
+                .SelectMany(a =>
+                {
+                    try
+                    {
+                        return a.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        return e.Types.Where(t => t != null).ToArray();
+                    }
+                });
+        }
+    }
+
+    public class ContentResolver : Java.Lang.Object
+    {
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        ClearTask = 0x8000,
+        NewTask = 0x10000000
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionView = "android.intent.action.VIEW";
+
+        private readonly Dictionary<string, object> extras = new Dictionary<string, object>();
+
+        public Intent(string action)
+        {
+            Action = action;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        public Intent(Context packageContext, Type type)
+        {
+            Component = type;
+        }
+
+        public string Action { get; set; }
+        public Android.Net.Uri Data { get; set; }
+        /// <summary>
+        /// The activity or receiver class an explicit intent names (Android: a ComponentName).
+        /// </summary>
+        public Type Component { get; }
+        public ActivityFlags Flags { get; set; }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, int value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public int GetIntExtra(string name, int defaultValue)
+        {
+            return extras.TryGetValue(name, out object value) && value is int number ? number : defaultValue;
+        }
+
+        public string GetStringExtra(string name)
+        {
+            return extras.TryGetValue(name, out object value) ? value as string : null;
+        }
+
+        /// <summary>
+        /// Same action, data and component, extras aside: what makes two PendingIntents one.
+        /// </summary>
+        public bool FilterEquals(Intent other)
+        {
+            return other != null && Action == other.Action && Component == other.Component && Data?.ToString() == other.Data?.ToString();
+        }
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; }
+        public bool Exported { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        public IntentFilter(string action)
+        {
+            Actions.Add(action);
+        }
+
+        public List<string> Actions { get; } = new List<string>();
+    }
+}
+
+namespace Android.Content.PM
+{
+    public enum PackageInfoFlags
+    {
+        MatchDefaultOnly = 0x10000
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+        public string VersionName { get; set; }
+        public int VersionCode { get; set; }
+        public long LongVersionCode { get; set; }
+    }
+
+    public class ResolveInfo : Java.Lang.Object
+    {
+    }
+
+    public class PackageManager : Java.Lang.Object
+    {
+        /// <summary>
+        /// The phone has the app's activities, a browser for URLs and the system settings pages.
+        /// </summary>
+        public ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags)
+        {
+            bool found = intent.Component != null || intent.Action == Intent.ActionView && intent.Data != null
+                || (intent.Action ?? "").StartsWith("android.settings.");
+            return found ? new ResolveInfo() : null;
+        }
+
+        public Resources GetResourcesForApplication(string packageName)
+        {
+            return new Resources(packageName);
+        }
+
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            if (packageName != Application.Context.PackageName)
+            {
+                throw new NameNotFoundException(packageName);
+            }
+            return new PackageInfo { PackageName = packageName, VersionName = "1.0", VersionCode = 1, LongVersionCode = 1 };
+        }
+
+        public class NameNotFoundException : Java.Lang.Exception
+        {
+            public NameNotFoundException(string name) : base(name)
+            {
+            }
+        }
+    }
+}
+
+namespace Android.Content.Res
+{
+    public class Resources : Java.Lang.Object
+    {
+        private readonly string package;
+
+        internal Resources(string package)
+        {
+            this.package = package;
+        }
+
+        /// <summary>
+        /// A phone's screen: 1080 x 1920 pixels at density 3.
+        /// </summary>
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 3 };
+
+        /// <summary>
+        /// Looks the name up in the app's generated Resource class (e.g. Resource.Drawable); 0 when absent or
+        /// when asked for another package, whose resources this phone does not hold.
+        /// </summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            if (package != Application.Context.PackageName || defPackage != package)
+            {
+                return 0;
+            }
+            Type kind = AppTypes.All().FirstOrDefault(t => t.DeclaringType?.Name == "Resource" && t.Name.Equals(defType, StringComparison.OrdinalIgnoreCase));
+            FieldInfo field = kind?.GetField(name);
+            return field == null ? 0 : (int)field.GetValue(null);
+        }
+
+        /// <summary>
+        /// The app has no string resources (its texts are in L10n), so every id is unknown, as Android reports.
+        /// </summary>
+        public string GetString(int id)
+        {
+            throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
+        }
+
+        public class NotFoundException : Java.Lang.Exception
+        {
+            public NotFoundException(string message) : base(message)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for Mono.Android's Android.Graphics and Android.Media: what a notification's icon and sound need. The
+// phone shows no images and plays no sounds.
+using Android.Content.Res;
+
+namespace Android.Graphics
+{
+    public class Bitmap : Java.Lang.Object
+    {
+    }
+
+    public static class BitmapFactory
+    {
+        /// <summary>
+        /// No bitmap (null, as Android answers for an undecodable resource): the app's drawables are not packed.
+        /// </summary>
+        public static Bitmap DecodeResource(Resources res, int id)
+        {
+            return null;
+        }
+    }
+}
+
+namespace Android.Media
+{
+    public enum RingtoneType
+    {
+        Ringtone = 1,
+        Notification = 2,
+        Alarm = 4
+    }
+
+    public static class RingtoneManager
+    {
+        public static Android.Net.Uri GetDefaultUri(RingtoneType type)
+        {
+            string name = type == RingtoneType.Notification ? "notification_sound" : type == RingtoneType.Alarm ? "alarm_alert" : "ringtone";
+            return Android.Net.Uri.Parse("content://settings/system/" + name);
+        }
+    }
+}
