@@ -7,7 +7,7 @@ namespace Plugin.BluetoothLE
 {
     public static class CrossBleAdapter
     {
-        public static IAdapter Current { get; set; }
+        public static IAdapter Current { get; set; } = new SimulatedAdapter();
     }
 
     public class CharacteristicGattResult
