@@ -22,6 +22,10 @@ namespace Plugin.BluetoothLE
         public byte Alimentacion { get; set; }
         public byte Dispenser { get; set; } = 1;
         public byte SensorAire { get; set; }
+        /// <summary>
+        /// The aerosol switch input: 0 off (the app then offers no air-flow actions), 1 on.
+        /// </summary>
+        public byte SensorSwitch { get; set; }
         public ushort Disparos { get; set; }
         public ushort NoDisparos { get; set; }
         /// <summary>
@@ -72,7 +76,8 @@ namespace Plugin.BluetoothLE
                 Firmware = Environment.GetEnvironmentVariable("ZALDANEX_BLE_FIRMWARE") ?? "1.0.0",
                 Tension = (ushort)Ajuste("ZALDANEX_BLE_TENSION", 2900),
                 Alimentacion = (byte)Ajuste("ZALDANEX_BLE_POWER", 0),
-                Disparos = (ushort)Ajuste("ZALDANEX_BLE_SHOTS", 0)
+                Disparos = (ushort)Ajuste("ZALDANEX_BLE_SHOTS", 0),
+                SensorSwitch = (byte)Ajuste("ZALDANEX_BLE_SWITCH", 0)
             };
             Guardar();
         }
@@ -86,7 +91,9 @@ namespace Plugin.BluetoothLE
         void Guardar()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(archivo));
-            File.WriteAllText(archivo, JsonSerializer.Serialize(Estado));
+            // Written aside and moved in, so that a reader never finds it half written.
+            File.WriteAllText(archivo + ".new", JsonSerializer.Serialize(Estado));
+            File.Move(archivo + ".new", archivo, true);
         }
 
         /// <summary>
@@ -150,7 +157,7 @@ namespace Plugin.BluetoothLE
                 case 0x1100:
                     int s = Reloj();
                     return Trama(codigo, B16((ushort)(s % 86400 / 2)).Concat(new[] { (byte)(s / 86400 + 1) }).Concat(B16(Estado.Tension))
-                        .Concat(new byte[] { Estado.Dispenser, Estado.SensorAire, 0 }).Concat(B16(Estado.Disparos)).Concat(B16(Estado.NoDisparos))
+                        .Concat(new byte[] { Estado.Dispenser, Estado.SensorAire, Estado.SensorSwitch }).Concat(B16(Estado.Disparos)).Concat(B16(Estado.NoDisparos))
                         .Concat(new byte[] { 0, Estado.Alimentacion, 0, 1 }).ToArray());
                 case 0x2100:
                     if (U16(p, 1) >= 43200)

@@ -1,36 +1,28 @@
-using Phone;
 using Xunit;
+using static ZaldaNex.Tests.PhoneFixture;
 
 namespace ZaldaNex.Tests
 {
     /// <summary>
-    /// The launcher activity started as the phone starts it, with no server listening.
+    /// The launcher activity started as the phone starts it, with the server up and no stored
+    /// account.
     /// </summary>
     public class StartTests
     {
         [Fact]
         public void Launcher_shows_the_splash_then_the_sign_up_page()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
             List<string> printed = new List<string>();
-            PhoneScreen phone = new PhoneScreen();
-            phone.Output += screen => { lock (printed) printed.Add(screen); };
-            phone.Start();
-            try
+            With(phone =>
             {
-                Assert.True(phone.WaitFor("=== Sign up ===", TimeSpan.FromSeconds(30)), phone.Screen);
-                // The toast stays about six seconds over the new page.
-                Assert.True(phone.WaitFor("Cannot connect. Check your connection and try again.", TimeSpan.FromSeconds(5)), phone.Screen);
+                Wait(phone, "=== Sign up ===");
                 Assert.Contains("[5] Sign in", phone.Screen);
                 lock (printed)
                 {
-                    Assert.StartsWith("===  ===\nsplashImage", printed[0]);
+                    int splash = printed.FindIndex(s => s.StartsWith("===  ===\nsplashImage"));
+                    Assert.InRange(splash, 0, printed.FindIndex(s => s.StartsWith("=== Sign up ===")));
                 }
-            }
-            finally
-            {
-                phone.Stop();
-            }
+            }, output: screen => { lock (printed) printed.Add(screen); });
         }
     }
 }

@@ -230,9 +230,15 @@ namespace Android.App
 
         public void Cancel(string tag, int id)
         {
+            StatusBarNotification gone;
             lock (Shown)
             {
-                Shown.RemoveAll(n => n.Tag == tag && n.Id == id);
+                gone = Shown.Find(n => n.Tag == tag && n.Id == id);
+                Shown.Remove(gone);
+            }
+            if (gone != null)
+            {
+                AndroidSystem.Print("notification removed: " + gone.Notification.Title + " | " + gone.Notification.Text);
             }
         }
     }

@@ -420,7 +420,11 @@ namespace ZaldaNex.com.component
 				// rectangle is square.
 				canvas.Translate(centerX - imageRect.Height / 2, centerY - imageRect.Height / 2);
 				bitmap.Resize(scaledBitmap, SKBitmapResizeMethod.Triangle);
-				canvas.DrawBitmap(scaledBitmap, imageRect);
+				// A zero-size bitmap (image hidden) has no image to draw: SkiaSharp throws on it.
+				if (IsImageVisible)
+				{
+					canvas.DrawBitmap(scaledBitmap, imageRect);
+				}
 			}
 		}
 

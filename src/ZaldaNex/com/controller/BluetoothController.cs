@@ -434,7 +434,9 @@ namespace ZaldaNex.com.controller
                         // TimeStopToSend milliseconds (100 by default) pass before every write,
                         // spacing out back-to-back commands.
                         await Task.Delay(TimeStopToSend);
-                        result = await Write.Write(cmd.WriteBytes());
+                        // A link closed during the pause is left alone: its write would fail and
+                        // tear down the link that may be opening now.
+                        result = IsConnected ? await Write.Write(cmd.WriteBytes()) : null;
 
                     }
                     catch (Exception e)

@@ -417,9 +417,7 @@ namespace ZaldaNex.com.controller
         {
             try
             {
-                // The check is >= rather than >, so linea == Count throws. The catch then sets the
-                // state to Error.
-                if (FirmwareFile.Count >= linea)
+                if (FirmwareFile.Count > linea)
                 {
                     var data = LineLoad.Get(FirmwareFile[linea]);
 
@@ -551,7 +549,7 @@ namespace ZaldaNex.com.controller
         /// Reply codes: 0x200 acknowledges success, 0x201 and 0x202 are errors, 0xF000 reports
         /// bootloader entry, and 0x110F carries the firmware version.
         /// </summary>
-        private void Instance_OnReciveData(object sender, BaseBluetoothCommand e)
+        private async void Instance_OnReciveData(object sender, BaseBluetoothCommand e)
         {
             if (e == null)
                 return;
@@ -603,8 +601,7 @@ namespace ZaldaNex.com.controller
                     }
                     else if (State == StateBluetoothUpdateFirmware.ModeBootloaderDevice)
                     {
-                        // This delay is not awaited, so the state changes at once.
-                        Task.Delay(5000);
+                        await Task.Delay(5000);
                         State = StateBluetoothUpdateFirmware.StartUpdate;
                     }
                     else if (State == StateBluetoothUpdateFirmware.CheckFirmware)
@@ -627,7 +624,7 @@ namespace ZaldaNex.com.controller
                 case 0xF000:
                     if (State == StateBluetoothUpdateFirmware.ModeBootloaderDevice)
                     {
-                        Task.Delay(200);
+                        await Task.Delay(200);
                         StartUpdateFirmware();
                     }
                     break;

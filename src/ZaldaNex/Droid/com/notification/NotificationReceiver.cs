@@ -28,9 +28,9 @@ namespace ZaldaNex.Droid.com.notification
                 var NotifyId = intent.GetStringExtra(MyFirebaseMessagingService.NOTIFICATION_EXTRAS_NOTIFICATION_ID);
 
                 NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
-                // This cancels by id only. The notification was posted with a tag as well, and a
-                // cancel without the tag matches only untagged notifications.
-                notificationManager.Cancel(NotId);
+                // The notification was posted with a tag as well, and a cancel without the tag
+                // matches only untagged notifications, so both are given.
+                notificationManager.Cancel(TAG, NotId);
             }
             catch (Exception ex)
             {

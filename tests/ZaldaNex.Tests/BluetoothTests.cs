@@ -1,0 +1,364 @@
+using System.Text.Json.Nodes;
+using Phone;
+using Plugin.BluetoothLE;
+using Xunit;
+using ZaldaNex.com.commands;
+using ZaldaNex.com.commands.bluetooth;
+using ZaldaNex.com.component;
+using ZaldaNex.com.controller;
+using ZaldaNex.com.dto;
+using ZaldaNex.com.httpService;
+using ZaldaNex.com.layout.pair;
+using ZaldaNex.com.manager;
+using ZaldaNex.com.model;
+using static ZaldaNex.Tests.PhoneFixture;
+
+namespace ZaldaNex.Tests
+{
+    /// <summary>
+    /// The Bluetooth jobs, driven through the phone against the simulated dispensers and the backend
+    /// stand-in.
+    /// </summary>
+    public class BluetoothTests
+    {
+        /// <summary>
+        /// Runs the steps with the dispenser settings ("NAME=VALUE"), a new radio on each start of the
+        /// app, and the panel's link closed at the end, as when the app's process ends.
+        /// </summary>
+        internal static void Ble(string[] settings, params Action<PhoneScreen>[] starts)
+        {
+            foreach (string s in settings)
+            {
+                Environment.SetEnvironmentVariable("ZALDANEX_BLE_" + s.Split('=')[0], s.Split('=')[1]);
+            }
+            try
+            {
+                for (int i = 0; i < starts.Length; i++)
+                {
+                    With(phone =>
+                    {
+                        CrossBleAdapter.Current = new SimulatedAdapter();
+                        try
+                        {
+                            starts[i](phone);
+                        }
+                        finally
+                        {
+                            BluetoothControlPanelController.Instance.StopService();
+                        }
+                    }, i > 0);
+                }
+            }
+            finally
+            {
+                foreach (string s in settings)
+                {
+                    Environment.SetEnvironmentVariable("ZALDANEX_BLE_" + s.Split('=')[0], null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A user whose dispensers with these serials (100001, 100002: the simulated ones) are
+        /// registered on the server, made through the app's HTTPService.
+        /// </summary>
+        internal static string Owner(params uint[] serials)
+        {
+            string mail = User("clave1");
+            Assert.False(ManagerController.Http.Login(mail, "clave1").Result.isError);
+            foreach (uint ns in serials)
+            {
+                IOT_EquipoDto device = (IOT_EquipoDto)ManagerController.Http.VincularDevice(new RegistrarDevice { IdentificacionCliente = 2, IdentificacionProducto = 3, NumeroSerie = ns, TimeZone = "", Nombre = ns == 100001 ? "Aromas ZaldaNex" : "Aromas ZaldaNex 2" }).Result.data;
+                // With a refill, so that the panel does not ask for one.
+                Assert.False(ManagerController.Http.ChangeFragrance(device, 1).Result.isError);
+            }
+            return mail;
+        }
+
+        internal static List<IOT_EquipoDto> Devices()
+        {
+            return ((PagingDeviceDto)ManagerController.Http.GetDevices(1).Result.data).Data;
+        }
+
+        /// <summary>
+        /// The memory of simulated dispenser 0.
+        /// </summary>
+        internal static string Memory()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "com.gq.zaldanex.ble", "0.json");
+        }
+
+        internal static JsonNode Dispenser()
+        {
+            return JsonNode.Parse(File.ReadAllText(Memory()));
+        }
+
+        internal static void Until(Func<bool> done, string what)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(60);
+            while (!done())
+            {
+                Assert.True(DateTime.UtcNow < end, what);
+                Thread.Sleep(200);
+            }
+        }
+
+        /// <summary>
+        /// On the pairing page: waits for its 30 s scan, then Connect, until the device list.
+        /// </summary>
+        static void Pair(PhoneScreen phone)
+        {
+            Until(() => (NavigationPageComponent.Current as Step1View)?.IsBluetooth == true, "no dispenser found\n" + phone.Screen);
+            Do(phone, "tap Connect");
+            Assert.True(phone.WaitFor("=== My dispensers ===", TimeSpan.FromSeconds(60)), phone.Screen);
+            Wait(phone, "AROMAS ZALDANEX");
+        }
+
+        [Fact]
+        public void Pair_registers_the_dispenser_and_the_list_shows_it()
+        {
+            string mail = User("clave1");
+            Ble(new string[0], phone =>
+            {
+                LogIn(phone, mail, "clave1");
+                Pair(phone);
+                Assert.Equal(100001u, Assert.Single(Devices()).NumeroSerie);
+            });
+        }
+
+        [Fact]
+        public void Pair_gives_a_new_dispenser_a_serial_from_the_server()
+        {
+            string mail = User("clave1");
+            Ble(new[] { "SERIAL=0" }, phone =>
+            {
+                LogIn(phone, mail, "clave1");
+                Pair(phone);
+                uint ns = Assert.Single(Devices()).NumeroSerie;
+                Assert.NotEqual(0u, ns);
+                Assert.Equal(ns, (uint)Dispenser()["Serial"]);
+            });
+        }
+
+        [Fact]
+        public void Pairing_page_says_when_Bluetooth_is_off()
+        {
+            string mail = User("clave1");
+            Ble(new[] { "ENABLED=0" }, phone =>
+            {
+                LogIn(phone, mail, "clave1");
+                Wait(phone, "Please turn on Bluetooth");
+                Do(phone, "tap Settings");
+                Assert.Equal(AdapterStatus.PoweredOn, CrossBleAdapter.Current.Status);
+            });
+        }
+
+        [Fact]
+        public void Device_list_moves_with_the_arrows_deletes_and_selects()
+        {
+            string mail = Owner(100001, 100002);
+            Ble(new[] { "COUNT=2" }, phone =>
+            {
+                LogIn(phone, mail, "clave1", "=== My dispensers ===");
+                Wait(phone, "AROMAS ZALDANEX\n");
+                Do(phone, "tap 3");
+                Wait(phone, "AROMAS ZALDANEX 2");
+                Do(phone, "tap 1");
+                Wait(phone, "AROMAS ZALDANEX\n");
+                Do(phone, "tap Delete");
+                Wait(phone, "Yes");
+                Do(phone, "tap Yes");
+                Wait(phone, "AROMAS ZALDANEX 2");
+                Assert.Equal(100002u, Assert.Single(Devices()).NumeroSerie);
+                Do(phone, "tap Select");
+                Wait(phone, "=== Control panel ===\nAROMAS ZALDANEX 2");
+            });
+        }
+
+        /// <summary>
+        /// On the panel: waits for the dispenser's status; the refill question asked before it
+        /// (no level known yet) is put away with back.
+        /// </summary>
+        internal static void Connected(PhoneScreen phone)
+        {
+            Until(() => ModelData.EquipoSeleccionado?.EstadoActual?.Datos?.Hora != null, "no status\n" + phone.Screen);
+            Dismiss(phone, "Did you put in a new refill");
+            Wait(phone, "\nCONNECTED");
+        }
+
+        static void Dismiss(PhoneScreen phone, string question)
+        {
+            if (phone.Screen.Contains(question))
+            {
+                Do(phone, "back");
+            }
+        }
+
+        internal static string Number(PhoneScreen phone, string name)
+        {
+            return System.Text.RegularExpressions.Regex.Match(phone.Screen, @"\[(\d+)\] " + name).Groups[1].Value;
+        }
+
+        /// <summary>
+        /// The minutes between sprays the dispenser holds for every day; 0 while they differ.
+        /// </summary>
+        static int Interval()
+        {
+            byte[] tablas = Convert.FromBase64String((string)Dispenser()["Tablas"]);
+            return Enumerable.Range(0, 7).Select(d => (int)tablas[d * 15 + 2]).Distinct().Count() == 1 ? tablas[2] : 0;
+        }
+
+        [Fact]
+        public void Control_panel_shows_the_state_and_sprays_pauses_sets_intensity_airflow_and_name()
+        {
+            string mail = Owner(100001);
+            Ble(new[] { "SWITCH=1" }, phone =>
+            {
+                // The dispenser holds 08:00-20:00 every 15 min on every day.
+                byte[] dia = { 0x38, 0x40, 15, 0x8C, 0xA0, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255 };
+                JsonNode memory = Dispenser();
+                memory["Tablas"] = Convert.ToBase64String(Enumerable.Repeat(dia, 7).SelectMany(d => d).ToArray());
+                File.WriteAllText(Memory(), memory.ToJsonString());
+                CrossBleAdapter.Current = new SimulatedAdapter();
+                LogIn(phone, mail, "clave1", "=== Control panel ===");
+                Connected(phone);
+                Wait(phone, "Activate the airflow sensor?");
+                Assert.Contains("\nCONNECTED\nLast sync: ", phone.Screen);
+                Assert.Contains(DateTime.Now.ToString("MMM dd yyyy").ToUpper() + "\n", phone.Screen);
+                Assert.DoesNotContain("IconLowBat", phone.Screen);
+                // Activate asks once more (the sensor is off) before it switches the sensor on.
+                Do(phone, "tap Activate", "wait 1", "tap Activate");
+                Until(() => (int)Dispenser()["SensorAire"] == 1, "air-flow sensor off");
+                // A refresh before the dispenser's answer may have asked again.
+                Do(phone, "wait 1");
+                Dismiss(phone, "Activate the airflow sensor?");
+
+                Do(phone, "tap Test spray");
+                Wait(phone, "Keep the dispenser away from your eyes");
+                Do(phone, "tap Don't show again");
+                Until(() => (int)Dispenser()["Disparos"] == 1, "no spray");
+                Assert.Equal("True", SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex").Result.Single().Properties["NotWarningEyes"]);
+                Wait(phone, "] Test spray");
+                Do(phone, "tap Test spray");
+                Until(() => (int)Dispenser()["Disparos"] == 2, "no second spray");
+                Assert.DoesNotContain("away from your eyes", phone.Screen);
+
+                Do(phone, "tap Pause");
+                Until(() => (int)Dispenser()["Dispenser"] == 0, "not paused");
+                Do(phone, "tap Pause");
+                Until(() => (int)Dispenser()["Dispenser"] == 1, "not resumed");
+
+                string intensity = Number(phone, "BtnIntensity");
+                Do(phone, "touch " + intensity + " 0.1 0.5");
+                Until(() => Interval() == 60, "intensity 1 is not 60 min");
+                Until(() => !phone.Screen.Contains("IconWait"), "still sending");
+                Do(phone, "touch " + intensity + " 0.9 0.5");
+                Until(() => Interval() == 6, "intensity 5 is not 6 min");
+
+                Do(phone, "tap IconEdit");
+                Wait(phone, "TxtNombre");
+                Do(phone, "type " + Number(phone, "TxtNombre") + " Salon", "tap TxtNombre");
+                Until(() => (string)Dispenser()["Name"] == "SALON", "not renamed on the dispenser");
+                Wait(phone, "\nSALON\n");
+                Assert.Equal("SALON", Devices().Single().Nombre);
+            });
+        }
+
+        [Fact]
+        public void The_next_start_opens_the_panel_of_the_one_dispenser_and_connects()
+        {
+            string mail = Owner(100001);
+            Ble(new string[0], phone => LogIn(phone, mail, "clave1", "=== Control panel ==="), phone =>
+            {
+                Wait(phone, "=== Control panel ===\nAROMAS ZALDANEX");
+                Connected(phone);
+            });
+        }
+
+        [Fact]
+        public void LeerStatusGeneral_reply_is_read_with_or_without_its_last_two_bytes()
+        {
+            byte[] trama = { 0x11, 0x00, 0x38, 0x40, 3, 0x0B, 0x54, 1, 0, 1, 0x01, 0x02, 0x00, 0x05, 0, 1, 7, 9 };
+            var s = Assert.IsType<LeerStatusGeneralComando>(BluetoothMessageManager.GetCommand(trama));
+            Assert.Equal(new object[] { (ushort)14400, (byte)3, (ushort)2900, (byte)1, (byte)0, (byte)1, (ushort)258, (ushort)5, (byte)0, (byte)1, (byte)7, (byte)9 },
+                new object[] { s.Hora, s.Dia, s.Tension, s.EstadoDispenser, s.EstadoSensorAire, s.EstadoSensorSwitch, s.ContadorDisparos, s.ContadorDisparosNoRealizados, s.LecturaSwitch1, s.Alimentacion, s.CalibrasionSensorNTC, s.PresenciadeAerosol });
+            s = (LeerStatusGeneralComando)BluetoothMessageManager.GetCommand(trama[..16]);
+            Assert.Equal((ushort)258, s.ContadorDisparos);
+            Assert.Equal(0, s.CalibrasionSensorNTC + s.PresenciadeAerosol);
+        }
+
+        [Fact]
+        public void LeerTablaIntervalos_reply_is_read()
+        {
+            var t = Assert.IsType<LeerTablaIntervalosCommand>(BluetoothMessageManager.GetCommand(new byte[] { 0x11, 0x09, 2, 0x38, 0x40, 15, 0x8C, 0xA0, 0x8C, 0xA0, 6, 0xA8, 0xC0, 255, 255, 255, 255, 255 }));
+            Assert.Equal(new[] { 2, 14400, 15, 36000, 36000, 6, 43200, 0xFFFF, 255, 0xFFFF },
+                new int[] { t.Dia, t.Inicio1, t.Intervalo1, t.Fin1, t.Inicio2, t.Intervalo2, t.Fin2, t.Inicio3, t.Intervalo3, t.Fin3 });
+        }
+
+        /// <summary>
+        /// An advertisement as a scan gives it.
+        /// </summary>
+        class Advertisement : IScanResult, IAdvertisementData
+        {
+            public Advertisement(string name, params byte[] data)
+            {
+                LocalName = name;
+                ManufacturerData = data;
+            }
+
+            public int Rssi => -60;
+            public IDevice Device => null;
+            public IAdvertisementData AdvertisementData => this;
+            public string LocalName { get; }
+            public bool IsConnectable => true;
+            public IReadOnlyList<byte[]> ServiceData => null;
+            public byte[] ManufacturerData { get; }
+            public Guid[] ServiceUuids => null;
+            public int TxPower => 0;
+        }
+
+        [Fact]
+        public void Pairing_takes_advertisements_with_the_type_number_or_aromas_in_the_name()
+        {
+            Advertisement type = new Advertisement(null, 0xDA, 0x23, 1, 0, 0, 0), name = new Advertisement("My AROMAS 2");
+            var scan = BluetoothController.Instance.ScanCollectionResult;
+            scan.Clear();
+            foreach (Advertisement a in new[] { type, new Advertisement(null, 0x12, 0x34), name, new Advertisement("Speaker") })
+            {
+                scan.Add(a);
+            }
+            try
+            {
+                Assert.Equal(new IScanResult[] { type, name }, BluetoothPairController.Instance.Devices);
+            }
+            finally
+            {
+                scan.Clear();
+            }
+        }
+
+        [Fact]
+        public void Panel_queue_holds_the_next_command_until_the_one_sent_is_answered_or_5_s_old()
+        {
+            BluetoothControlPanelController panel = BluetoothControlPanelController.Instance;
+            panel.StopService();
+            try
+            {
+                panel.BluetoothSendLeerTablasIntervalos(new byte[] { 0 });
+                BaseBluetoothCommand first = panel.Commands[0];
+                // Its frame is made as it goes on the air; no answer comes.
+                first.WriteBytes();
+                Thread.Sleep(4000);
+                panel.BluetoothSendLeerTablasIntervalos(new byte[] { 1 });
+                Assert.Same(first, panel.Commands[0]);
+                Thread.Sleep(1100);
+                panel.BluetoothSendLeerTablasIntervalos(new byte[] { 2 });
+                Assert.Equal(new byte[] { 2, 3 }, panel.Commands.Select(c => ((LeerTablaIntervalosCommand)c).Dia));
+            }
+            finally
+            {
+                panel.StopService();
+            }
+        }
+    }
+}
