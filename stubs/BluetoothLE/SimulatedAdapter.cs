@@ -25,7 +25,7 @@ namespace Plugin.BluetoothLE
             }
             for (int i = 0; i < cantidad; i++)
             {
-                dispositivos.Add(new SimulatedDevice(i));
+                dispositivos.Add(new SimulatedDevice(i, this));
             }
         }
 
@@ -63,9 +63,16 @@ namespace Plugin.BluetoothLE
         /// </summary>
         public void OpenSettings() => SetAdapterState(true);
 
+        /// <summary>
+        /// Switched off, the radio drops every link; it connects nothing until switched on.
+        /// </summary>
         public void SetAdapterState(bool enable)
         {
             estado.OnNext(enable ? AdapterStatus.PoweredOn : AdapterStatus.PoweredOff);
+            if (!enable)
+            {
+                dispositivos.ForEach(d => d.CancelConnection());
+            }
         }
 
         public IObservable<IDevice> WhenDeviceStateRestored() => Observable.Never<IDevice>();

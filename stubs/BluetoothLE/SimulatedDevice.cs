@@ -14,12 +14,14 @@ namespace Plugin.BluetoothLE
     internal class SimulatedDevice : IDevice
     {
         readonly SimulatedDispenser dispenser;
+        readonly IAdapter adaptador;
         readonly BehaviorSubject<ConnectionStatus> estado = new BehaviorSubject<ConnectionStatus>(ConnectionStatus.Disconnected);
         readonly SimulatedGattService servicio;
         Task entrega = Task.CompletedTask;
 
-        public SimulatedDevice(int index)
+        public SimulatedDevice(int index, IAdapter adaptador)
         {
+            this.adaptador = adaptador;
             dispenser = new SimulatedDispenser(index);
             Uuid = new Guid(string.Format("5a4c0000-0000-1000-8000-{0:x12}", index + 1));
             servicio = new SimulatedGattService(this);
@@ -42,7 +44,7 @@ namespace Plugin.BluetoothLE
         {
             lock (estado)
             {
-                if (Status != ConnectionStatus.Disconnected)
+                if (Status != ConnectionStatus.Disconnected || adaptador.Status != AdapterStatus.PoweredOn)
                 {
                     return;
                 }
@@ -52,7 +54,7 @@ namespace Plugin.BluetoothLE
             {
                 lock (estado)
                 {
-                    if (Status == ConnectionStatus.Connecting)
+                    if (Status == ConnectionStatus.Connecting && adaptador.Status == AdapterStatus.PoweredOn)
                     {
                         estado.OnNext(ConnectionStatus.Connected);
                     }

@@ -21,6 +21,8 @@ namespace ZaldaNex.Tests
     /// </summary>
     public class BluetoothTests
     {
+        static SimulatedAdapter radio;
+
         /// <summary>
         /// Runs the steps with the dispenser settings ("NAME=VALUE"), a new radio on each start of the
         /// app, and the panel's link closed at the end, as when the app's process ends.
@@ -37,7 +39,11 @@ namespace ZaldaNex.Tests
                 {
                     With(phone =>
                     {
-                        CrossBleAdapter.Current = new SimulatedAdapter();
+                        // The radios of the last start went with its process: a page or loop of
+                        // it that outlived its StopService finds no dispenser.
+                        (CrossBleAdapter.Current as SimulatedAdapter)?.SetAdapterState(false);
+                        radio?.SetAdapterState(false);
+                        CrossBleAdapter.Current = radio = new SimulatedAdapter();
                         try
                         {
                             starts[i](phone);
@@ -248,6 +254,8 @@ namespace ZaldaNex.Tests
                 Do(phone, "tap Pause");
                 Until(() => (int)Dispenser()["Dispenser"] == 1, "not resumed");
 
+                // Test spray has no number while it sprays: the numbers are read once it is back.
+                Wait(phone, "] Test spray");
                 string intensity = Number(phone, "BtnIntensity");
                 Do(phone, "touch " + intensity + " 0.1 0.5");
                 Until(() => Interval() == 60, "intensity 1 is not 60 min");

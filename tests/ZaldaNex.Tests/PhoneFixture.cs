@@ -1,6 +1,7 @@
 using Phone;
 using Xamarin.Auth;
 using Xunit;
+using ZaldaNex.com.component;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.manager;
 using ZaldaNex.com.model;
@@ -15,6 +16,16 @@ namespace ZaldaNex.Tests
     static class PhoneFixture
     {
         static string folder;
+
+        /// <summary>
+        /// StyleApp builds its styles once, from App.Screen: the set-up runs as the test assembly
+        /// loads, before any test touches the app, as the launcher activity's runs first.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Load()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(PhoneFixture).TypeHandle);
+        }
 
         static PhoneFixture()
         {
@@ -52,7 +63,8 @@ namespace ZaldaNex.Tests
 
         /// <summary>
         /// ModelData's static constructor reads the stored account once a process; a start as in
-        /// a new process reads it likewise.
+        /// a new process reads it likewise, with no page of the last start to show again (the
+        /// frame's OnAppearing forwards to NavigationPageComponent.Current).
         /// </summary>
         static void Restart(string data)
         {
@@ -60,6 +72,7 @@ namespace ZaldaNex.Tests
             Account account = SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex").Result.FirstOrDefault();
             ModelData.UserName = account?.Username;
             ModelData.Password = account?.Properties["Password"];
+            typeof(NavigationPageComponent).GetProperty("Current").SetValue(null, null);
         }
 
         public static void Wait(PhoneScreen phone, string text)

@@ -127,7 +127,10 @@ namespace ZaldaNex.Tests
                 Wait(phone, "\nSunday\n");
                 Do(phone, "tap 2");
                 Wait(phone, "\nMonday\n");
-                Thread.Sleep(1000);
+                // Each day page reloads the grid as it appears and asks the dispenser again: a
+                // touch before the last reload is over would be lost in it.
+                Until(() => BluetoothControlPanelController.Instance.Commands.Count == 0, "still reading\n" + phone.Screen);
+                Idle(phone);
                 Do(phone, "touch " + Number(phone, "g\n") + " 0.5 " + (10.5 / 26).ToString(CultureInfo.InvariantCulture), "tap Confirm");
                 Until(() => Day(1) == "3F48064650", "Monday 09:00-10:00 not written");
                 Idle(phone);
