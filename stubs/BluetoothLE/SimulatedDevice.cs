@@ -54,7 +54,7 @@ namespace Plugin.BluetoothLE
             {
                 lock (estado)
                 {
-                    if (Status == ConnectionStatus.Connecting && adaptador.Status == AdapterStatus.PoweredOn)
+                    if (Status == ConnectionStatus.Connecting)
                     {
                         estado.OnNext(ConnectionStatus.Connected);
                     }
