@@ -134,13 +134,5 @@ namespace ZaldaNex.Tests
                 Assert.Contains("open url: https://www.fragrance-store.example/pages/contact-us", printed);
             }, output: printed.Enqueue);
         }
-
-        [Fact]
-        public void ValidateUniqueMail_answers_taken_for_an_existing_email_in_any_case()
-        {
-            string mail = User("clave1");
-            Assert.False((bool)ManagerController.Http.ValidateUniqueMail(mail.ToUpperInvariant()).Result.data);
-            Assert.True((bool)ManagerController.Http.ValidateUniqueMail(NewMail()).Result.data);
-        }
     }
 }

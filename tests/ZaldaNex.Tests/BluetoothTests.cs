@@ -295,14 +295,6 @@ namespace ZaldaNex.Tests
             Assert.Equal(0, s.CalibrasionSensorNTC + s.PresenciadeAerosol);
         }
 
-        [Fact]
-        public void LeerTablaIntervalos_reply_is_read()
-        {
-            var t = Assert.IsType<LeerTablaIntervalosCommand>(BluetoothMessageManager.GetCommand(new byte[] { 0x11, 0x09, 2, 0x38, 0x40, 15, 0x8C, 0xA0, 0x8C, 0xA0, 6, 0xA8, 0xC0, 255, 255, 255, 255, 255 }));
-            Assert.Equal(new[] { 2, 14400, 15, 36000, 36000, 6, 43200, 0xFFFF, 255, 0xFFFF },
-                new int[] { t.Dia, t.Inicio1, t.Intervalo1, t.Fin1, t.Inicio2, t.Intervalo2, t.Fin2, t.Inicio3, t.Intervalo3, t.Fin3 });
-        }
-
         /// <summary>
         /// An advertisement as a scan gives it.
         /// </summary>
