@@ -15,6 +15,14 @@ namespace SkiaSharp.Extended.Iconify
         internal SKTypeface Typeface;
     }
 
+    public static class FontAwesome
+    {
+        public static class IconNames
+        {
+            public const string ChevronDown = "{{fa-chevron-down}}";
+        }
+    }
+
     public static class SKTextRunLookupExtensions
     {
         public static void AddFontAwesome(this SKTextRunLookup lookup)

@@ -300,6 +300,7 @@ namespace ZaldaNex.Tests
         {
             bool[,] grid = new bool[7, 24];
             grid[0, 8] = grid[0, 9] = grid[0, 23] = grid[6, 0] = true;
+            IOT_EquipoDto antes = ModelData.EquipoSeleccionado;
             ModelData.EquipoSeleccionado = new IOT_EquipoDto { Id = "9", EstadoActual = new IOT_Equipo_EstadoDto { Datos = new TelviLioPuffData() } };
             try
             {
@@ -314,6 +315,7 @@ namespace ZaldaNex.Tests
             {
                 // The reads GetScheduleGrid queued go with the service.
                 BluetoothControlPanelController.Instance.StopService();
+                ModelData.EquipoSeleccionado = antes;
             }
         }
 
@@ -322,12 +324,20 @@ namespace ZaldaNex.Tests
         {
             bool[,] grid = new bool[7, 24];
             grid[2, 12] = true;
+            IOT_EquipoDto antes = ModelData.EquipoSeleccionado;
             ModelData.EquipoSeleccionado = new IOT_EquipoDto { Id = "9" };
-            Assert.Equal(new byte[] { 60, 30, 15, 10, 6 }, Enumerable.Range(1, 5).Select(i =>
+            try
             {
-                ModelData.EquipoSeleccionado.Frecuency = (byte)i;
-                return BluetoothControlPanelController.Instance.CreateScheduleInterval(2, grid).Intervalos.Single().Frecuency;
-            }));
+                Assert.Equal(new byte[] { 60, 30, 15, 10, 6 }, Enumerable.Range(1, 5).Select(i =>
+                {
+                    ModelData.EquipoSeleccionado.Frecuency = (byte)i;
+                    return BluetoothControlPanelController.Instance.CreateScheduleInterval(2, grid).Intervalos.Single().Frecuency;
+                }));
+            }
+            finally
+            {
+                ModelData.EquipoSeleccionado = antes;
+            }
         }
     }
 }

@@ -276,7 +276,7 @@ namespace ZaldaNex.com.component
             {
                 
                 // This is the fallback used when IconName is null or empty.
-                canvas.DrawIconifiedText("{{fa-chevron-down}}", x + width - height, height - height * 0.35f, paint);
+                canvas.DrawIconifiedText(FontAwesome.IconNames.ChevronDown, x + width - height, height - height * 0.35f, paint);
             }
 
         }

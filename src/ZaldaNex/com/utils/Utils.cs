@@ -75,7 +75,12 @@ namespace ZaldaNex.com.utils
         /// </summary>
         public static byte[] StringToByteArray(string hex)
         {
-            return Convert.FromHexString(hex);
+            byte[] bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            }
+            return bytes;
         }
 
         public static bool IsValidEmail(string email)
