@@ -1,6 +1,6 @@
 // Stand-in for the app's backend (the mobile gateway HTTPService calls): an ASP.NET Core minimal
-// API, loopback only, answering every "Login/" and "Mobile/" path the app uses with the ReturnData
-// envelope {guid, data, isError, isSecurity}. The login lives in a "jwt" session cookie.
+// API, loopback only, answering every "Login/" and "Mobile/" path an offered job uses with the
+// ReturnData envelope {guid, data, isError, isSecurity}. The login lives in a "jwt" session cookie.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,21 +99,6 @@ namespace Server
         public ushort ic;
         public byte ip;
         public uint ns;
-    }
-
-    public class CommandData
-    {
-        public ushort ic, command;
-        public byte ip;
-        public uint ns;
-        public byte[] value;
-    }
-
-    public class ScheduleDto
-    {
-        public string EquipoId;
-        public byte[] Days;
-        public List<Intervalo> Intervalos;
     }
 
     public class Api
@@ -336,21 +321,8 @@ namespace Server
                 return e;
             });
             On(app, "Mobile/GetNewSerialNumber/{ip}", true, c => st.Numero());
-            On(app, "Mobile/ObtenerNumeros/{ip}", true, c =>
-            {
-                var l = new List<int> { (int)st.Numero() };
-                while (l.Count < st.S.LoteNumeros && st.Numeros.Count > 0)
-                {
-                    l.Add((int)st.Numero());
-                }
-                return l;
-            });
-            On(app, "Mobile/IsDeviceConected/{ip}/{ns}", true, c => st.Equipos.Any(x => x.IdentificacionProducto == byte.Parse(c.S("ip"))
-                && x.NumeroSerie == uint.Parse(c.S("ns")) && x.EstadoActual.ConeccionEstado == 1));
 
             // Device state and schedule
-            On(app, "Mobile/GetEstadoActual/{ip}/{ns}", true, c => Dev(c).EstadoActual);
-            On(app, "Mobile/GetData/{ip}/{ns}", true, c => Dev(c).EstadoActual.Datos);
             On(app, "Mobile/DeviceDataUpdate", true, c =>
             {
                 var n = c.Json<EstadoEquipo>();
@@ -383,46 +355,6 @@ namespace Server
                 return true;
             });
             On(app, "Mobile/GetScheduleBluetooth/{ip}/{ns}", true, c => Dev(c).EstadoActual.Datos.ScheduleIntervalo);
-            On(app, "Mobile/GetScheduleIntervalo/{ip}/{ns}", true, c => Dev(c).EstadoActual.Datos.ScheduleIntervalo);
-            On(app, "Mobile/GetSchedule/{ip}/{ns}", true, c => Store.Disparos(Dev(c).EstadoActual.Datos.ScheduleIntervalo));
-            On(app, "Mobile/SendSchedule", true, c =>
-            {
-                var s = c.Json<ScheduleDto>();
-                var semana = DevId(c.U, s.EquipoId).EstadoActual.Datos.ScheduleIntervalo;
-                if (s.Days == null || s.Days.Any(x => x > 6))
-                {
-                    throw Falla("days must be 0..6");
-                }
-                foreach (var dia in s.Days)
-                {
-                    semana[dia.ToString()] = s.Intervalos ?? new List<Intervalo>();
-                }
-                return true;
-            });
-            On(app, "Mobile/SendCommand", true, c =>
-            {
-                var k = c.Json<CommandData>();
-                var e = Dev(c.U, k.ip, k.ns);
-                var d = e.EstadoActual.Datos;
-                e.Comandos.Add((DateTime.UtcNow, k.command, k.value));
-                e.EstadoActual.Command = k.command;
-                e.EstadoActual.Fecha = DateTime.UtcNow;
-                byte? v = k.value?.Length > 0 ? k.value[0] : null;
-                switch (k.command)
-                {
-                    case 258: d.EstadoDispenser = v ?? d.EstadoDispenser; break;
-                    case 259: d.EstadoSensorAire = v ?? d.EstadoSensorAire; break;
-                    case 260: d.EstadoSensorSwitch = v ?? d.EstadoSensorSwitch; break;
-                    case 271:
-                        if (d.EstadoDispenser != 0)
-                        {
-                            d.ContadorDisparos = (ushort)((d.ContadorDisparos ?? 0) + 1);
-                            st.Sincronizar(e);
-                        }
-                        break;
-                }
-                return true;
-            });
 
             // Fragrances
             On(app, "Mobile/GetFragrances", true, c => st.S.Fragancias.Where(x => x.Estado == "A").ToList());

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace Server
 {
@@ -114,11 +113,6 @@ namespace Server
         public Historial Creado, Modificado;
         public string Estado = "A";
         public byte Frecuency = 5;
-        /// <summary>
-        /// Commands the app asked the server to relay (SendCommand), oldest first.
-        /// </summary>
-        [JsonIgnore]
-        public List<(DateTime Fecha, ushort Comando, byte[] Valor)> Comandos = new List<(DateTime, ushort, byte[])>();
     }
 
     public class UsuarioFragancia
@@ -157,7 +151,7 @@ namespace Server
 
     public class Seed
     {
-        public int ApiVersion, PageSize, LoteNumeros;
+        public int ApiVersion, PageSize;
         public string EmpresaId;
         public List<uint> NumerosSerie;
         public List<Perfil> Roles;
@@ -241,32 +235,6 @@ namespace Server
             d.MaximoDisparos = (ushort)(f?.MaximoDisparos ?? 2800);
             e.EstadoActual.Fecha = DateTime.UtcNow;
             return d;
-        }
-
-        /// <summary>
-        /// Legacy schedule: per day the puff times (2-second units) of its intervals, 84 slots,
-        /// 65535 = empty.
-        /// </summary>
-        public static ushort[][] Disparos(Dictionary<string, List<Intervalo>> semana)
-        {
-            var r = new ushort[7][];
-            for (int dia = 0; dia < 7; dia++)
-            {
-                var l = new List<ushort>();
-                foreach (var i in semana.GetValueOrDefault(dia.ToString()) ?? new List<Intervalo>())
-                {
-                    for (int t = i.StartHour; t < i.EndHour && l.Count < 84; t += Math.Max(1, i.Frecuency * 30))
-                    {
-                        l.Add((ushort)t);
-                    }
-                }
-                while (l.Count < 84)
-                {
-                    l.Add(65535);
-                }
-                r[dia] = l.ToArray();
-            }
-            return r;
         }
     }
 }
