@@ -30,10 +30,7 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions)
         {
-            Actions = actions;
         }
-
-        public string[] Actions { get; }
     }
 
     [Flags]
@@ -111,7 +108,6 @@ namespace Android.App
     public class Notification : Java.Lang.Object
     {
         public string ChannelId { get; set; }
-        public int Icon { get; set; }
         public string Title { get; set; }
         public string Text { get; set; }
         public bool AutoCancel { get; set; }
@@ -120,14 +116,12 @@ namespace Android.App
 
         public class Action : Java.Lang.Object
         {
-            public Action(int icon, string title, PendingIntent intent)
+            public Action(string title, PendingIntent intent)
             {
-                Icon = icon;
                 Title = title;
                 ActionIntent = intent;
             }
 
-            public int Icon { get; }
             public string Title { get; }
             public PendingIntent ActionIntent { get; }
         }
@@ -143,13 +137,9 @@ namespace Android.App
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
             Id = id;
-            Name = name;
-            Importance = importance;
         }
 
         public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
     }
 
     /// <summary>
@@ -185,11 +175,6 @@ namespace Android.App
             }
         }
 
-        public void Notify(int id, Notification notification)
-        {
-            Notify(null, id, notification);
-        }
-
         /// <summary>
         /// Shows the notification, replacing the one with the same tag and id. From Android 8 (API 26) a
         /// notification whose channel was not created is dropped with a developer warning.
@@ -218,14 +203,6 @@ namespace Android.App
                 }
             }
             AndroidSystem.Print("notification: " + notification.Title + " | " + notification.Text + string.Concat(notification.Actions.Select(a => " [" + a.Title + "]")));
-        }
-
-        /// <summary>
-        /// Cancels the untagged notification with this id only, as Android does.
-        /// </summary>
-        public void Cancel(int id)
-        {
-            Cancel(null, id);
         }
 
         public void Cancel(string tag, int id)

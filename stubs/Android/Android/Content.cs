@@ -1,5 +1,7 @@
 // Stand-in for Mono.Android's Android.Content (Context services, intents, broadcast receivers), Android.Content.PM
-// and Android.Content.Res: one phone, whose system services, receivers and resources all contexts share.
+// and Android.Content.Res: one phone, whose system services and resources all contexts share. Receiver
+// registration, activity resolution, other packages' resources, the content resolver and string resources, which
+// no offered job uses, throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,8 +11,6 @@ using Android.Bluetooth;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.Locations;
-using Android.Net;
-using Android.Net.Wifi;
 
 namespace Android.Content
 {
@@ -26,25 +26,17 @@ namespace Android.Content
         {
             { LocationService, new LocationManager() },
             { BluetoothService, new BluetoothManager() },
-            { ConnectivityService, new ConnectivityManager() },
-            { WifiService, new WifiManager() },
             { NotificationService, new NotificationManager() }
         };
-        private static readonly Dictionary<BroadcastReceiver, IntentFilter> receivers = new Dictionary<BroadcastReceiver, IntentFilter>();
         private static readonly PackageManager packageManager = new PackageManager();
-        private static readonly ContentResolver contentResolver = new ContentResolver();
-        private static readonly Resources resources = new Resources("com.gq.zaldanex");
+        private static readonly Resources resources = new Resources();
 
-        public Context ApplicationContext => Android.App.Application.Context;
         public string PackageName => "com.gq.zaldanex";
         public PackageManager PackageManager => packageManager;
-        public ContentResolver ContentResolver => contentResolver;
+        public ContentResolver ContentResolver => throw new NotSupportedException();
         public Resources Resources => resources;
 
-        public string GetString(int resId)
-        {
-            return Resources.GetString(resId);
-        }
+        public string GetString(int resId) => throw new NotSupportedException();
 
         public Java.Lang.Object GetSystemService(string name)
         {
@@ -64,49 +56,16 @@ namespace Android.Content
             AndroidSystem.Print(intent.Action == Intent.ActionView && intent.Data != null ? "open url: " + intent.Data : "open settings: " + intent.Action);
         }
 
-        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
-        {
-            lock (receivers)
-            {
-                receivers[receiver] = filter;
-            }
-            return null;
-        }
-
-        public void UnregisterReceiver(BroadcastReceiver receiver)
-        {
-            lock (receivers)
-            {
-                receivers.Remove(receiver);
-            }
-        }
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => throw new NotSupportedException();
+        public void UnregisterReceiver(BroadcastReceiver receiver) => throw new NotSupportedException();
 
         /// <summary>
-        /// Delivers the intent, on the calling thread, to a new instance of the receiver it names, or else to the
-        /// registered receivers and the app's [IntentFilter] receivers listing its action.
+        /// Delivers the intent, on the calling thread, to a new instance of the receiver it names (the app sends
+        /// only such explicit intents).
         /// </summary>
         public void SendBroadcast(Intent intent)
         {
-            List<BroadcastReceiver> targets;
-            if (intent.Component != null)
-            {
-                targets = new List<BroadcastReceiver> { (BroadcastReceiver)Activator.CreateInstance(intent.Component) };
-            }
-            else
-            {
-                lock (receivers)
-                {
-                    targets = receivers.Where(r => r.Value.Actions.Contains(intent.Action)).Select(r => r.Key).ToList();
-                }
-                targets.AddRange(AppTypes.All()
-                    .Where(t => t.IsSubclassOf(typeof(BroadcastReceiver)) && !t.IsAbstract
-                        && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
-                    .Select(t => (BroadcastReceiver)Activator.CreateInstance(t)));
-            }
-            foreach (BroadcastReceiver receiver in targets)
-            {
-                receiver.OnReceive(this, intent);
-            }
+            ((BroadcastReceiver)Activator.CreateInstance(intent.Component)).OnReceive(this, intent);
         }
     }
 
@@ -172,11 +131,9 @@ namespace Android.Content
         /// The activity or receiver class an explicit intent names (Android: a ComponentName).
         /// </summary>
         public Type Component { get; }
-        public ActivityFlags Flags { get; set; }
 
         public Intent AddFlags(ActivityFlags flags)
         {
-            Flags |= flags;
             return this;
         }
 
@@ -226,18 +183,14 @@ namespace Android.Content
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
-        public bool Exported { get; set; }
-        public string Name { get; set; }
     }
 
     public class IntentFilter : Java.Lang.Object
     {
         public IntentFilter(string action)
         {
-            Actions.Add(action);
+            throw new NotSupportedException();
         }
-
-        public List<string> Actions { get; } = new List<string>();
     }
 }
 
@@ -250,9 +203,7 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
-        public int VersionCode { get; set; }
         public long LongVersionCode { get; set; }
     }
 
@@ -262,20 +213,8 @@ namespace Android.Content.PM
 
     public class PackageManager : Java.Lang.Object
     {
-        /// <summary>
-        /// The phone has the app's activities, a browser for URLs and the system settings pages.
-        /// </summary>
-        public ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags)
-        {
-            bool found = intent.Component != null || intent.Action == Intent.ActionView && intent.Data != null
-                || (intent.Action ?? "").StartsWith("android.settings.");
-            return found ? new ResolveInfo() : null;
-        }
-
-        public Resources GetResourcesForApplication(string packageName)
-        {
-            return new Resources(packageName);
-        }
+        public ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags) => throw new NotSupportedException();
+        public Resources GetResourcesForApplication(string packageName) => throw new NotSupportedException();
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
@@ -283,7 +222,7 @@ namespace Android.Content.PM
             {
                 throw new NameNotFoundException(packageName);
             }
-            return new PackageInfo { PackageName = packageName, VersionName = "1.0", VersionCode = 1, LongVersionCode = 1 };
+            return new PackageInfo { VersionName = "1.0", LongVersionCode = 1 };
         }
 
         public class NameNotFoundException : Java.Lang.Exception
@@ -299,13 +238,6 @@ namespace Android.Content.Res
 {
     public class Resources : Java.Lang.Object
     {
-        private readonly string package;
-
-        internal Resources(string package)
-        {
-            this.package = package;
-        }
-
         /// <summary>
         /// A phone's screen: 1080 x 1920 pixels at density 3.
         /// </summary>
@@ -317,7 +249,7 @@ namespace Android.Content.Res
         /// </summary>
         public int GetIdentifier(string name, string defType, string defPackage)
         {
-            if (package != Application.Context.PackageName || defPackage != package)
+            if (defPackage != Application.Context.PackageName)
             {
                 return 0;
             }
@@ -326,19 +258,6 @@ namespace Android.Content.Res
             return field == null ? 0 : (int)field.GetValue(null);
         }
 
-        /// <summary>
-        /// The app has no string resources (its texts are in L10n), so every id is unknown, as Android reports.
-        /// </summary>
-        public string GetString(int id)
-        {
-            throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
-        }
-
-        public class NotFoundException : Java.Lang.Exception
-        {
-            public NotFoundException(string message) : base(message)
-            {
-            }
-        }
+        public string GetString(int id) => throw new NotSupportedException();
     }
 }

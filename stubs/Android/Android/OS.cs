@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.OS (Build), Android.Provider (Settings), Android.Runtime and Android.Util:
-// an Android 9 (API 28) phone with location, Bluetooth and Wi-Fi on.
+// an Android 9 (API 28) phone. The settings values, which only Wi-Fi code reads, throw NotSupportedException.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 
 namespace Android.OS
@@ -9,7 +8,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         JellyBeanMr1 = 17,
-        O = 26,
         P = 28
     }
 
@@ -31,28 +29,12 @@ namespace Android.Provider
 
         public static class Secure
         {
-            /// <summary>
-            /// The phone's secure settings: location on, high accuracy.
-            /// </summary>
-            public static readonly Dictionary<string, int> Values = new Dictionary<string, int> { { "location_mode", 3 } };
-
-            public static int GetInt(ContentResolver resolver, string name, int def)
-            {
-                return Values.TryGetValue(name, out int value) ? value : def;
-            }
+            public static int GetInt(ContentResolver resolver, string name, int def) => throw new NotSupportedException();
         }
 
         public static class Global
         {
-            /// <summary>
-            /// The phone's global settings: Bluetooth and Wi-Fi on.
-            /// </summary>
-            public static readonly Dictionary<string, int> Values = new Dictionary<string, int> { { "bluetooth_on", 1 }, { "wifi_on", 1 } };
-
-            public static int GetInt(ContentResolver resolver, string name, int def)
-            {
-                return Values.TryGetValue(name, out int value) ? value : def;
-            }
+            public static int GetInt(ContentResolver resolver, string name, int def) => throw new NotSupportedException();
         }
     }
 }

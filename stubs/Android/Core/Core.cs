@@ -5,11 +5,8 @@ using System;
 
 namespace Java.Lang
 {
-    public partial class Object : IDisposable
+    public partial class Object
     {
-        public void Dispose()
-        {
-        }
     }
 }
 
@@ -47,13 +44,9 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
-        public bool NoHistory { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
     }
 
     public partial class Activity : Android.Content.Context
@@ -80,22 +73,11 @@ namespace Android.Content.PM
     public enum ConfigChanges
     {
         Orientation = 128,
-        ScreenSize = 1024,
-        UiMode = 512,
-        ScreenLayout = 256,
-        SmallestScreenSize = 2048
+        ScreenSize = 1024
     }
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Portrait = 1
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2
     }
 }

@@ -34,10 +34,6 @@ namespace Firebase.Messaging
         public virtual void OnSendError(string msgId, Java.Lang.Exception exception)
         {
         }
-
-        public virtual void OnNewToken(string token)
-        {
-        }
     }
 
     public class RemoteMessage : Java.Lang.Object

@@ -1,7 +1,6 @@
-// Stand-in for Mono.Android's Java.Net: a real TCP socket (System.Net.Sockets). Connect failures are
-// Java.Lang.Exception; stream errors System.IO.IOException; a read at end of stream returns 0.
+// Stand-in for Mono.Android's Java.Net: the TCP socket only Wi-Fi code names, which no offered job runs; it throws
+// NotSupportedException.
 using System;
-using System.Net.Sockets;
 
 namespace Java.Net
 {
@@ -13,62 +12,19 @@ namespace Java.Net
     {
         public InetSocketAddress(string host, int port)
         {
-            HostName = host;
-            Port = port;
+            throw new NotSupportedException();
         }
-
-        public string HostName { get; }
-        public int Port { get; }
     }
 
     public class Socket : Java.Lang.Object
     {
-        private readonly System.Net.Sockets.Socket socket = new System.Net.Sockets.Socket(SocketType.Stream, ProtocolType.Tcp);
-        private NetworkStream stream;
+        public System.IO.Stream InputStream => throw new NotSupportedException();
+        public System.IO.Stream OutputStream => throw new NotSupportedException();
+        public bool IsConnected => throw new NotSupportedException();
+        public bool IsOutputShutdown => throw new NotSupportedException();
+        public int SendBufferSize { set => throw new NotSupportedException(); }
 
-        public System.IO.Stream InputStream => stream;
-        public System.IO.Stream OutputStream => stream;
-        /// <summary>
-        /// As in Java: true once connected, also after Close.
-        /// </summary>
-        public bool IsConnected { get; private set; }
-        public bool IsOutputShutdown => false;
-
-        public int SendBufferSize
-        {
-            get { return socket.SendBufferSize; }
-            set { socket.SendBufferSize = value; }
-        }
-
-        /// <summary>
-        /// A timeout of 0 waits without limit.
-        /// </summary>
-        public void Connect(SocketAddress endpoint, int timeout)
-        {
-            InetSocketAddress address = (InetSocketAddress)endpoint;
-            try
-            {
-                if (!socket.ConnectAsync(address.HostName, address.Port).Wait(timeout > 0 ? timeout : -1))
-                {
-                    socket.Close();
-                    throw new Java.Lang.Exception("connect timed out");
-                }
-            }
-            catch (AggregateException e)
-            {
-                throw new Java.Lang.Exception(e.InnerException.Message, e.InnerException);
-            }
-            catch (ObjectDisposedException e)
-            {
-                throw new Java.Lang.Exception("Socket closed", e);
-            }
-            stream = new NetworkStream(socket);
-            IsConnected = true;
-        }
-
-        public void Close()
-        {
-            socket.Close();
-        }
+        public void Connect(SocketAddress endpoint, int timeout) => throw new NotSupportedException();
+        public void Close() => throw new NotSupportedException();
     }
 }

@@ -29,8 +29,8 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>
-        /// Keeps what the phone shows: channel, small icon, title, text, auto-cancel, tap intent and actions.
-        /// Images, ticker, style and sound are not shown.
+        /// Keeps what the phone shows: channel, title, text, auto-cancel, tap intent and actions. Icons, images,
+        /// ticker, style and sound are not shown.
         /// </summary>
         public class Builder : Java.Lang.Object
         {
@@ -52,7 +52,6 @@ namespace Android.Support.V4.App
 
             public Builder SetSmallIcon(int icon)
             {
-                notification.Icon = icon;
                 return this;
             }
 
@@ -91,7 +90,7 @@ namespace Android.Support.V4.App
 
             public Builder AddAction(int icon, string title, PendingIntent intent)
             {
-                notification.Actions.Add(new Notification.Action(icon, title, intent));
+                notification.Actions.Add(new Notification.Action(title, intent));
                 return this;
             }
 
