@@ -48,11 +48,6 @@ namespace Android.Content
         /// </summary>
         public virtual void StartActivity(Intent intent)
         {
-            if (intent.Component != null)
-            {
-                // One of the app's activities (Intent(Context, Type)): the phone starts none here.
-                return;
-            }
             AndroidSystem.Print(intent.Action == Intent.ActionView && intent.Data != null ? "open url: " + intent.Data : "open settings: " + intent.Action);
         }
 

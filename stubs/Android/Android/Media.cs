@@ -24,17 +24,14 @@ namespace Android.Media
 {
     public enum RingtoneType
     {
-        Ringtone = 1,
-        Notification = 2,
-        Alarm = 4
+        Notification = 2
     }
 
     public static class RingtoneManager
     {
         public static Android.Net.Uri GetDefaultUri(RingtoneType type)
         {
-            string name = type == RingtoneType.Notification ? "notification_sound" : type == RingtoneType.Alarm ? "alarm_alert" : "ringtone";
-            return Android.Net.Uri.Parse("content://settings/system/" + name);
+            return Android.Net.Uri.Parse("content://settings/system/notification_sound");
         }
     }
 }

@@ -38,10 +38,9 @@ namespace Firebase.Messaging
 
     public class RemoteMessage : Java.Lang.Object
     {
-        public RemoteMessage(IDictionary<string, string> data, string from = null)
+        public RemoteMessage(IDictionary<string, string> data)
         {
             Data = data;
-            From = from;
         }
 
         public string From { get; }
