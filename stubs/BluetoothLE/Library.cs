@@ -12,13 +12,11 @@ namespace Plugin.BluetoothLE
 
     public class CharacteristicGattResult
     {
-        public CharacteristicGattResult(IGattCharacteristic characteristic, byte[] data)
+        public CharacteristicGattResult(byte[] data)
         {
-            Characteristic = characteristic;
             Data = data;
         }
 
-        public IGattCharacteristic Characteristic { get; }
         public byte[] Data { get; }
     }
 

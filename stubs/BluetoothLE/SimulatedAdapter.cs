@@ -29,10 +29,10 @@ namespace Plugin.BluetoothLE
             }
         }
 
-        public string DeviceName => "Simulated adapter";
+        public string DeviceName => throw new NotSupportedException();
         public IAdvertiser Advertiser => throw new NotSupportedException();
-        public AdapterFeatures Features => AdapterFeatures.AllClient | AdapterFeatures.AllControls;
-        public IObservable<IDevice> GetKnownDevice(Guid deviceId) => dispositivos.Where(d => d.Uuid == deviceId).ToObservable();
+        public AdapterFeatures Features => throw new NotSupportedException();
+        public IObservable<IDevice> GetKnownDevice(Guid deviceId) => throw new NotSupportedException();
         public AdapterStatus Status => estado.Value;
         public bool IsScanning => throw new NotSupportedException();
         public void StopScan() => throw new NotSupportedException();
@@ -56,7 +56,7 @@ namespace Plugin.BluetoothLE
         }
 
         public IObservable<IGattServer> CreateGattServer() => throw new NotSupportedException();
-        public IObservable<AdapterStatus> WhenStatusChanged() => estado;
+        public IObservable<AdapterStatus> WhenStatusChanged() => throw new NotSupportedException();
 
         /// <summary>
         /// Stands for the user switching Bluetooth on in the settings screen it opens.
@@ -75,7 +75,7 @@ namespace Plugin.BluetoothLE
             }
         }
 
-        public IObservable<IDevice> WhenDeviceStateRestored() => Observable.Never<IDevice>();
+        public IObservable<IDevice> WhenDeviceStateRestored() => throw new NotSupportedException();
     }
 
     /// <summary>
@@ -90,14 +90,14 @@ namespace Plugin.BluetoothLE
             ManufacturerData = manufacturerData;
         }
 
-        public int Rssi => -60;
+        public int Rssi => throw new NotSupportedException();
         public IDevice Device { get; }
         public IAdvertisementData AdvertisementData => this;
         public string LocalName { get; }
-        public bool IsConnectable => true;
-        public IReadOnlyList<byte[]> ServiceData => new byte[0][];
+        public bool IsConnectable => throw new NotSupportedException();
+        public IReadOnlyList<byte[]> ServiceData => throw new NotSupportedException();
         public byte[] ManufacturerData { get; }
-        public Guid[] ServiceUuids => new Guid[0];
-        public int TxPower => 0;
+        public Guid[] ServiceUuids => throw new NotSupportedException();
+        public int TxPower => throw new NotSupportedException();
     }
 }

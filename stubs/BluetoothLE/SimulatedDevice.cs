@@ -32,12 +32,12 @@ namespace Plugin.BluetoothLE
             return new SimulatedScanResult(this, dispenser.Estado.Name, dispenser.DatosFabricante());
         }
 
-        public object NativeDevice => this;
-        public DeviceFeatures Features => DeviceFeatures.None;
+        public object NativeDevice => throw new NotSupportedException();
+        public DeviceFeatures Features => throw new NotSupportedException();
         public string Name => dispenser.Estado.Name;
         public Guid Uuid { get; }
-        public int MtuSize => 20;
-        public PairingStatus PairingStatus => PairingStatus.NotPaired;
+        public int MtuSize => throw new NotSupportedException();
+        public PairingStatus PairingStatus => throw new NotSupportedException();
         public ConnectionStatus Status => estado.Value;
 
         public void Connect(ConnectionConfig config = null)
@@ -74,14 +74,14 @@ namespace Plugin.BluetoothLE
             }
         }
 
-        public IObservable<BleException> WhenConnectionFailed() => Observable.Never<BleException>();
+        public IObservable<BleException> WhenConnectionFailed() => throw new NotSupportedException();
 
         /// <summary>
         /// Gives the current status on subscribing, then every change.
         /// </summary>
         public IObservable<ConnectionStatus> WhenStatusChanged() => estado;
 
-        public IObservable<IGattService> DiscoverServices() => Observable.Return<IGattService>(servicio);
+        public IObservable<IGattService> DiscoverServices() => throw new NotSupportedException();
 
         public IObservable<IGattService> GetKnownService(Guid serviceUuid)
         {
@@ -89,7 +89,7 @@ namespace Plugin.BluetoothLE
         }
 
         public IObservable<string> WhenNameUpdated() => throw new NotSupportedException();
-        public IObservable<int> ReadRssi() => Observable.Return(-60);
+        public IObservable<int> ReadRssi() => throw new NotSupportedException();
         public IObservable<bool> PairingRequest(string pin = null) => throw new NotSupportedException();
         public IObservable<int> RequestMtu(int size) => throw new NotSupportedException();
         public IObservable<int> WhenMtuChanged() => throw new NotSupportedException();
@@ -113,7 +113,7 @@ namespace Plugin.BluetoothLE
                     Thread.Sleep(20);
                     if (Status == ConnectionStatus.Connected && servicio.Notify.IsNotifying)
                     {
-                        servicio.Notify.Notificaciones.OnNext(new CharacteristicGattResult(servicio.Notify, respuesta));
+                        servicio.Notify.Notificaciones.OnNext(new CharacteristicGattResult(respuesta));
                     }
                 }, TaskScheduler.Default);
             }
@@ -134,8 +134,8 @@ namespace Plugin.BluetoothLE
 
         public IDevice Device { get; }
         public Guid Uuid => new Guid("0000FF00-0000-1000-8000-00805F9B34FB");
-        public string Description => "Dispenser";
-        public IObservable<IGattCharacteristic> DiscoverCharacteristics() => GetKnownCharacteristics(Write.Uuid, Notify.Uuid);
+        public string Description => throw new NotSupportedException();
+        public IObservable<IGattCharacteristic> DiscoverCharacteristics() => throw new NotSupportedException();
 
         public IObservable<IGattCharacteristic> GetKnownCharacteristics(params Guid[] characteristicIds)
         {
@@ -156,32 +156,25 @@ namespace Plugin.BluetoothLE
 
         public IGattService Service { get; }
         public Guid Uuid { get; }
-        public string Description => Uuid.ToString();
+        public string Description => throw new NotSupportedException();
         public bool IsNotifying { get; internal set; }
         public CharacteristicProperties Properties { get; }
-        public byte[] Value { get; private set; }
+        public byte[] Value => throw new NotSupportedException();
 
         public IObservable<CharacteristicGattResult> EnableNotifications(bool useIndicationIfAvailable = false)
         {
             return Observable.Defer(() =>
             {
                 IsNotifying = true;
-                return Observable.Return(new CharacteristicGattResult(this, null));
+                return Observable.Return(new CharacteristicGattResult(null));
             });
         }
 
-        public IObservable<CharacteristicGattResult> DisableNotifications()
-        {
-            return Observable.Defer(() =>
-            {
-                IsNotifying = false;
-                return Observable.Return(new CharacteristicGattResult(this, null));
-            });
-        }
+        public IObservable<CharacteristicGattResult> DisableNotifications() => throw new NotSupportedException();
 
         public IObservable<CharacteristicGattResult> WhenNotificationReceived() => Notificaciones;
         public IObservable<IGattDescriptor> DiscoverDescriptors() => throw new NotSupportedException();
-        public IObservable<CharacteristicGattResult> WriteWithoutResponse(byte[] value) => Write(value);
+        public IObservable<CharacteristicGattResult> WriteWithoutResponse(byte[] value) => throw new NotSupportedException();
 
         /// <summary>
         /// Writes on subscribing; emits one result and completes, or fails when not connected.
@@ -191,8 +184,7 @@ namespace Plugin.BluetoothLE
             return Observable.Defer(() =>
             {
                 ((SimulatedDevice)Service.Device).Escribir(value);
-                Value = value;
-                return Observable.Return(new CharacteristicGattResult(this, value));
+                return Observable.Return(new CharacteristicGattResult(value));
             });
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for the dispenser's firmware and bootloader (no dispenser exists here): answers each
-// frame the app writes, as protocols.md §4 describes, from its own state. Frames: code u16 then
-// payload, big-endian; bootloader frames end in CRC-16/CCITT-FALSE of code + payload. Starting
-// values come from ZALDANEX_BLE_* settings; the state then persists in
-// LocalApplicationData/com.gq.zaldanex.ble/<index>.json as a real device's memory would.
+// frame the app writes from its own state. Frames: code u16 then payload, big-endian; bootloader
+// frames end in CRC-16/CCITT-FALSE of code + payload. Starting values come from ZALDANEX_BLE_*
+// settings; the state then persists in LocalApplicationData/com.gq.zaldanex.ble/<index>.json as a
+// real device's memory would.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,20 +1,15 @@
 // Stand-in for Microsoft.AppCenter.Crashes and Microsoft.AppCenter.Analytics: no AppCenter service
 // exists here, so a tracked error is written to standard error instead of being uploaded.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.AppCenter.Crashes
 {
     public static class Crashes
     {
-        public static void TrackError(Exception exception, IDictionary<string, string> properties = null, params ErrorAttachmentLog[] attachments)
+        public static void TrackError(Exception exception)
         {
             Console.Error.WriteLine("Crashes.TrackError: " + exception);
         }
-    }
-
-    public class ErrorAttachmentLog
-    {
     }
 }
 

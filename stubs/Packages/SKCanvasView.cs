@@ -53,11 +53,6 @@ namespace SkiaSharp.Views.Forms
             }
             using (SKSurface surface = SKSurface.Create(info))
             {
-                if (IgnorePixelScaling)
-                {
-                    surface.Canvas.Scale(densidad);
-                    info = new SKImageInfo((int)Width, (int)Height);
-                }
                 OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
             }
         }
@@ -81,11 +76,7 @@ namespace SkiaSharp.Views.Forms
             {
                 return false;
             }
-            if (IgnorePixelScaling)
-            {
-                location = new SKPoint(location.X / PixelDensity, location.Y / PixelDensity);
-            }
-            SKTouchEventArgs e = new SKTouchEventArgs(0, action, location, action == SKTouchAction.Pressed || action == SKTouchAction.Moved);
+            SKTouchEventArgs e = new SKTouchEventArgs(action, location);
             OnTouch(e);
             return e.Handled;
         }
@@ -120,24 +111,19 @@ namespace SkiaSharp.Views.Forms
         Moved,
         Released,
         Cancelled,
-        Exited,
-        WheelChanged
+        Exited
     }
 
     public class SKTouchEventArgs : EventArgs
     {
-        public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
+        public SKTouchEventArgs(SKTouchAction type, SKPoint location)
         {
-            Id = id;
             ActionType = type;
             Location = location;
-            InContact = inContact;
         }
 
-        public long Id { get; }
         public SKTouchAction ActionType { get; }
         public SKPoint Location { get; }
-        public bool InContact { get; }
         public bool Handled { get; set; }
     }
 

@@ -5,15 +5,6 @@ namespace Xamarin.Auth
 {
     public class Account
     {
-        public Account()
-        {
-        }
-
-        public Account(string username)
-        {
-            Username = username;
-        }
-
         public string Username { get; set; }
 
         public Dictionary<string, string> Properties { get; } = new Dictionary<string, string>();
