@@ -26,6 +26,8 @@ namespace Android.Content
         {
             { LocationService, new LocationManager() },
             { BluetoothService, new BluetoothManager() },
+            { ConnectivityService, new Android.Net.ConnectivityManager() },
+            { WifiService, new Android.Net.Wifi.WifiManager() },
             { NotificationService, new NotificationManager() }
         };
         private static readonly PackageManager packageManager = new PackageManager();
