@@ -241,13 +241,17 @@ namespace ZaldaNex.com.controller
             // in order from 0 to 6.
             NavigationPageComponent.Instance.ShowHourglass();
 
+            bool enviado = true;
             try
             { 
                 for (int i = 0; i < 7; i++)
                 {
-                    // The per-day result is ignored here, so true only means that no exception
-                    // escaped the loop.
-                    await SendScheduleInterval(i, data);
+                    // Every day is still attempted, but one failed day makes the whole send
+                    // report false.
+                    if (!await SendScheduleInterval(i, data))
+                    {
+                        enviado = false;
+                    }
                 }
             }
             catch(Exception ex)
@@ -258,7 +262,7 @@ namespace ZaldaNex.com.controller
 
             NavigationPageComponent.Instance.HideHourglass();
 
-            return true;
+            return enviado;
         }
 
         public async Task<bool> SendScheduleInterval(int day, bool[,] data)
@@ -305,7 +309,7 @@ namespace ZaldaNex.com.controller
                 senData.EquipoId = ModelData.EquipoSeleccionado.Id;
                 ReturnData result = await ManagerController.Http.SendSchedule(senData);
                 // A failed send is retried exactly once. After that, a second failure leaves the
-                // cached schedule for that day untouched.
+                // cached schedule for that day untouched and returns false.
                 if (result.isError)
                 { 
                     result = await ManagerController.Http.SendSchedule(senData);
@@ -315,11 +319,19 @@ namespace ZaldaNex.com.controller
                 {
                     // The day's cached intervals are replaced only after the server accepts them,
                     // so the grid reread from the cache matches what was sent.
+                    if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo == null)
+                    {
+                        ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo = new Dictionary<string, List<IntervaloDto>>();
+                    }
                     if(ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo.ContainsKey(day.ToString()))
                     {
                         ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo.Remove(day.ToString());
                     }
                     ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo.Add(day.ToString(), senData.Intervalos);
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch(Exception ex)
@@ -373,10 +385,10 @@ namespace ZaldaNex.com.controller
                         //Es un modelo anterior. Debe convertir los datos y guardarlos en el dispositivo para actualizar
                         bool asignado = false;
 
-                        // Days that already exist in the interval format are copied across
-                        // unchanged. Only the remaining days get converted from the older ushort
-                        // slot arrays.
-                        var ak = ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo.ToList();
+                        // Days that already exist in the interval format with a list are copied
+                        // across unchanged. Only the remaining days get converted from the older
+                        // ushort slot arrays.
+                        var ak = (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo ?? new Dictionary<string, List<IntervaloDto>>()).ToList();
 
                         ModelData.EquipoSeleccionado.EstadoActual.Datos.Schedule = (ushort[][])ModeloAnterior.data;
 
@@ -397,7 +409,7 @@ namespace ZaldaNex.com.controller
 
                                 for (int i = 0; i < ak.Count; i++)
                                 {
-                                    if (ak[i].Key == pos.ToString())
+                                    if (ak[i].Key == pos.ToString() && ak[i].Value != null)
                                     {
                                         ScheduleIntervalo.Add(pos.ToString(), ak[i].Value);
                                         asignado = true;
@@ -449,7 +461,8 @@ namespace ZaldaNex.com.controller
 
                                 // The catch runs the same conversion again for this day, so the
                                 // day gets converted even when an exception was thrown in the try
-                                // block.
+                                // block. The frequency, which is what throws, is then taken from the
+                                // device's intensity, as SendScheduleInterval does.
                                 if (item != null)
                                 {
 
@@ -473,7 +486,7 @@ namespace ZaldaNex.com.controller
                                         prior = item2;
                                     }
 
-                                    horario.Frecuency = System.Convert.ToByte((item[1] - item[0]) * 2 / 60); //Va de dos en dos
+                                    horario.Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime();
 
                                     intervalo.Add(horario);
 
@@ -525,10 +538,10 @@ namespace ZaldaNex.com.controller
                     for (int j = 0; j < 24; j++)
                     {
                         bool valor = false;
-                        if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo.ContainsKey(i.ToString()) )
+                        if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo?.ContainsKey(i.ToString()) == true)
                         {
                             int horaEnSegundos = j * HOUR;
-                            valor = ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo[i.ToString()].Where(x => x.StartHour <= horaEnSegundos && x.EndHour > horaEnSegundos).Count() > 0;
+                            valor = ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo[i.ToString()]?.Where(x => x.StartHour <= horaEnSegundos && x.EndHour > horaEnSegundos).Count() > 0;
                         }
                         result[i, j] = valor;
                     }

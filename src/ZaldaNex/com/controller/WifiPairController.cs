@@ -123,14 +123,16 @@ namespace ZaldaNex.com.controller
         {
             try
             {
+                // Leaving the window ends the check with state 2, so PairDevice stops waiting.
                 if (NavigationPageComponent.Instance.ExitWindows)
                 {
+                    ChequearConexionServerState = 2;
                     return;
                 }
 
                 // The lock keeps concurrent retries from running two server checks at once.
-                // IsChequeando is cleared only on the failure path, so after success a later call
-                // returns immediately.
+                // IsChequeando is cleared whenever a check ends, so a later pairing can check
+                // again.
                 lock (ChequearConexionServerLock)
                 {
                     if (IsChequeando)
@@ -147,12 +149,16 @@ namespace ZaldaNex.com.controller
                 await Task.Delay(2500);
                 if (NavigationPageComponent.Instance.ExitWindows)
                 {
+                    IsChequeando = false;
+                    ChequearConexionServerState = 2;
                     return;
                 }
                 var rd = await ManagerController.Http.IsDeviceConected(ModelData.Emaprejamiento_Device_IdentificacionProducto, ModelData.Emaprejamiento_Device_NumeroSerie);
 
                 if (NavigationPageComponent.Instance.ExitWindows)
                 {
+                    IsChequeando = false;
+                    ChequearConexionServerState = 2;
                     return;
                 }
 
@@ -184,6 +190,7 @@ namespace ZaldaNex.com.controller
                         // Linking succeeded. State 1 is set even if reading the device back
                         // failed, because only the link decides success.
                         ChequearConexionServerState = 1;
+                        IsChequeando = false;
                         return;
                     }
                     
@@ -201,6 +208,7 @@ namespace ZaldaNex.com.controller
                 {
                     if (NavigationPageComponent.Instance.ExitWindows)
                     {
+                        ChequearConexionServerState = 2;
                         return;
                     }
                     // Each retry starts a new call with the counter increased by one. IsChequeando
@@ -401,7 +409,10 @@ namespace ZaldaNex.com.controller
                     UpdateView();
                     
                     // These handlers drive the settings chain. They are attached only after
-                    // ConectarSocket has removed its own handlers.
+                    // ConectarSocket has removed its own handlers; a reused socket still holds
+                    // them from the earlier attempt, so they are taken off first.
+                    socket.OnRecive -= Socket_OnRecive;
+                    socket.OnState -= Socket_OnState;
                     socket.OnRecive += Socket_OnRecive;
                     socket.OnState += Socket_OnState;
                     SendCredentials();
