@@ -32,5 +32,14 @@ namespace ZaldaNex.Tests
         {
             Assert.Equal(0x29B1, CRC16.ComputeChecksum(Encoding.ASCII.GetBytes("123456789")));
         }
+
+        [Fact]
+        public void A_written_shot_table_reads_back_with_its_day_slot_and_entries()
+        {
+            byte[] frame = new ZaldaNex.com.commands.bluetooth.EscribirTablaDisparosCommand { Dia = 3, Tramo = 2, Tabla = new ushort[] { 1800 } }.WriteBytes();
+            ZaldaNex.com.commands.bluetooth.EscribirTablaDisparosCommand read = new ZaldaNex.com.commands.bluetooth.EscribirTablaDisparosCommand();
+            read.ReadBytes(frame);
+            Assert.Equal(new object[] { (byte)3, (byte)2, new ushort[] { 1800, 0xFFFF } }, new object[] { read.Dia, read.Tramo, read.Tabla });
+        }
     }
 }

@@ -86,5 +86,35 @@ namespace ZaldaNex.Tests
                 Assert.Contains("open activity: SplashActivity", printed);
             }, output: printed.Enqueue);
         }
+
+        [Fact]
+        public void Tapping_a_push_opens_the_app_with_its_own_extras()
+        {
+            With(phone =>
+            {
+                Wait(phone, "=== Sign up ===");
+                Do(phone, "push id=p1 title=Plain body=No extras", "notification Plain");
+                Assert.Contains("open activity: SplashActivity", printed);
+                Do(phone, "push id=p2 title=Older body=One DataExtra={\"EquipoId\":\"1\"}", "push id=p3 title=Newer body=Two DataExtra={\"EquipoId\":\"2\"}");
+                StatusBarNotification older = NotificationManager.Shown.ToList().Single(n => n.Tag == "p2");
+                Assert.Equal("1", older.Notification.ContentIntent.Intent.GetStringExtra("EquipoId"));
+            }, output: printed.Enqueue);
+        }
+
+        [Fact]
+        public void Registration_before_a_user_is_selected_still_registers_once_there_is_one()
+        {
+            With(phone =>
+            {
+                Wait(phone, "=== Sign up ===");
+                List<IOT_EquipoDto> equipos = new List<IOT_EquipoDto> { new IOT_EquipoDto { EmpresaId = "E1", Id = "7" } };
+                ModelData.UsuarioSeleccionado = null;
+                ManagerController.IsRegistrarNotificaciones = false;
+                Record.Exception(() => ManagerController.RegistrarNotificaciones(equipos));
+                ModelData.UsuarioSeleccionado = new GQ_UsuarioDto { Id = "5", EmpresaId = "E1" };
+                ManagerController.RegistrarNotificaciones(equipos);
+                WaitPrinted("push registration: E1, E1-u5, E1-7");
+            }, output: printed.Enqueue);
+        }
     }
 }

@@ -6,9 +6,9 @@ namespace Plugin.BluetoothLE
     public enum AdapterFeatures
     {
         /// <summary>
-        /// None has every bit set, so None.HasFlag(x) is true for any x; compare with == instead.
+        /// None has no bit set, so None.HasFlag(x) is false for any feature x.
         /// </summary>
-        None                = -1,
+        None                = 0,
         ControlAdapterState = 1 << 0,
         OpenSettings        = 1 << 1,
         ViewPairedDevices   = 1 << 2,

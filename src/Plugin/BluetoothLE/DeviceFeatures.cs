@@ -7,7 +7,7 @@ namespace Plugin.BluetoothLE
     public enum DeviceFeatures
     {
         /// <summary>
-        /// Unlike AdapterFeatures, None is 0 here, so empty flags equal None.
+        /// As in AdapterFeatures, None is 0 here, so empty flags equal None.
         /// </summary>
         None                    = 0,
         PairingRequests         = 1,

@@ -59,6 +59,12 @@ namespace ZaldaNex.com.commands
                         {
                             continue;
                         }
+                        else if (buffer[end] == BaseCommand.FinTrama && mainBufferList.Count < 13)
+                        {
+                            // Too short for header, command and CRC: answered as a length error,
+                            // and the frames after it are still read.
+                            new ErrorLongitud().Response(socket);
+                        }
                         else if (buffer[end] == BaseCommand.FinTrama)
                         {
                             byte[] mainBuffer = mainBufferList.ToArray();

@@ -273,8 +273,9 @@ namespace ZaldaNex.com.httpService
                 }
                 else
                 {
-                    // When send() returns null, result is still null here, and this line would
-                    // throw into the catch below. The catch then writes to a null result.
+                    // send() returns null for an empty body, and a fresh result then carries the
+                    // false.
+                    result = result ?? new ReturnData();
                     result.data = false;
                 }
             }

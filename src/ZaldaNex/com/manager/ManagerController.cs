@@ -39,7 +39,7 @@ namespace ZaldaNex.com.manager
 
             List<string> empresas = new List<string> { };
 
-            if (Notifications != null && equipos != null && equipos.Count > 0)
+            if (Notifications != null && equipos != null && equipos.Count > 0 && ModelData.UsuarioSeleccionado != null)
             {
                 foreach (IOT_EquipoDto item in equipos)
                 {
@@ -48,7 +48,6 @@ namespace ZaldaNex.com.manager
                     if (empresas.Count == 0)
                     {
                         empresas.Add(item.EmpresaId);
-                        // Throws when no user is selected, leaving IsRegistrarNotificaciones true.
                         empresas.Add(item.EmpresaId + "-u" + ModelData.UsuarioSeleccionado.Id);
                     }
                     // For company "E1", user 5 and devices 7 and 8 the tags are "E1", "E1-u5",
@@ -60,7 +59,7 @@ namespace ZaldaNex.com.manager
             }
             else
             {
-                // Reset so a later call with devices can still register.
+                // Reset so a later call with devices and a selected user can still register.
                 ManagerController.IsRegistrarNotificaciones = false;
             }
         }

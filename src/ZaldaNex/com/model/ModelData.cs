@@ -41,7 +41,7 @@ namespace ZaldaNex.com.model
         /// </summary>
         public const string SENDER_ID = "<sender-id>";
 
-        public const string HttpServiceURL = "http://iot-service.example/app/";
+        public const string HttpServiceURL = "https://iot-service.example/app/";
 
         public const string SocketService = "iot-service.example:15000";
 

@@ -201,9 +201,9 @@ namespace ZaldaNex.Droid.com.notification
                         intent.PutExtra(itemSon.Name, itemSon.Value.Value<string>());
                     }
                 }
-                // With request code 0 and UpdateCurrent, every notification shares one launch
-                // PendingIntent, and its extras are overwritten by the most recent push.
-                PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.UpdateCurrent);
+                // The request code is the notification id, so each notification keeps its own launch
+                // PendingIntent and extras; UpdateCurrent refreshes only the one it replaces.
+                PendingIntent pendingIntent = PendingIntent.GetActivity(context, NotId, intent, PendingIntentFlags.UpdateCurrent);
 
                 NotificationCompat.InboxStyle inboxStyle = new NotificationCompat.InboxStyle();
                 // Each line of the body becomes one line of the expanded inbox view.
@@ -288,6 +288,11 @@ namespace ZaldaNex.Droid.com.notification
                             break;
                         }
                     }
+                }
+                else
+                {
+                    // Without extras there are no buttons either, so a tap opens the app.
+                    builder.SetContentIntent(pendingIntent);
                 }
 
                 NotificationManagerCompat notificationManager = NotificationManagerCompat.From(context);

@@ -107,6 +107,12 @@ namespace ZaldaNex.Droid.gq.socket
 
                     await Task.Delay(1000);
 
+                    // Diconnected during the delay already closed the socket and set its state.
+                    if (State != Wifi.StateConnection.Connecting)
+                    {
+                        return;
+                    }
+
                     try
                     {
                         State = Wifi.StateConnection.Connected;
@@ -121,11 +127,18 @@ namespace ZaldaNex.Droid.gq.socket
                             try
                             {
                                 // A fresh buffer on each pass, so a handler that keeps the array
-                                // does not see it overwritten. The full 4096 bytes are passed on
-                                // whatever the count read was, and the count is kept only in i.
+                                // does not see it overwritten. It is cut to the count read, i.
                                 datalength = new byte[4096];
 
                                 i = stream.Read(datalength, 0, datalength.Length);
+
+                                // No byte read means the peer closed the connection; the loop
+                                // ends and OnClose follows.
+                                if (i <= 0)
+                                {
+                                    break;
+                                }
+                                Array.Resize(ref datalength, i);
 
                                 if (OnRecive != null)
                                 {
@@ -153,9 +166,14 @@ namespace ZaldaNex.Droid.gq.socket
                         Android.Util.Log.Error(TAG, "clientReceive - Thread" + e.Message.ToString());
                     }
 
-                    State = Wifi.StateConnection.Disconecting;
+                    // A Diconnected that ended the loop keeps its Disconnected state.
+                    if (State != Wifi.StateConnection.Disconnected)
+                    {
+                        State = Wifi.StateConnection.Disconecting;
+                    }
 
-                    // When the loop ends, OnClose fires and the state is left at Disconecting.
+                    // When the loop ends, OnClose fires and the state is left at Disconecting,
+                    // or at Disconnected after Diconnected.
                     OnClose?.Invoke();
                 });
             }
@@ -170,7 +188,7 @@ namespace ZaldaNex.Droid.gq.socket
         {
             try
             {
-                if (client.IsConnected && !client.IsOutputShutdown)
+                if (client != null && client.IsConnected && !client.IsOutputShutdown)
                 {
                     client.OutputStream.Write(msg, 0, msg.Length);
                 }
@@ -192,7 +210,7 @@ namespace ZaldaNex.Droid.gq.socket
             State = Wifi.StateConnection.Disconnected;
             try
             {
-                client.Close();
+                client?.Close();
             }
             catch (Java.Lang.Exception e)
             {

@@ -87,9 +87,12 @@ namespace ZaldaNex.Droid.gq.wifi
                 }
 
                 Android.Util.Log.Info(TAG, "Connect - AddNetwork");
-                // AddNetwork returns -1 on failure, and that value is still passed on to
-                // EnableNetwork.
+                // AddNetwork returns -1 on failure, and the current connection is then kept.
                 int NetworkID = WifiManagerClass.AddNetwork(wifiConfiguration);
+                if (NetworkID == -1)
+                {
+                    return;
+                }
                 Android.Util.Log.Info(TAG, "Connect - Disconnect");
                 WifiManagerClass.Disconnect();
                 Android.Util.Log.Info(TAG, "Connect - EnableNetwork - " + NetworkID);
@@ -258,6 +261,9 @@ namespace ZaldaNex.Droid.gq.wifi
             Intent intent = new Intent("android.settings.WIFI_IP_SETTINGS");
             if (activityExists(ctx, intent))
             {
+                // Connect passes the application context, which can start an activity only as a
+                // new task.
+                intent.AddFlags(ActivityFlags.NewTask);
                 ctx.StartActivity(intent);
             }
         }

@@ -637,9 +637,9 @@ namespace ZaldaNex.com.commands.bluetooth
         /// </summary>
         public override byte[] ProsesarWriteMensaje()
         {
-            // The array starts with two bytes, so Dia and Tramo follow those two leading bytes in
-            // the payload.
-            byte[] b = new byte[2];
+            // The array starts empty, so Dia and Tramo are the first two bytes of the payload, as
+            // ProsesarReadMensaje reads them.
+            byte[] b = new byte[0];
             
             b = Utils.Combine(b, new byte[] { Dia });
             b = Utils.Combine(b, new byte[] { Tramo });
