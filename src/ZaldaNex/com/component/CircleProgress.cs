@@ -30,7 +30,7 @@ namespace ZaldaNex.com.component
         /// </summary>
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(float), typeof(CircleProgress), App.Screen.GetFontSizeF(16), BindingMode.OneWay);
 
-        public static readonly BindableProperty PorcentajeProperty = BindableProperty.Create("Porcentaje", typeof(float?), typeof(CircleProgress), null, BindingMode.OneWay);
+        public static readonly BindableProperty PorcentajeProperty = BindableProperty.Create("Porcentaje", typeof(float?), typeof(CircleProgress), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) => ((CircleProgress)bindable).setPorcentaje((float?)newValue));
 
         public ColorState BarDownColor
         {
@@ -110,39 +110,46 @@ namespace ZaldaNex.com.component
             set
             {
                 SetValue(PorcentajeProperty, value);
-                if (value != null)
-                {
-                    if (AnimateChange)
-                    {
-                        // diff is taken from the currently drawn value, so a new target set
-                        // mid-animation starts from wherever the arc is now.
-                        var diff = value - _porcentaje;
-                        var pStart = _porcentaje;
-                        // The bound value is the target, while _porcentaje is what gets drawn.
-                        // Each frame moves it from the previously drawn value toward the target
-                        // over 500 ms at 16 ms steps with cubic ease-out. For example, going from
-                        // 0.2 to 0.7 gives diff 0.5, and an eased s of 0.5 draws 0.45.
-                        this.Animate("AnimationChangePercent", (s) =>
-                        {
-                            _porcentaje = pStart + Convert.ToSingle(s) * diff.Value;
-                            InvalidateSurface();
-                        }, 16, 500, Easing.CubicOut);
-                    }
-                    else
-                    {
-                        // Without animation the value is applied at once. The redraw comes from
-                        // OnPropertyChanged, which SetValue has already triggered above.
-                        _porcentaje = value.Value;
-                    }
-                }
-                else
-                    InvalidateSurface();
             }
             get { return (float?)GetValue(PorcentajeProperty); }
         }
 
         /// <summary>
-        /// Checked on every set of Porcentaje, so it can be switched at any time.
+        /// Runs on every change of Porcentaje, through this setter, a binding or SetValue.
+        /// </summary>
+        void setPorcentaje(float? value)
+        {
+            if (value != null)
+            {
+                if (AnimateChange)
+                {
+                    // diff is taken from the currently drawn value, so a new target set
+                    // mid-animation starts from wherever the arc is now.
+                    var diff = value - _porcentaje;
+                    var pStart = _porcentaje;
+                    // The bound value is the target, while _porcentaje is what gets drawn.
+                    // Each frame moves it from the previously drawn value toward the target
+                    // over 500 ms at 16 ms steps with cubic ease-out. For example, going from
+                    // 0.2 to 0.7 gives diff 0.5, and an eased s of 0.5 draws 0.45.
+                    this.Animate("AnimationChangePercent", (s) =>
+                    {
+                        _porcentaje = pStart + Convert.ToSingle(s) * diff.Value;
+                        InvalidateSurface();
+                    }, 16, 500, Easing.CubicOut);
+                }
+                else
+                {
+                    // Without animation the value is applied at once. The redraw comes from
+                    // OnPropertyChanged, which the change has already triggered.
+                    _porcentaje = value.Value;
+                }
+            }
+            else
+                InvalidateSurface();
+        }
+
+        /// <summary>
+        /// Checked on every change of Porcentaje, so it can be switched at any time.
         /// </summary>
         public bool AnimateChange {set;get;} = true;
 
@@ -230,6 +237,8 @@ namespace ZaldaNex.com.component
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
+            if (propertyName == IsEnabledProperty.PropertyName)
+                state = IsEnabled ? STATE_ENABLE : STATE_DISABLE;
             InvalidateSurface();
         }
 
@@ -428,7 +437,7 @@ namespace ZaldaNex.com.component
                 {
                     Style = SKPaintStyle.Fill,
                     IsAntialias = true,
-                    Color = TextColor.Get(STATE_DISABLE),
+                    Color = TextColor.Get(state),
                     TextSize = FontSize * App.Screen.Density,
                     FakeBoldText = false,
                     Typeface = Typeface
@@ -448,7 +457,7 @@ namespace ZaldaNex.com.component
                         // The block is meant to center around the middle. For example, with 2
                         // lines of height 20 at density 1, the baselines land at center - 20 and
                         // center + 0.
-                        canvas.DrawText(t.Trim(), xText, yText + textBounds.Height * App.Screen.Density * line - lstT.Length * textBounds.Height / 2, paint);
+                        canvas.DrawText(t.Trim(), xText, yText + textBounds.Height * line - lstT.Length * textBounds.Height / 2, paint);
                         line++;
                     }
 

@@ -33,9 +33,8 @@ namespace ZaldaNex.com.component
 		/// <returns></returns>
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// ConvertBack ignores value and parses the converter parameter, so the parameter must
-			// hold a valid Guid string or this throws.
-			return new Guid(parameter.ToString());
+			// The edited value must hold a valid Guid string or this throws.
+			return new Guid(value.ToString());
 		}
 	}
 
@@ -68,8 +67,8 @@ namespace ZaldaNex.com.component
 		/// <returns></returns>
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// Same as ConvertUUID: the result comes from parameter, not from the edited value.
-			return new Guid(parameter.ToString());
+			// Same as ConvertUUID: the result comes from the edited value.
+			return new Guid(value.ToString());
 		}
 	}
 }

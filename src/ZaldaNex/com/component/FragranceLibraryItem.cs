@@ -146,18 +146,25 @@ namespace ZaldaNex.com.component
                 if ((int)result == 1)
                 {
                     NavigationPageComponent.Instance.ShowHourglass();
-                    // The fragrance deleted is the recognizer's CommandParameter, not the
-                    // Fragrance property, so both must be set to the same item by the code that
-                    // adds the recognizer.
-                    var _fragrance = (IOT_FraganciaDto)((TapGestureRecognizer)(this.GestureRecognizers[0])).CommandParameter;
-                    // Both Id and UsuarioFragancia.Id must have values; .Value throws on null
-                    // after the hourglass is shown, so the hourglass would not be hidden.
-                    await FragranceController.Instance.DeleteFragrance(ModelData.EquipoSeleccionado, _fragrance.Id.Value, _fragrance.UsuarioFragancia.Id.Value);
-                    // The library is reloaded only when the fragrance selection view is the
-                    // current page; on any other page the list is left as it was.
-                    if (NavigationPageComponent.Current is FragranceSelectionView)
+                    try
                     {
-                        ((FragranceSelectionView) NavigationPageComponent.Current).SetLibrary();
+                        // The fragrance deleted is the recognizer's CommandParameter, not the
+                        // Fragrance property, so both must be set to the same item by the code that
+                        // adds the recognizer.
+                        var _fragrance = (IOT_FraganciaDto)((TapGestureRecognizer)(this.GestureRecognizers[0])).CommandParameter;
+                        // Both Id and UsuarioFragancia.Id must have values; .Value throws on null,
+                        // which is only reported, and the hourglass is hidden all the same.
+                        await FragranceController.Instance.DeleteFragrance(ModelData.EquipoSeleccionado, _fragrance.Id.Value, _fragrance.UsuarioFragancia.Id.Value);
+                        // The library is reloaded only when the fragrance selection view is the
+                        // current page; on any other page the list is left as it was.
+                        if (NavigationPageComponent.Current is FragranceSelectionView)
+                        {
+                            ((FragranceSelectionView) NavigationPageComponent.Current).SetLibrary();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
                     }
                     NavigationPageComponent.Instance.HideHourglass();
                 }

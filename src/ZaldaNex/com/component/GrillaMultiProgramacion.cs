@@ -196,14 +196,16 @@ namespace ZaldaNex.com.component
                         break;
                     case SKTouchAction.Pressed:
                         startPosition = e.Location;
+                        swap = false;
                         break;
                     case SKTouchAction.Moved:
                         // Both positions are divided by Screen.Density, so the 20 threshold is in
                         // density-independent units rather than raw pixels.
                         var offset = Math.Abs(startPosition.X / Screen.Density - e.Location.X / Screen.Density);
 
-                        // The swap flag limits the swipe to a single event. Resetting
-                        // startPosition makes any later distance measure from this point.
+                        // The swap flag, cleared on each press, limits a gesture to a single
+                        // swipe event. Resetting startPosition makes any later distance measure
+                        // from this point.
                         if (!swap && offset > 20)
                         {
                             swap = true;
@@ -394,7 +396,7 @@ namespace ZaldaNex.com.component
                 {
                     using (var paint = new SKPaint
                     {
-                        Style = SKPaintStyle.Stroke,
+                        Style = SKPaintStyle.Fill,
                         IsAntialias = true,
                         Color = CellColor.ToSKColor(),
                     })
@@ -421,7 +423,7 @@ namespace ZaldaNex.com.component
                 // of them.
                 using (var paint = new SKPaint
                 {
-                    Style = SKPaintStyle.Fill,
+                    Style = SKPaintStyle.Stroke,
                     IsAntialias = true,
                     Color = StrokeColor.ToSKColor(),
                     StrokeWidth = strokeWidth
@@ -553,7 +555,7 @@ namespace ZaldaNex.com.component
                 {
                     using (var paint = new SKPaint
                     {
-                        Style = SKPaintStyle.Stroke,
+                        Style = SKPaintStyle.Fill,
                         IsAntialias = true,
                         Color = CellColor.ToSKColor(),
                     })
@@ -579,7 +581,7 @@ namespace ZaldaNex.com.component
 
                 using (var paint = new SKPaint
                 {
-                    Style = SKPaintStyle.Fill,
+                    Style = SKPaintStyle.Stroke,
                     IsAntialias = true,
                     Color = StrokeColor.ToSKColor(),
                     StrokeWidth = strokeWidth

@@ -517,6 +517,8 @@ namespace ZaldaNex.com.component
                 });
                 HeaderTitle = contentPage.HeaderTitle;
                 HeaderIsVisible = contentPage.HeaderIsVisible;
+                MenuIsVisible = contentPage.MenuIsVisible;
+                LowBatIsVisible = contentPage.LowBatIsVisible;
                 FooterIsVisible = contentPage.FooterIsVisible;
 
                 FooterLayout.Children.Clear();

@@ -14,19 +14,18 @@ namespace ZaldaNex.com.component
 	/// </summary>
 	public class PuffDevice : StackLayout
 	{
-		public static readonly BindableProperty EquipoProperty = BindableProperty.Create(nameof(Equipo), typeof(IOT_EquipoDto), typeof(PuffDevice), default(IOT_EquipoDto), BindingMode.TwoWay);
+		public static readonly BindableProperty EquipoProperty = BindableProperty.Create(nameof(Equipo), typeof(IOT_EquipoDto), typeof(PuffDevice), default(IOT_EquipoDto), BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => ((PuffDevice)bindable).RefreshData());
 		public IOT_EquipoDto Equipo
 		{
 			get { return ((IOT_EquipoDto)GetValue(EquipoProperty)); }
 			set
 			{
 				SetValue(EquipoProperty, value);
-				RefreshData();
 
 			}
 		}
 
-		public static readonly BindableProperty StateProperty = BindableProperty.Create(nameof(State), typeof(string), typeof(PuffDevice), "", BindingMode.TwoWay);
+		public static readonly BindableProperty StateProperty = BindableProperty.Create(nameof(State), typeof(string), typeof(PuffDevice), "", BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => ((PuffDevice)bindable).RefreshData());
 		public string State
 		{
 			// GetValue returns the default "" when unset, but ToString throws if State was set to
@@ -35,7 +34,6 @@ namespace ZaldaNex.com.component
 			set
 			{
 				SetValue(StateProperty, value);
-				RefreshData();
 
 			}
 		}
@@ -112,8 +110,7 @@ namespace ZaldaNex.com.component
 					}
 					else
 					{
-						// The type label is not hidden here, so it keeps its last text and
-						// visibility when the device has no name.
+						this.LblTipoDevice.IsVisible = false;
 						this.LblNombre.IsVisible = false;
 					}
 					// Status is forwarded even when no device or name is present.

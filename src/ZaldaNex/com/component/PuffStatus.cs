@@ -127,6 +127,7 @@ namespace ZaldaNex.com.component
 						// Remembered so that Moved can measure horizontal travel from the press
 						// point.
 						startPosition = e.Location;	
+						swap = false;
 						break;
 
 					case SKTouchAction.Released:
@@ -581,8 +582,6 @@ namespace ZaldaNex.com.component
 			set
 			{
 				SetValue(IsErrorProperty, value);
-				// Error takes precedence over the enabled flag when picking the colour state.
-				state = value ? STATE_ERROR : IsEnabled ? STATE_ENABLE : STATE_DISABLE;
 			}
 		}
 
@@ -722,6 +721,12 @@ namespace ZaldaNex.com.component
 					entry.IsEnabled = IsEnabled;
 					state = IsEnabled ? STATE_ENABLE : STATE_DISABLE;
 				}			
+			}
+
+			if (propertyName == IsErrorProperty.PropertyName)
+			{
+				// Error takes precedence over the enabled flag when picking the colour state.
+				state = IsError ? STATE_ERROR : IsEnabled ? STATE_ENABLE : STATE_DISABLE;
 			}
 
 			// Runs on every property change, including those raised during construction before
