@@ -3,12 +3,12 @@ using System.Reflection;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
-using Xunit;
 using ZaldaNex.com.component;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.style;
 using static ZaldaNex.Tests.BluetoothTests;
 using static ZaldaNex.Tests.PhoneFixture;
+using Xunit;
 
 namespace ZaldaNex.Tests
 {
