@@ -360,5 +360,25 @@ namespace ZaldaNex.Tests
                 panel.StopService();
             }
         }
+
+        [Fact]
+        public void Cancel_while_pairing_goes_back_to_step_1_once()
+        {
+            string mail = User("clave1");
+            Ble(new string[0], phone =>
+            {
+                LogIn(phone, mail, "clave1");
+                Until(() => (NavigationPageComponent.Current as Step1View)?.IsBluetooth == true, "no dispenser found\n" + phone.Screen);
+                // The dispenser goes out of reach: the pairing keeps trying until Cancel.
+                radio.SetAdapterState(false);
+                Do(phone, "tap Connect");
+                Wait(phone, "Connecting...");
+                Do(phone, "tap Cancel");
+                Until(() => NavigationPageComponent.Current is Step1View, "not back at step 1\n" + phone.Screen);
+                ContentPageBase step1 = NavigationPageComponent.Current;
+                Thread.Sleep(3000);
+                Assert.Same(step1, NavigationPageComponent.Current);
+            });
+        }
     }
 }

@@ -456,7 +456,9 @@ namespace ZaldaNex.com.layout.device
                                 // The view stays on the same position when it still exists after
                                 // the delete. Otherwise it falls back to 0. For example, deleting
                                 // the last of 3 devices at Index 2 leaves Count 2, so it shows
-                                // index 0.
+                                // index 0. The new page is built on the main thread.
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
                                 if(Index >= 0 && Index < ModelData.lstEquipos.Count)
                                 {
                                     NavigationPageComponent.Instance.GotoNextPage(new DeviceSelectionView(Index), true, true);
@@ -465,6 +467,7 @@ namespace ZaldaNex.com.layout.device
                                 {
                                     NavigationPageComponent.Instance.GotoNextPage(new DeviceSelectionView(0), true, true);
                                 }                                                                
+                                });
                             }
                             else
                             {

@@ -25,6 +25,8 @@ namespace ZaldaNex.com.layout.pair.bluetooth
         /// </summary>
         public bool isPairing { get; private set; }
 
+        private bool isCancelled;
+
         public Step2View()
         {
             HeaderTitle = L10n.Traslate("pair.bluetooth.step2view.title");
@@ -82,7 +84,9 @@ namespace ZaldaNex.com.layout.pair.bluetooth
 
         private void BtnCancel_OnClick(object sender, EventArgs e)
         {
-            // The pairing is cancelled before leaving, so no background pairing outlives the page.
+            // The pairing is cancelled before leaving, so no background pairing outlives the page,
+            // and its end does not go back to step 1 a second time.
+            isCancelled = true;
             controller.BluetoothPairController.Instance.CancelPair();
 
             NavigationPageComponent.Instance.GotoPrevPage(new Step1View());
@@ -103,6 +107,8 @@ namespace ZaldaNex.com.layout.pair.bluetooth
         {
             base.OnAppearing();
 
+            // A pairing still running from an earlier appearance is not started again.
+            bool running = isPairing;
             if (!isPairing)
             {
                 isPairing = true;
@@ -112,6 +118,11 @@ namespace ZaldaNex.com.layout.pair.bluetooth
             {
                 puffStatus.State = "animatepair";
             });
+
+            if (running)
+            {
+                return;
+            }
 
             // Pairing runs off the UI thread so the animation and cancel button keep responding.
             Task.Factory.StartNew(async () =>
@@ -138,8 +149,8 @@ namespace ZaldaNex.com.layout.pair.bluetooth
                 }
 
                 // Runs after both the failure branch and the catch, so either way the user goes
-                // back to step 1.
-                if (!isPairing)
+                // back to step 1, unless Cancel already went there.
+                if (!isPairing && !isCancelled)
                 {
                     NavigationPageComponent.Instance.GotoPrevPage(new Step1View());
                 }

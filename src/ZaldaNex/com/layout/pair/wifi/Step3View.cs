@@ -22,6 +22,8 @@ namespace ZaldaNex.com.layout.pair.wifi
 
 		public bool isPairing { get; private set; }
 
+		private bool isCancelled;
+
 		public Step3View()
 		{
 		    HeaderTitle = L10n.Traslate("pair.wifi.step3view.title");
@@ -76,6 +78,8 @@ namespace ZaldaNex.com.layout.pair.wifi
 
 		private void BtnCancel_OnClick(object sender, EventArgs e)
 		{
+            // The pairing's end then does not go back to Step2View a second time.
+            isCancelled = true;
             WifiPairController.Instance.CancelPair();
 		    NavigationPageComponent.Instance.GotoPrevPage(new Step2View());
 		}
@@ -94,6 +98,8 @@ namespace ZaldaNex.com.layout.pair.wifi
 		{
 			base.OnAppearing();
 
+		    // A pairing still running from an earlier appearance is not started again.
+		    bool running = isPairing;
 		    if (!isPairing) {
 		        isPairing = true;
             }
@@ -101,6 +107,10 @@ namespace ZaldaNex.com.layout.pair.wifi
 			Device.BeginInvokeOnMainThread(() => {
 		        puffStatus.State = "animatepair";
 			});
+
+		    if (running) {
+		        return;
+		    }
 
             System.Threading.Tasks.Task.Factory.StartNew(async () => {
                 try
@@ -122,7 +132,7 @@ namespace ZaldaNex.com.layout.pair.wifi
                     isPairing = false;
                 }
                 
-                if (!isPairing) {
+                if (!isPairing && !isCancelled) {
                     NavigationPageComponent.Instance.GotoPrevPage(new Step2View());
                 }
             });
