@@ -380,5 +380,19 @@ namespace ZaldaNex.Tests
                 Assert.Same(step1, NavigationPageComponent.Current);
             });
         }
+
+        [Fact]
+        public void Panel_with_a_full_refill_asks_no_refill_question_before_the_dispenser_reports()
+        {
+            string mail = Owner(100001);
+            Ble(new string[0], phone =>
+            {
+                string screens = "";
+                phone.Output += screen => screens += screen;
+                LogIn(phone, mail, "clave1", "=== Control panel ===");
+                Connected(phone);
+                Assert.DoesNotContain("Did you put in a new refill", screens);
+            });
+        }
     }
 }

@@ -537,6 +537,12 @@ namespace ZaldaNex.com.layout.device
                                                                        // delete button sits in a panel shown only when
                                                                        // FraganciaActual is set.
                                                                        var response = await FragranceController.Instance.DeleteFragrance(ModelData.EquipoSeleccionado, ModelData.EquipoSeleccionado.EstadoActual.Datos.FraganciaId.Value, ModelData.EquipoSeleccionado.EstadoActual.Datos.UsuarioFraganciaId.Value);
+                                                                       // A refused or failed delete (null) changes nothing.
+                                                                       if (response == null)
+                                                                       {
+                                                                           NavigationPageComponent.Instance.HideHourglass();
+                                                                           return;
+                                                                       }
 
                                                                        // The device state is overwritten with what the
                                                                        // server returns after the removal, including the
@@ -711,7 +717,7 @@ namespace ZaldaNex.com.layout.device
                                                         // Changing fragrance goes through the controller
                                                         // with both the fragrance id and the user-fragrance
                                                         // id; a null result leaves the local state untouched
-                                                        // and the hourglass stays visible.
+                                                        // and only hides the hourglass.
                                                         TelviLioPuffData puffdata = await FragranceController.Instance.ChangeFragrance(ModelData.EquipoSeleccionado, fragancia.Id.Value, fragancia.UsuarioFragancia.Id.Value);
 
                                                         if (puffdata != null)
@@ -748,10 +754,15 @@ namespace ZaldaNex.com.layout.device
                                                                 });
                                                             }                                                            
                                                         }
+                                                        else
+                                                        {
+                                                            NavigationPageComponent.Instance.HideHourglass();
+                                                        }
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         Crashes.TrackError(ex);
+                                                        NavigationPageComponent.Instance.HideHourglass();
                                                     }
                                                 });
                                             }

@@ -601,7 +601,8 @@ namespace ZaldaNex.com.layout.device.bluetooth
             //Mostrar pantalla reloj
             NavigationPageComponent.Instance.ShowHourglass();
             // IndexSelected is zero-based and Frecuency is one-based. Example: the third segment,
-            // index 2, stores Frecuency 3.
+            // index 2, stores Frecuency 3. The old value comes back if the send fails.
+            byte frecuenciaAnterior = ModelData.EquipoSeleccionado.Frecuency;
             ModelData.EquipoSeleccionado.Frecuency = (byte)(BtnIntensity.IndexSelected + 1);
             // Selecting an intensity while the dispenser is paused resumes it first, so the new
             // schedule is not sent to a stopped dispenser.
@@ -614,12 +615,19 @@ namespace ZaldaNex.com.layout.device.bluetooth
 
             Task.Factory.StartNew(async () =>
             {
+                bool enviado = false;
                 try
                 {
                     BluetoothControlPanelController.Instance.GridData = await BluetoothControlPanelController.Instance.GetScheduleGrid(false);
-                    await BluetoothControlPanelController.Instance.SendScheduleInterval(BluetoothControlPanelController.Instance.GridData, false);
+                    enviado = await BluetoothControlPanelController.Instance.SendScheduleInterval(BluetoothControlPanelController.Instance.GridData, false);
                 }
                 catch { }
+                // The dispenser did not get the new intensity, so the old one is shown again.
+                if (!enviado)
+                {
+                    ModelData.EquipoSeleccionado.Frecuency = frecuenciaAnterior;
+                    Device.BeginInvokeOnMainThread(() => BtnIntensity.IndexSelected = frecuenciaAnterior - 1);
+                }
                 // Cleared outside the lock. That is enough here because the only other access is a
                 // check-and-set under the lock.
                 isExecute = false;
@@ -835,21 +843,22 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 try
                 {
                     // Ticks are 100-nanosecond units, so dt is the time since the last device
-                    // state report; its TotalSeconds is what GetHora receives.
+                    // state report; its TotalSeconds is what GetHora receives. A state the device
+                    // has not reported yet has no Hora and counts as midnight.
                     long dt = DateTime.Now.Ticks - ModelData.EquipoSeleccionado.EstadoActual.Fecha.Ticks;
-                    var horaActividad = ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(dt).TotalSeconds);
+                    var horaActividad = ModelData.EquipoSeleccionado.EstadoActual.Datos.Hora != null ? ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(dt).TotalSeconds) : TimeSpan.Zero;
                     double? dias;
                     dias = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia != null ? (double?)ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia : null;
                     var d = horaActividad.TotalDays;
                     dias = (dias != null) ? dias + d : null;
                     // Folds the running day count into a 1..7 range in whole weeks. Example: dias
                     // 10.4 gives dia = (int)(9.4 / 7) = 1, then dias = 3.4 and diaS = 3. When Dia
-                    // is null, dias stays null, the cast of null to int throws, and the catch
-                    // records it.
-                    var dia = (int)((dias - 1) / 7.0);
+                    // is null, dias stays null and diaS is 0, so the refill level below is still
+                    // computed.
+                    var dia = (int)((dias.GetValueOrDefault() - 1) / 7.0);
                     dias = dias - dia * 7;
                     // diaS selects the "dia_semana_N" localized day name used below.
-                    int diaS = (int)dias;
+                    int diaS = (int)dias.GetValueOrDefault();
                     DeviceControlPanelView panel = this;
                     int? dcrest = (ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null && ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos != null) ? (int)((ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos - ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos) * 100) : (int?)null;
                     int? maximoDisparo = ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null ? (int)ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos : (int?)null;

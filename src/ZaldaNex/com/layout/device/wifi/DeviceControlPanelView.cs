@@ -524,7 +524,8 @@ namespace ZaldaNex.com.layout.device.wifi
         private void BtnIntensity_OnClick(object sender, EventArgs e)
         {
             // The selected index is 0-based and Frecuency is 1-based. For example, button "3" is
-            // index 2 and gives Frecuency 3.
+            // index 2 and gives Frecuency 3. The old value comes back if the send fails.
+            byte frecuenciaAnterior = ModelData.EquipoSeleccionado.Frecuency;
             ModelData.EquipoSeleccionado.Frecuency = (byte)(BtnIntensity.IndexSelected + 1);
             // While the dispenser is paused, picking an intensity only resumes it, and no schedule
             // is sent. While it is running, the schedule grid is fetched and sent again so the
@@ -537,15 +538,31 @@ namespace ZaldaNex.com.layout.device.wifi
             }
             else
             {
-                // The hourglass is hidden by the next SetControlPanelData, not by this task.
+                // The hourglass is hidden by the next SetControlPanelData, or by this task when the
+                // send fails.
                 NavigationPageComponent.Instance.ShowHourglass();
                 Task.Factory.StartNew(async () =>
                 {
+                    bool enviado = false;
+                    try
+                    {
                     // Stores the fetched grid on the controller before sending it, so later
                     // screens read the same grid.
                     var data = await WiFiControlPanelController.Instance.GetScheduleGrid();
                     WiFiControlPanelController.Instance.GridData = data;
-                    await WiFiControlPanelController.Instance.SendScheduleInterval(WiFiControlPanelController.Instance.GridData);
+                    enviado = await WiFiControlPanelController.Instance.SendScheduleInterval(WiFiControlPanelController.Instance.GridData);
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
+                    }
+                    // The dispenser did not get the new intensity, so the old one is shown again.
+                    if (!enviado)
+                    {
+                        ModelData.EquipoSeleccionado.Frecuency = frecuenciaAnterior;
+                        Device.BeginInvokeOnMainThread(() => BtnIntensity.IndexSelected = frecuenciaAnterior - 1);
+                        NavigationPageComponent.Instance.HideHourglass();
+                    }
                 });
             }
         }
@@ -691,24 +708,25 @@ namespace ZaldaNex.com.layout.device.wifi
         {
             if (ModelData.EquipoSeleccionado != null && !NavigationPageComponent.Instance.IsShowingDialog())
             {
-                // Reset before the calculation, so a failure leaves the level at 0. Zero then
-                // opens the reload-refill popup further down.
-                porcentage = 0;
+                // Computed into a local before it is stored, so a failure leaves the level at 0
+                // and a refresh posted by an overlapping call never reads a transient 0. Zero
+                // then opens the reload-refill popup further down.
+                float nivel = 0;
 
                 #region NewData
 
                 try
                 {
                     var diffInTicks = DateTime.Now.Ticks - ModelData.EquipoSeleccionado.EstadoActual.Fecha.Ticks;
-                    TimeSpan hora = ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(diffInTicks).TotalSeconds);
+                    TimeSpan hora = ModelData.EquipoSeleccionado.EstadoActual.Datos.Hora != null ? ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(diffInTicks).TotalSeconds) : TimeSpan.Zero;
                     var diaTotal = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia + hora.TotalDays;
-                    var diaSemana = ((int)(diaTotal - 1) / 7);
-                    var dia = (int)(diaTotal - diaSemana * 7);
+                    var diaSemana = ((int)(diaTotal.GetValueOrDefault() - 1) / 7);
+                    var dia = (int)(diaTotal.GetValueOrDefault() - diaSemana * 7);
                     
                     // Remaining shots as a percent of the maximum. For example, with maximum 1000
                     // and counter 250, (1000 - 250) * 100 / 1000 gives 75. If this throws, the
                     // catch keeps the level at 0.
-                    porcentage = Convert.ToSingle((((ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos - ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos ) * 100) / ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos));
+                    nivel = Convert.ToSingle((((ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos - ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos ) * 100) / ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos));
                 }
                 catch (Exception ex)
                 {
@@ -716,6 +734,7 @@ namespace ZaldaNex.com.layout.device.wifi
                 }
 
                 #endregion NewData
+                porcentage = nivel;
 
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
