@@ -360,5 +360,39 @@ namespace ZaldaNex.Tests
                 panel.StopService();
             }
         }
+
+        [Fact]
+        public void Cancel_while_pairing_goes_back_to_step_1_once()
+        {
+            string mail = User("clave1");
+            Ble(new string[0], phone =>
+            {
+                LogIn(phone, mail, "clave1");
+                Until(() => (NavigationPageComponent.Current as Step1View)?.IsBluetooth == true, "no dispenser found\n" + phone.Screen);
+                // The dispenser goes out of reach: the pairing keeps trying until Cancel.
+                radio.SetAdapterState(false);
+                Do(phone, "tap Connect");
+                Wait(phone, "Connecting...");
+                Do(phone, "tap Cancel");
+                Until(() => NavigationPageComponent.Current is Step1View, "not back at step 1\n" + phone.Screen);
+                ContentPageBase step1 = NavigationPageComponent.Current;
+                Thread.Sleep(3000);
+                Assert.Same(step1, NavigationPageComponent.Current);
+            });
+        }
+
+        [Fact]
+        public void Panel_with_a_full_refill_asks_no_refill_question_before_the_dispenser_reports()
+        {
+            string mail = Owner(100001);
+            Ble(new string[0], phone =>
+            {
+                string screens = "";
+                phone.Output += screen => screens += screen;
+                LogIn(phone, mail, "clave1", "=== Control panel ===");
+                Connected(phone);
+                Assert.DoesNotContain("Did you put in a new refill", screens);
+            });
+        }
     }
 }
