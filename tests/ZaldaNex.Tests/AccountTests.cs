@@ -134,5 +134,19 @@ namespace ZaldaNex.Tests
                 Assert.Contains("open url: https://www.fragrance-store.example/pages/contact-us", printed);
             }, output: printed.Enqueue);
         }
-    }
+    
+        [Fact]
+        public void Change_password_without_a_stored_account_does_not_leave_the_hourglass()
+        {
+            string mail = User("clave1");
+            With(phone =>
+            {
+                LogIn(phone, mail, "clave1");
+                SecureStorageAccountStore.DeleteAsync(SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex").Result.Single(), "com.gq.zaldanex").Wait();
+                ZaldaNex.com.controller.ProfileController.Instance.ChangePassword("clave2");
+                Do(phone, "wait 3");
+                Assert.DoesNotContain("IconWait", phone.Screen);
+            });
+        }
+}
 }

@@ -360,5 +360,110 @@ namespace ZaldaNex.Tests
                 panel.StopService();
             }
         }
-    }
+    
+        [Fact]
+        public void Panel_queue_keeps_every_command_queued_from_many_threads()
+        {
+            BluetoothControlPanelController panel = BluetoothControlPanelController.Instance;
+            panel.StopService();
+            try
+            {
+                Parallel.For(0, 8, i =>
+                {
+                    for (int n = 0; n < 2000; n++)
+                    {
+                        panel.BluetoothSendLeerTablasIntervalos(new byte[] { 0 });
+                    }
+                });
+                Assert.Equal(16000, panel.Commands.Count);
+            }
+            finally
+            {
+                panel.StopService();
+            }
+        }
+
+        [Fact]
+        public void Rename_with_the_link_down_is_refused_at_once_and_without_Bluetooth_goes_to_the_server_only()
+        {
+            // A dispenser of its own, as the name is the server's for every owner.
+            Owner(100123);
+            IOT_EquipoDto device = Devices().Single();
+            BluetoothControlPanelController panel = BluetoothControlPanelController.Instance;
+            panel.StopService();
+            try
+            {
+                Task<bool> rename = panel.SetNameDeviceBT("SALON");
+                Assert.True(rename.Wait(5000), "still waiting for the queue");
+                Assert.False(rename.Result);
+                Assert.Equal("SALON", panel.SetDeviceParams(device, "SALON", device.LocacionId, device.UbicacionId, false).Result.Nombre);
+                Assert.Empty(panel.Commands);
+            }
+            finally
+            {
+                panel.StopService();
+            }
+        }
+
+        /// <summary>
+        /// Two simulated dispensers on a new radio, and one advertisement of each.
+        /// </summary>
+        static IList<IScanResult> TwoDispensers(out SimulatedAdapter adapter)
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+            Environment.SetEnvironmentVariable("ZALDANEX_BLE_COUNT", "2");
+            try
+            {
+                CrossBleAdapter.Current = adapter = new SimulatedAdapter();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ZALDANEX_BLE_COUNT", null);
+            }
+            return System.Reactive.Linq.Observable.Wait(System.Reactive.Linq.Observable.ToList(System.Reactive.Linq.Observable.Take(adapter.Scan(), 2)));
+        }
+
+        [Fact]
+        public void Connecting_another_dispenser_drops_the_link_to_the_first()
+        {
+            IList<IScanResult> found = TwoDispensers(out SimulatedAdapter adapter);
+            BluetoothController ble = BluetoothController.Instance;
+            try
+            {
+                ble.Connect(found[0]);
+                Until(() => ble.IsConnected, "first dispenser not connected");
+                ble.Connect(found[1]);
+                Until(() => ble.IsConnected, "second dispenser not connected");
+                Assert.Equal(ConnectionStatus.Disconnected, found[0].Device.Status);
+            }
+            finally
+            {
+                ble.Disconnect(false);
+                adapter.SetAdapterState(false);
+            }
+        }
+
+        [Fact]
+        public void A_link_lost_after_set_up_is_no_longer_connected_and_listeners_are_told()
+        {
+            IList<IScanResult> found = TwoDispensers(out SimulatedAdapter adapter);
+            BluetoothController ble = BluetoothController.Instance;
+            List<bool> told = new List<bool>();
+            ble.RemoveEvents();
+            ble.OnConeccionState += (s, up) => told.Add(up);
+            try
+            {
+                ble.Connect(found[0]);
+                Until(() => ble.IsConnected, "dispenser not connected");
+                adapter.SetAdapterState(false);
+                Assert.False(ble.IsConnected);
+                Assert.Equal(new[] { true, false }, told);
+            }
+            finally
+            {
+                ble.RemoveEvents();
+                ble.Disconnect(false);
+            }
+        }
+}
 }

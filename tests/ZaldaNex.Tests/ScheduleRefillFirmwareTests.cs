@@ -339,5 +339,46 @@ namespace ZaldaNex.Tests
                 ModelData.EquipoSeleccionado = antes;
             }
         }
-    }
+    
+        [Fact]
+        public void Schedule_grid_is_empty_when_nothing_is_cached_and_the_server_fails()
+        {
+            BluetoothControlPanelController panel = BluetoothControlPanelController.Instance;
+            panel.StopService();
+            IOT_EquipoDto antes = ModelData.EquipoSeleccionado;
+            // A dispenser the server does not know, with no week cached.
+            ModelData.EquipoSeleccionado = new IOT_EquipoDto { IdentificacionProducto = 3, NumeroSerie = 999999, EstadoActual = new IOT_Equipo_EstadoDto { Datos = new TelviLioPuffData() } };
+            try
+            {
+                Assert.DoesNotContain(true, panel.GetScheduleGrid(false).Result.Cast<bool>());
+            }
+            finally
+            {
+                ModelData.EquipoSeleccionado = antes;
+                panel.StopService();
+            }
+        }
+
+        [Fact]
+        public void Fragrance_catalogue_is_fetched_again_after_a_server_error()
+        {
+            List<IOT_FraganciaDto> antes = ModelData.LstFragancias;
+            ModelData.LstFragancias = new List<IOT_FraganciaDto>();
+            try
+            {
+                // Signed out, the server refuses the catalogue.
+                ManagerController.Http.LogOut().Wait();
+                FragranceSelectionController.Instance.GetFragrances();
+                Thread.Sleep(2000);
+                Assert.NotNull(ModelData.LstFragancias);
+                Owner();
+                FragranceSelectionController.Instance.GetFragrances();
+                Until(() => ModelData.LstFragancias?.Count > 0, "catalogue not fetched again");
+            }
+            finally
+            {
+                ModelData.LstFragancias = antes;
+            }
+        }
+}
 }

@@ -120,7 +120,7 @@ namespace ZaldaNex.com.controller
             string nombreUbicacion,
             bool actualizarBluetooth)
         {
-            if (await SetNameDeviceBT(nombreDevice))
+            if (!actualizarBluetooth || await SetNameDeviceBT(nombreDevice))
             {
                 return await SetDeviceParams(equipo, nombreDevice, locacionId, nombreUbicacion);
             }
@@ -130,7 +130,8 @@ namespace ZaldaNex.com.controller
 
         /// <summary>
         /// Queues the rename and blocks until the whole queue drains, not only this command.
-        /// Returns false if any error reply arrived in the meantime.
+        /// Returns false if any error reply arrived in the meantime, or at once while the link is
+        /// down, since the queue does not advance then.
         /// </summary>
         public async Task<bool> SetNameDeviceBT(string nombreDevice)
         {
@@ -139,6 +140,10 @@ namespace ZaldaNex.com.controller
                 // Reset before sending, because only the error replies in the switch below write
                 // LastError.
                 LastError = 0;
+                if (!BluetoothIsConnected())
+                {
+                    return false;
+                }
                 var timer = DateTime.Now;
                 BaseBluetoothCommand cmd = new EscribirNombreBluetoothCommand() { Valor = nombreDevice };
                 Send(cmd);
@@ -465,7 +470,10 @@ namespace ZaldaNex.com.controller
             {
                 try
                 {
-                    Commands.Clear();
+                    lock (ObjectSend)
+                    {
+                        Commands.Clear();
+                    }
                     sending = false;
                 }
                 catch (Exception)
@@ -1044,13 +1052,13 @@ namespace ZaldaNex.com.controller
             Instance.BluetoothSendLeerTablasIntervalos();
 
             // A cell is true when an interval covers the start of that hour (start inclusive, end
-            // exclusive).
+            // exclusive). A day the cache still lacks, as when the server failed, stays empty.
             for (int i = 0; i < 7; i++)
             {
                 for (int j = 0; j < 24; j++)
                 {
                     bool value = false;
-                    if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo.ContainsKey(i.ToString()))
+                    if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo?.GetValueOrDefault(i.ToString()) != null)
                     {
                         var checkHour = j * HOUR;
 
@@ -1242,7 +1250,10 @@ namespace ZaldaNex.com.controller
 
         private void Send(BaseBluetoothCommand cmd)
         {
-            Commands.Add(cmd);
+            lock (ObjectSend)
+            {
+                Commands.Add(cmd);
+            }
             senderNext();
         }
 

@@ -395,9 +395,9 @@ namespace ZaldaNex.com.controller
                 Connection = (ConnectionStatus.Disconnected);
                 IsConnected = false;
 
-                // isCheck is true only while a connection is being set up, so a setup still in
-                // progress is torn down without raising OnConeccionState.
-                if (isCheck && DeviceSelected != null)
+                // A link or a setup still in progress with the previous device is torn down
+                // without raising OnConeccionState.
+                if (DeviceSelected != null)
                 {
                     Disconnect(false);
                 }
@@ -537,10 +537,15 @@ namespace ZaldaNex.com.controller
                 else
                 {
                     // A drop during setup clears isCheck so the next Connected status starts
-                    // discovery again.
+                    // discovery again; a drop after setup also tells the listeners.
                     if (Connection == ConnectionStatus.Disconnecting || Connection == ConnectionStatus.Disconnected)
                     {
                         isCheck = false;
+                        if (IsConnected)
+                        {
+                            IsConnected = false;
+                            OnConeccionState?.Invoke(this, false);
+                        }
                     }
                 }
             }

@@ -192,9 +192,11 @@ namespace ZaldaNex.com.controller
                         else
                         {
                             // Waits for the device while it is disconnected, and forces a
-                            // reconnect after 30 s.
-                            if(ReconectUpdateTime != null)
-                                if (TimeSpan.FromTicks(DateTime.Now.Ticks - ReconectUpdateTime.Value.Ticks).TotalSeconds > 30)
+                            // reconnect after 30 s. A link that dropped after a reconnect (which
+                            // cleared the time) starts the 30 s now.
+                            if(ReconectUpdateTime == null)
+                                ReconectUpdateTime = DateTime.Now;
+                            else if (TimeSpan.FromTicks(DateTime.Now.Ticks - ReconectUpdateTime.Value.Ticks).TotalSeconds > 30)
                                 {
                                     ReconectUpdate();
                                 }

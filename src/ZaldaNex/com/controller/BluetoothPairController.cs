@@ -207,9 +207,10 @@ namespace ZaldaNex.com.controller
                             LeerContrasena();
                         });
                     }
-                    else
+                    else if (!(d is LeerContrasenaComando))
                     {
-                        // Any other reply is treated as refusal and ends the wait loop.
+                        // Any other reply is treated as refusal and ends the wait loop; a repeated
+                        // password reply is not.
                         Estado = EstadoConfiguracion.Cancelado;
                         isCancel = true;
                     }
@@ -362,8 +363,9 @@ namespace ZaldaNex.com.controller
             }
         }
         /// <summary>
-        /// Retries by recursing with no limit or delay as long as the server returns an error; a
-        /// non-numeric result makes uint.Parse throw to the caller.
+        /// Retries by recursing every 2 s as long as the server returns an error, until the pairing
+        /// is cancelled or times out, which throws to the caller; a non-numeric result makes
+        /// uint.Parse throw to the caller.
         /// </summary>
         async Task<uint> GetNewSerialNumber()
         {
@@ -381,7 +383,8 @@ namespace ZaldaNex.com.controller
             }
             else
             {
-                return await GetNewSerialNumber();
+                await Task.Delay(2000);
+                return isCancel ? throw new OperationCanceledException() : await GetNewSerialNumber();
             }
         }
 

@@ -59,7 +59,8 @@ namespace ZaldaNex.com.controller
         public async Task<bool> DeleteDeviceOf(string idEquipo, string idUsuario)
         {
             var result = await ManagerController.Http.DeleteDeviceOf(idEquipo, idUsuario);
-            return !result.isError;
+            // No reply (an empty body) is a failed delete, so the caller's restore still runs.
+            return result != null && !result.isError;
         }
 
         /// <summary>

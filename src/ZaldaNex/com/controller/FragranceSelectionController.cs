@@ -46,10 +46,11 @@ namespace ZaldaNex.com.controller
         {
             try
             {
-                // The catalogue is fetched only while the list is empty; later calls reuse it.
+                // The catalogue is fetched only while the list is empty; later calls reuse it. A
+                // server error leaves it empty, so the next call fetches it again.
                 if (ModelData.LstFragancias.Count == 0)
                 {
-                    ModelData.LstFragancias = await FragranceController.Instance.GetFragrances();
+                    ModelData.LstFragancias = await FragranceController.Instance.GetFragrances() ?? new List<IOT_FraganciaDto>();
                 }
 
                 // Runs later on the UI thread, after this method has moved on.

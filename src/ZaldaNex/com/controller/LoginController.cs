@@ -196,9 +196,8 @@ namespace ZaldaNex.com.controller
             if (!data.isError)
             {
                 PagingDeviceDto devices = (PagingDeviceDto)data.data;
-                // The null fallback covers pgnEquipos only. The next line reads devices.Data, so a
-                // null page still throws there.
-                ModelData.pgnEquipos = devices == null ? new PagingDeviceDto() : devices;
+                // A null page is taken as an empty one, as no devices.
+                ModelData.pgnEquipos = devices = devices == null ? new PagingDeviceDto() : devices;
                 ModelData.lstEquipos = devices.Data == null ? new List<IOT_EquipoDto>() : devices.Data;
 
                 // One device opens its panel directly, chosen by product type: 2 is wifi, 3 is

@@ -98,7 +98,7 @@ namespace ZaldaNex.com.controller
 
         /// <summary>
         /// The try/catch here only covers starting the task. Exceptions thrown inside the async
-        /// lambda are not caught, and on such an error the hourglass stays visible.
+        /// lambda are tracked by its continuation, which hides the hourglass.
         /// </summary>
         public void ChangePassword(string password)
         {
@@ -138,7 +138,11 @@ namespace ZaldaNex.com.controller
 
                     NavigationPageComponent.Instance.HideHourglass();
 
-                });
+                }).Unwrap().ContinueWith(t =>
+                {
+                    Crashes.TrackError(t.Exception);
+                    NavigationPageComponent.Instance.HideHourglass();
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
