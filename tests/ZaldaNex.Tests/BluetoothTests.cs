@@ -465,5 +465,16 @@ namespace ZaldaNex.Tests
                 ble.Disconnect(false);
             }
         }
+
+        [Fact]
+        public void New_serial_requests_the_server_refuses_end_with_the_pairing()
+        {
+            // Signed out, the server refuses every request; the pairing is cancelled.
+            ManagerController.Http.LogOut().Wait();
+            BluetoothPairController.Instance.CancelPair();
+            Task<uint> serial = (Task<uint>)typeof(BluetoothPairController).GetMethod("GetNewSerialNumber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(BluetoothPairController.Instance, null);
+            Assert.True(((IAsyncResult)serial).AsyncWaitHandle.WaitOne(10000), "still asking");
+            Assert.True(serial.IsCanceled);
+        }
 }
 }

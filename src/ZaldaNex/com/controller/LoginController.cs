@@ -196,7 +196,7 @@ namespace ZaldaNex.com.controller
             if (!data.isError)
             {
                 PagingDeviceDto devices = (PagingDeviceDto)data.data;
-                // A null page is taken as an empty one, as no devices.
+                // A null page is taken as an empty one, whose null record count opens no page.
                 ModelData.pgnEquipos = devices = devices == null ? new PagingDeviceDto() : devices;
                 ModelData.lstEquipos = devices.Data == null ? new List<IOT_EquipoDto>() : devices.Data;
 
