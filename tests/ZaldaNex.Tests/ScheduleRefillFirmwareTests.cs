@@ -385,12 +385,12 @@ namespace ZaldaNex.Tests
         public void Firmware_update_reconnects_each_time_Bluetooth_goes_off_and_on()
         {
             string mail = Owner(100001);
+            BluetoothFirmwareController update = BluetoothFirmwareController.Instance;
             Ble(new[] { "FIRMWARE=0.9.0" }, phone =>
             {
                 LogIn(phone, mail, "clave1", "=== Control panel ===");
                 Wait(phone, "A new firmware version is available for your dispenser.");
                 Tap(phone, "tap Update");
-                BluetoothFirmwareController update = BluetoothFirmwareController.Instance;
                 for (int i = 0; i < 2; i++)
                 {
                     Until(() => update.State == BluetoothFirmwareController.StateBluetoothUpdateFirmware.Update && BluetoothController.Instance.IsConnected, "not updating\n" + phone.Screen);
