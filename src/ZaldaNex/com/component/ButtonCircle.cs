@@ -116,11 +116,10 @@ namespace ZaldaNex.com.component
             state = STATE_TAP;
             InvalidateSurface();
             // The tapped look lasts about 200 ms, and then the state goes back to up on the main
-            // thread. A press that starts within that window still gets reset to up when the timer
-            // fires.
+            // thread, unless a press or disable has replaced the tap state within that window.
             Task.Delay(200).ContinueWith(t => {
                 Device.BeginInvokeOnMainThread(() => {
-                    setStateUp();
+                    if (state == STATE_TAP) setStateUp();
                 });
             });
             // OnClick fires only after the state has changed and the redraw has been requested, so
@@ -189,8 +188,8 @@ namespace ZaldaNex.com.component
             }
             else
             {
-                // When disabled, any touch switches the look to disabled. Until a touch arrives,
-                // the button keeps drawing its last state.
+                // When disabled, any touch switches the look to disabled, as OnPropertyChanged
+                // already does when IsEnabled changes.
                 setStateDisable();
             }
             // The event is always marked handled, even when disabled, so touches are never passed
@@ -202,11 +201,19 @@ namespace ZaldaNex.com.component
 
         /// <summary>
         /// Every property change triggers a redraw, including changes to Toggle and any inherited
-        /// property.
+        /// property, and the disabled state is kept in step with IsEnabled.
         /// </summary>
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
+            if (!IsEnabled)
+            {
+                state = STATE_DISABLE;
+            }
+            else if (state == STATE_DISABLE)
+            {
+                state = STATE_UP;
+            }
             InvalidateSurface();
         }
 
@@ -263,6 +270,7 @@ namespace ZaldaNex.com.component
                 Color = ButtonColor.Get(tmpState)
             };
             canvas.DrawCircle(centerX, centerY, radius, paint);
+            paint.Dispose();
           
 
             paint = new SKPaint
@@ -295,6 +303,7 @@ namespace ZaldaNex.com.component
                     canvas.DrawLine(centerX - radius / 2, centerY + radius / 2, centerX + radius / 2, centerY - radius / 2, paint);
                     break;
             }
+            paint.Dispose();
             
 
             if (!string.IsNullOrEmpty(Text))
@@ -329,6 +338,7 @@ namespace ZaldaNex.com.component
                 }
 
                 canvas.DrawText(Text, x, y, paint);
+                paint.Dispose();
 
             }
 

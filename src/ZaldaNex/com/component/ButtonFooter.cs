@@ -157,12 +157,13 @@ namespace ZaldaNex.com.component
         {
             state = STATE_TAP;
             InvalidateSurface();
-            // Tap is a short highlight: after 500 ms the state returns to up on the UI thread.
-            // OnClick fires at once and does not wait for the highlight to end.
+            // Tap is a short highlight: after 500 ms the state returns to up on the UI thread,
+            // unless a press or disable has replaced it by then. OnClick fires at once and does
+            // not wait for the highlight to end.
             Task.Delay(500).ContinueWith((t) => {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    setStateUp();
+                    if (state == STATE_TAP) setStateUp();
                 });
             });
             OnClick?.Invoke(this, EventArgs.Empty);
@@ -237,7 +238,16 @@ namespace ZaldaNex.com.component
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
-            // Any property change, including the bindable colours and text, triggers a repaint.
+            // Any property change, including the bindable colours and text, triggers a repaint,
+            // and the disabled state is kept in step with IsEnabled.
+            if (!IsEnabled)
+            {
+                state = STATE_DISABLE;
+            }
+            else if (state == STATE_DISABLE)
+            {
+                state = STATE_UP;
+            }
             InvalidateSurface();
         }
 
@@ -287,8 +297,8 @@ namespace ZaldaNex.com.component
             SKBitmap imageBase = null;
             SKBitmap resizedImage = null;
 
-            // The icon is decoded and resized on every paint. Each one is 30 units square: at
-            // density 3 that is 90x90 px.
+            // The icon is decoded and resized on every paint, and both bitmaps are freed once it is
+            // drawn. Each one is 30 units square: at density 3 that is 90x90 px.
             switch (ButtonType)
             {
                 case TipoBotonFooter.ADVANCE_SETUP:
@@ -340,6 +350,8 @@ namespace ZaldaNex.com.component
                 // caption below.
                 canvas.DrawBitmap(resizedImage, (info.Width / 2) - (resizedImage.Width / 2), (info.Height / 2) - (resizedImage.Height), paint);
             }
+            imageBase?.Dispose();
+            resizedImage?.Dispose();
 
             paint = new SKPaint
             {

@@ -181,12 +181,12 @@ namespace ZaldaNex.com.component{
         	InvalidateSurface();
         	
         	// The tap look is held for 300 ms, then reset on the main thread because
-        	// InvalidateSurface must run there. A later press inside that window is overwritten by
-        	// this reset.
+        	// InvalidateSurface must run there. A later press or disable inside that window keeps
+        	// its state.
         	Task.Factory.StartNew(()=>{
 				Task.Delay(300).ContinueWith(t => {
 					Device.BeginInvokeOnMainThread(()=>{
-						setStateUp();
+						if(state==STATE_TAP) setStateUp();
 					});
 				});
 			});
@@ -234,10 +234,10 @@ namespace ZaldaNex.com.component{
         				break;
         			case SKTouchAction.Released:
         				if(e.Location.X>0 && e.Location.X<Width*Screen.Density && e.Location.Y>0 && e.Location.Y<Height*Screen.Density){
-	        			   // A release inside the control commits the index under the finger, even
-	        			   // -1 or Elements.Length from the edge strips, before the tap look and
+	        			   // A release inside the control commits the index under the finger, the
+	        			   // edge strips taking the first or last segment, before the tap look and
 	        			   // the click event.
-	        			   IndexSelected=IndexSelect;
+	        			   IndexSelected=Math.Min(Math.Max(IndexSelect,0),Elements.Length-1);
 	        			   setStateTap();
         				}else{
 	        				setStateUp();

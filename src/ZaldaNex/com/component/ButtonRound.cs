@@ -122,8 +122,8 @@ namespace ZaldaNex.com.component
 
         /// <summary>
         /// Shows the tap colour for 500 ms, then returns to up on the main thread, because the
-        /// delay continuation runs off the UI thread. OnClick fires at once, before the colour
-        /// reverts.
+        /// delay continuation runs off the UI thread, unless a press or disable has replaced the
+        /// tap state by then. OnClick fires at once, before the colour reverts.
         /// </summary>
         private void setStateTap()
         {
@@ -136,7 +136,7 @@ namespace ZaldaNex.com.component
                 {
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
-                        setStateUp();
+                        if (state == STATE_TAP) setStateUp();
                     });
                 });
             });
@@ -261,6 +261,7 @@ namespace ZaldaNex.com.component
                 Color = ButtonColor.Get(state),
             };
             canvas.DrawRoundRect(SKRect.Create(x, y, w, h), rx, ry, paint);
+            paint.Dispose();
             //Background
 
             //Stroke
@@ -272,6 +273,7 @@ namespace ZaldaNex.com.component
                 StrokeWidth = strokeWidth,
             };
             canvas.DrawRoundRect(SKRect.Create(x, y, w, h), rx, ry, paint);
+            paint.Dispose();
             //Stroke
 
             //Texto
@@ -291,7 +293,7 @@ namespace ZaldaNex.com.component
             // this makes the view lay out again.
             if (WidthRequest < (rtext.Width / Screen.Density))
             {
-                WidthRequest = rtext.Width + 10;
+                WidthRequest = rtext.Width / Screen.Density + 10;
             }
 
             if (Height == 20)
@@ -302,6 +304,7 @@ namespace ZaldaNex.com.component
             // negative above the baseline, so subtracting it moves the text down.
             SKPoint coord = new SKPoint(info.Width / 2 - rtext.MidX, info.Height / 2 - rtext.MidY);
             canvas.DrawText(Text, coord.X, coord.Y, paint);
+            paint.Dispose();
             //Texto
         }
     }

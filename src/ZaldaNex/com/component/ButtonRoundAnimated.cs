@@ -141,15 +141,16 @@ namespace ZaldaNex.com.component
             state = STATE_TAP;
             InvalidateSurface();
 
-            // The tapped colour shows for about 500 ms. Then the button returns to up. That revert
-            // is marshalled back to the main thread before it touches state and redraws.
+            // The tapped colour shows for about 500 ms. Then the button returns to up, unless a press
+            // or disable has replaced the tap state by then. That revert is marshalled back to the
+            // main thread before it touches state and redraws.
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 System.Threading.Tasks.Task.Delay(500).ContinueWith(t =>
                 {
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
-                        setStateUp();
+                        if (state == STATE_TAP) setStateUp();
                     });
                 });
             });
@@ -318,8 +319,9 @@ namespace ZaldaNex.com.component
 
         public void Start(TimeSpan tiempo)
         {
-            // The timer runs on a background task, and each sample requests a redraw from there.
-            System.Threading.Tasks.Task.Factory.StartNew(async () =>
+            // The timer runs on the main thread, where each await resumes, so every sample writes
+            // the progress and requests a redraw there.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 var startHour = DateTime.Now;
                 pocentaje = 0;

@@ -289,12 +289,12 @@ namespace ZaldaNex.com.component
 
             // OnPropertyChanged also fires while the constructor sets HorizontalOptions, before
             // entry and canvasView exist. That is why both are null-checked here.
-            if (propertyName.ToLower().Equals("isenabled") && entry != null)
+            if ((propertyName.ToLower().Equals("isenabled") || propertyName.ToLower().Equals("iserror")) && entry != null)
             {
                 entry.IsEnabled = IsEnabled;
-                // Enabling or disabling replaces the state, including an error state set earlier
-                // through IsError.
-                state = IsEnabled ? STATE_ENABLE : STATE_DISABLE;
+                // IsError, however it is set, picks the state; an error wins over enabling or
+                // disabling.
+                state = IsError ? STATE_ERROR : (IsEnabled ? STATE_ENABLE : STATE_DISABLE);
             }
 
             // Every property change copies these four values onto the entry, so the entry follows

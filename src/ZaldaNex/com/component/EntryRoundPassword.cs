@@ -39,8 +39,8 @@ namespace ZaldaNex.com.component
 
         public static readonly BindableProperty IsErrorProperty = BindableProperty.Create("IsError", typeof(bool), typeof(EntryRoundPassword), false);
         /// <summary>
-        /// State is refreshed only when IsError is set through this property; error wins over the
-        /// enabled flag, and clearing it falls back to enable or disable.
+        /// State is refreshed whenever IsError changes, through this property or SetValue; error
+        /// wins over the enabled flag, and clearing it falls back to enable or disable.
         /// </summary>
         public bool IsError { set { SetValue(IsErrorProperty, value); state = value ? STATE_ERROR : IsEnabled ? STATE_ENABLE : STATE_DISABLE; } get { return (bool)GetValue(IsErrorProperty); } }
 
@@ -194,9 +194,10 @@ namespace ZaldaNex.com.component
                     case SkiaSharp.Views.Forms.SKTouchAction.Exited:
                         break;
                     case SkiaSharp.Views.Forms.SKTouchAction.Cancelled:
+                        setStateUp();
                         break;
-                    // Any release re-masks the text, even one that began outside the icon region,
-                    // so the password never stays visible once the finger lifts.
+                    // Any release or cancel re-masks the text, even one that began outside the icon
+                    // region, so the password never stays visible once the finger lifts.
                     case SkiaSharp.Views.Forms.SKTouchAction.Released:
                         setStateUp();
                         break;
@@ -279,12 +280,11 @@ namespace ZaldaNex.com.component
 
             // Guarded on entry because base-class setup can raise property changes before the
             // constructor has created the inner field.
-            if ((propertyName.ToLower().Equals("isenabled")) && (entry != null))
+            if ((propertyName.ToLower().Equals("isenabled") || propertyName.ToLower().Equals("iserror")) && (entry != null))
             {
                 entry.IsEnabled = IsEnabled;
-                // This overwrites an error state, so re-enabling or disabling the control clears
-                // the error look until IsError is set again.
-                state = IsEnabled ? STATE_ENABLE : STATE_DISABLE;
+                // An error state stays while IsError is true, whatever the enabled flag.
+                state = IsError ? STATE_ERROR : IsEnabled ? STATE_ENABLE : STATE_DISABLE;
             }
 
             // Copies the font and colour properties onto the inner field on every property change,

@@ -275,11 +275,11 @@ namespace ZaldaNex.com.component {
 		protected override void OnPropertyChanged([CallerMemberName] string propertyName = null) {
 			base.OnPropertyChanged(propertyName);
 
-			// A change to IsEnabled replaces the state even while IsError is true, which clears
-			// the error colours.
-			if (propertyName.ToLower().Equals("isenabled") && this.entry != null) {
+			// A change to IsEnabled or IsError, through the setters or SetValue, picks the state;
+			// error wins over enabled or disabled.
+			if ((propertyName.ToLower().Equals("isenabled") || propertyName.ToLower().Equals("iserror")) && this.entry != null) {
 				this.entry.IsEnabled = this.IsEnabled;
-				this.state = this.IsEnabled ? STATE_ENABLE : STATE_DISABLE;
+				this.state = this.IsError ? STATE_ERROR : (this.IsEnabled ? STATE_ENABLE : STATE_DISABLE);
 			}
 
 			if (this.entry != null) {
