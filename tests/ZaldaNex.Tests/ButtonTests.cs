@@ -53,6 +53,19 @@ namespace ZaldaNex.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the steps with a started phone, once its app has settled on the sign-up page, so
+        /// that nothing of this start is left to run into the next.
+        /// </summary>
+        static void Started(Action steps)
+        {
+            With(phone =>
+            {
+                Wait(phone, "=== Sign up ===");
+                steps();
+            });
+        }
+
         static T OnMain<T>(Func<T> work)
         {
             TaskCompletionSource<T> done = new TaskCompletionSource<T>();
@@ -74,7 +87,7 @@ namespace ZaldaNex.Tests
         [Fact]
         public void A_button_disabled_by_its_click_or_in_code_draws_the_disabled_colour()
         {
-            With(phone =>
+            Started(() =>
             {
                 Round round = OnMain(() => new Round());
                 Animated animated = OnMain(() => new Animated());
@@ -116,7 +129,7 @@ namespace ZaldaNex.Tests
         [Fact]
         public void Password_is_masked_again_when_the_touch_on_the_eye_is_cancelled()
         {
-            With(phone =>
+            Started(() =>
             {
                 EntryRoundPassword password = OnMain(() => new EntryRoundPassword { Text = "secreto" });
                 SKCanvasView eye = password.Children.OfType<SKCanvasView>().First();
@@ -134,7 +147,7 @@ namespace ZaldaNex.Tests
         [Fact]
         public void IsError_set_through_SetValue_draws_the_error_colour()
         {
-            With(phone =>
+            Started(() =>
             {
                 foreach ((Func<RelativeLayout> make, BindableProperty isError) in new (Func<RelativeLayout>, BindableProperty)[]
                 {
