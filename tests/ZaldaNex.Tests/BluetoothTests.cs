@@ -178,6 +178,8 @@ namespace ZaldaNex.Tests
                 Assert.Equal(100002u, Assert.Single(Devices()).NumeroSerie);
                 Do(phone, "tap Select");
                 Wait(phone, "=== Control panel ===\nAROMAS ZALDANEX 2");
+                // The panel's scan ends with the link, so none of it runs into the next test.
+                Connected(phone);
             });
         }
 

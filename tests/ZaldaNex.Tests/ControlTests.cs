@@ -46,6 +46,7 @@ namespace ZaldaNex.Tests
             // The device's labels are set on the main thread, which the phone runs.
             With(phone =>
             {
+                Wait(phone, "=== Sign up ===");
                 device.SetValue(PuffDevice.EquipoProperty, new IOT_EquipoDto { Nombre = "Salon", IdentificacionProducto = 3 });
                 Until(() => ((Label)device.Children[2]).Text == "SALON", "the name is not shown");
             });
