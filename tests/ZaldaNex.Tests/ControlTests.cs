@@ -95,14 +95,17 @@ namespace ZaldaNex.Tests
         [Fact]
         public void Back_shows_the_menu_icon_of_the_page_it_returns_to()
         {
+            string mail = User("clave1");
             With(phone =>
             {
-                LogIn(phone, User("clave1"), "clave1");
+                LogIn(phone, mail, "clave1");
                 Wait(phone, "IconMenu");
                 Do(phone, "tap IconMenu");
                 Wait(phone, "Log out");
                 Do(phone, "tap Log out");
                 Wait(phone, "=== Sign in ===");
+                // Back would first close the menu, which is still going away.
+                Until(() => !phone.Screen.Contains("Log out"), "the menu stays");
                 Do(phone, "back");
                 Wait(phone, "=== Pair ===");
                 Wait(phone, "IconMenu");
