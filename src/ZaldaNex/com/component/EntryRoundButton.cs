@@ -105,9 +105,9 @@ namespace ZaldaNex.com.component
         public bool IsError
         {
             get { return (bool)GetValue(IsErrorProperty); }
-            // An error takes precedence over the enabled or disabled state. The canvas redraws
-            // through OnPropertyChanged, which SetValue raises.
-            set { SetValue(IsErrorProperty, value); state = value ? STATE_ERROR : (IsEnabled ? STATE_ENABLE : STATE_DISABLE); }
+            // OnPropertyChanged, which SetValue raises, picks the state (an error takes precedence
+            // over the enabled or disabled state) and redraws the canvas.
+            set { SetValue(IsErrorProperty, value); }
         }
 
         public TextAlignment HorizontalTextAlignment { get => entry.HorizontalTextAlignment; set => entry.HorizontalTextAlignment = value; }

@@ -39,10 +39,11 @@ namespace ZaldaNex.com.component
 
         public static readonly BindableProperty IsErrorProperty = BindableProperty.Create("IsError", typeof(bool), typeof(EntryRoundPassword), false);
         /// <summary>
-        /// State is refreshed whenever IsError changes, through this property or SetValue; error
-        /// wins over the enabled flag, and clearing it falls back to enable or disable.
+        /// OnPropertyChanged refreshes the state whenever IsError changes, through this property or
+        /// SetValue; error wins over the enabled flag, and clearing it falls back to enable or
+        /// disable.
         /// </summary>
-        public bool IsError { set { SetValue(IsErrorProperty, value); state = value ? STATE_ERROR : IsEnabled ? STATE_ENABLE : STATE_DISABLE; } get { return (bool)GetValue(IsErrorProperty); } }
+        public bool IsError { set { SetValue(IsErrorProperty, value); } get { return (bool)GetValue(IsErrorProperty); } }
 
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(EntryRoundPassword), Color.Black);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(EntryRoundPassword), FontAttributes.None);

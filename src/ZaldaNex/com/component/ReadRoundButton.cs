@@ -104,10 +104,9 @@ namespace ZaldaNex.com.component {
 		public bool IsError {
 			get => (bool)GetValue(IsErrorProperty);
 			set {
+				// OnPropertyChanged picks the state: error wins over enabled or disabled, and
+				// clearing the error picks enable or disable from IsEnabled at that moment.
 				SetValue(ReadRoundButton.IsErrorProperty, value);
-				// Error wins over enabled or disabled. Clearing the error picks enable or disable
-				// from IsEnabled at that moment.
-				this.state = value ? STATE_ERROR : (this.IsEnabled ? STATE_ENABLE : STATE_DISABLE);
 			}
 		}
 
