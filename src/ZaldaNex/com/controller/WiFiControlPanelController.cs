@@ -538,10 +538,10 @@ namespace ZaldaNex.com.controller
                     for (int j = 0; j < 24; j++)
                     {
                         bool valor = false;
-                        if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo?.ContainsKey(i.ToString()) == true)
+                        if (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo?.GetValueOrDefault(i.ToString()) != null)
                         {
                             int horaEnSegundos = j * HOUR;
-                            valor = ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo[i.ToString()]?.Where(x => x.StartHour <= horaEnSegundos && x.EndHour > horaEnSegundos).Count() > 0;
+                            valor = ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo[i.ToString()].Where(x => x.StartHour <= horaEnSegundos && x.EndHour > horaEnSegundos).Count() > 0;
                         }
                         result[i, j] = valor;
                     }
