@@ -134,7 +134,7 @@ namespace ZaldaNex.Tests
                 Assert.Contains("open url: https://www.fragrance-store.example/pages/contact-us", printed);
             }, output: printed.Enqueue);
         }
-    
+
         [Fact]
         public void Change_password_without_a_stored_account_does_not_leave_the_hourglass()
         {
@@ -148,5 +148,5 @@ namespace ZaldaNex.Tests
                 Assert.DoesNotContain("IconWait", phone.Screen);
             });
         }
-}
+    }
 }

@@ -16,29 +16,12 @@ namespace ZaldaNex.Tests
     {
         static readonly SKColor Disabled = Color.FromHex("#999999").ToSKColor();
 
-        class Round : ButtonRound
+        /// <summary>
+        /// The colour at (x, y), fractions of the button's size, of the button painted once.
+        /// </summary>
+        static SKColor At(SKCanvasView button, float x, float y)
         {
-            public SKColor At(float x, float y) => Drawn(OnPaintSurface, x, y);
-        }
-
-        class Animated : ButtonRoundAnimated
-        {
-            public SKColor At(float x, float y) => Drawn(OnPaintSurface, x, y);
-        }
-
-        class Footer : ButtonFooter
-        {
-            public SKColor At(float x, float y) => Drawn(OnPaintSurface, x, y);
-        }
-
-        static SKColor Drawn(Action<SKPaintSurfaceEventArgs> paint, float x, float y)
-        {
-            SKImageInfo info = new SKImageInfo(300, 120);
-            using (SKSurface surface = SKSurface.Create(info))
-            {
-                paint(new SKPaintSurfaceEventArgs(surface, info));
-                return Pixel(surface, info, x, y);
-            }
+            return ControlTests.Paint(button, 300, 120).GetPixel((int)(300 * x), (int)(120 * y));
         }
 
         /// <summary>
@@ -89,8 +72,8 @@ namespace ZaldaNex.Tests
         {
             Started(() =>
             {
-                Round round = OnMain(() => new Round());
-                Animated animated = OnMain(() => new Animated());
+                ButtonRound round = OnMain(() => new ButtonRound());
+                ButtonRoundAnimated animated = OnMain(() => new ButtonRoundAnimated());
                 round.OnClick += (s, e) => round.IsEnabled = false;
                 animated.OnClick += (s, e) => animated.IsEnabled = false;
                 foreach (SKCanvasView button in new SKCanvasView[] { round, animated })
@@ -103,12 +86,12 @@ namespace ZaldaNex.Tests
                     });
                 }
                 Thread.Sleep(800);
-                Assert.Equal(Disabled, OnMain(() => round.At(0.5f, 0.5f)));
-                Assert.Equal(Disabled, OnMain(() => animated.At(0.5f, 0.5f)));
+                Assert.Equal(Disabled, OnMain(() => At(round, 0.5f, 0.5f)));
+                Assert.Equal(Disabled, OnMain(() => At(animated, 0.5f, 0.5f)));
 
-                Footer footer = OnMain(() => new Footer { IsEnabled = false });
-                Assert.Equal(Disabled, OnMain(() => footer.At(0.1f, 0.5f)));
-                Assert.Equal(SKColors.White, OnMain(() => { footer.IsEnabled = true; return footer.At(0.1f, 0.5f); }));
+                ButtonFooter footer = OnMain(() => new ButtonFooter { IsEnabled = false });
+                Assert.Equal(Disabled, OnMain(() => At(footer, 0.1f, 0.5f)));
+                Assert.Equal(SKColors.White, OnMain(() => { footer.IsEnabled = true; return At(footer, 0.1f, 0.5f); }));
             });
         }
 
@@ -116,8 +99,8 @@ namespace ZaldaNex.Tests
         public void A_caption_wider_than_the_button_widens_it_by_its_width_in_units()
         {
             float density = Android.App.Application.Context.Resources.DisplayMetrics.Density;
-            Round round = new Round { Text = "Change the password", WidthRequest = 20 };
-            round.At(0.5f, 0.5f);
+            ButtonRound round = new ButtonRound { Text = "Change the password", WidthRequest = 20 };
+            ControlTests.Paint(round, 300, 120);
             using (SKPaint paint = new SKPaint { TextSize = round.FontSize * density })
             {
                 SKRect text = new SKRect();

@@ -20,7 +20,7 @@ namespace ZaldaNex.Tests
         /// <summary>
         /// The view painted once on a bitmap of that many pixels, as the platform paints it.
         /// </summary>
-        static SKBitmap Paint(SKCanvasView view, int width, int height)
+        internal static SKBitmap Paint(SKCanvasView view, int width, int height)
         {
             SKBitmap bitmap = new SKBitmap(width, height);
             using (SKSurface surface = SKSurface.Create(bitmap.Info, bitmap.GetPixels(), bitmap.RowBytes))

@@ -339,7 +339,7 @@ namespace ZaldaNex.Tests
                 ModelData.EquipoSeleccionado = antes;
             }
         }
-    
+
         [Fact]
         public void Schedule_grid_is_empty_when_nothing_is_cached_and_the_server_fails()
         {
@@ -400,5 +400,5 @@ namespace ZaldaNex.Tests
                 Assert.True(phone.WaitFor("The firmware update is complete.", TimeSpan.FromSeconds(90)), phone.Screen);
             });
         }
-}
+    }
 }
