@@ -41,9 +41,7 @@ namespace ZaldaNex.Tests
                     {
                         // The radios of the last start went with its process: a page or loop of
                         // it that outlived its StopService finds no dispenser.
-                        (CrossBleAdapter.Current as SimulatedAdapter)?.SetAdapterState(false);
-                        radio?.SetAdapterState(false);
-                        CrossBleAdapter.Current = radio = new SimulatedAdapter();
+                        radio = NewRadio();
                         try
                         {
                             starts[i](phone);
@@ -62,6 +60,19 @@ namespace ZaldaNex.Tests
                     Environment.SetEnvironmentVariable("ZALDANEX_BLE_" + s.Split('=')[0], null);
                 }
             }
+        }
+
+        /// <summary>
+        /// A new radio in place of the current one, which is switched off: its dispensers have the
+        /// same addresses and serials as the new one's, and a scan or link of a page or loop that
+        /// outlived its test would otherwise find them in place of the new ones.
+        /// </summary>
+        internal static SimulatedAdapter NewRadio()
+        {
+            (CrossBleAdapter.Current as SimulatedAdapter)?.SetAdapterState(false);
+            SimulatedAdapter adapter = new SimulatedAdapter();
+            CrossBleAdapter.Current = adapter;
+            return adapter;
         }
 
         /// <summary>
@@ -227,7 +238,7 @@ namespace ZaldaNex.Tests
                 JsonNode memory = Dispenser();
                 memory["Tablas"] = Convert.ToBase64String(Enumerable.Repeat(dia, 7).SelectMany(d => d).ToArray());
                 File.WriteAllText(Memory(), memory.ToJsonString());
-                CrossBleAdapter.Current = new SimulatedAdapter();
+                NewRadio();
                 LogIn(phone, mail, "clave1", "=== Control panel ===");
                 Connected(phone);
                 Wait(phone, "Activate the airflow sensor?");
@@ -450,7 +461,7 @@ namespace ZaldaNex.Tests
             Environment.SetEnvironmentVariable("ZALDANEX_BLE_COUNT", "2");
             try
             {
-                CrossBleAdapter.Current = adapter = new SimulatedAdapter();
+                adapter = NewRadio();
             }
             finally
             {

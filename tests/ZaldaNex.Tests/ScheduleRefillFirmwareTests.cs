@@ -85,7 +85,7 @@ namespace ZaldaNex.Tests
                 JsonNode memory = Dispenser();
                 memory["Tablas"] = Convert.ToBase64String(tablas);
                 File.WriteAllText(Memory(), memory.ToJsonString());
-                CrossBleAdapter.Current = new SimulatedAdapter();
+                NewRadio();
                 Panel(phone, mail);
                 Until(() => Week().All(d => d.Value.Count == (d.Key == "1" ? 1 : 0)) && Week()["1"][0].StartHour == 18000, "the dispenser's week is not on the server");
                 Do(phone, "tap Advanced setup");
