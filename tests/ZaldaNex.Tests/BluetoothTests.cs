@@ -37,6 +37,10 @@ namespace ZaldaNex.Tests
             {
                 for (int i = 0; i < starts.Length; i++)
                 {
+                    // The scan of a pairing page that an earlier start ended on would stop this
+                    // start's scan as it ends.
+                    TimeSpan wait = PairingScanEnd - DateTime.UtcNow;
+                    Thread.Sleep(wait > TimeSpan.Zero ? wait : TimeSpan.Zero);
                     With(phone =>
                     {
                         // The radios of the last start went with its process: a page or loop of
@@ -289,7 +293,12 @@ namespace ZaldaNex.Tests
         public void The_next_start_opens_the_panel_of_the_one_dispenser_and_connects()
         {
             string mail = Owner(100001);
-            Ble(new string[0], phone => LogIn(phone, mail, "clave1", "=== Control panel ==="), phone =>
+            Ble(new string[0], phone =>
+            {
+                // Linked, so that no scan or link of this start's panel runs into the next one.
+                LogIn(phone, mail, "clave1", "=== Control panel ===");
+                Connected(phone);
+            }, phone =>
             {
                 Wait(phone, "=== Control panel ===\nAROMAS ZALDANEX");
                 Connected(phone);

@@ -18,6 +18,12 @@ namespace ZaldaNex.Tests
         static string folder;
 
         /// <summary>
+        /// When the last start ended on the pairing page: the end of that page's scan, which
+        /// starts once the page has slid in (600 ms) and after 30 s stops whatever scan runs then.
+        /// </summary>
+        internal static DateTime PairingScanEnd;
+
+        /// <summary>
         /// StyleApp builds its styles once, from App.Screen: the set-up runs as the test assembly
         /// loads, before any test touches the app, as the launcher activity's runs first.
         /// </summary>
@@ -56,6 +62,10 @@ namespace ZaldaNex.Tests
             }
             finally
             {
+                if (NavigationPageComponent.Current is ZaldaNex.com.layout.pair.Step1View)
+                {
+                    PairingScanEnd = DateTime.UtcNow.AddSeconds(32);
+                }
                 phone.Stop();
                 Restart(Directory.CreateTempSubdirectory().FullName);
             }
