@@ -21,8 +21,6 @@ namespace ZaldaNex.Tests
     /// </summary>
     public class BluetoothTests
     {
-        static SimulatedAdapter radio;
-
         /// <summary>
         /// Runs the steps with the dispenser settings ("NAME=VALUE"), a new radio on each start of the
         /// app, and the panel's link closed at the end, as when the app's process ends.
@@ -45,7 +43,7 @@ namespace ZaldaNex.Tests
                     {
                         // The radios of the last start went with its process: a page or loop of
                         // it that outlived its StopService finds no dispenser.
-                        radio = NewRadio();
+                        NewRadio();
                         try
                         {
                             starts[i](phone);
@@ -392,7 +390,7 @@ namespace ZaldaNex.Tests
                 LogIn(phone, mail, "clave1");
                 Until(() => (NavigationPageComponent.Current as Step1View)?.IsBluetooth == true, "no dispenser found\n" + phone.Screen);
                 // The dispenser goes out of reach: the pairing keeps trying until Cancel.
-                radio.SetAdapterState(false);
+                ((SimulatedAdapter)CrossBleAdapter.Current).SetAdapterState(false);
                 Do(phone, "tap Connect");
                 Wait(phone, "Connecting...");
                 Do(phone, "tap Cancel");
