@@ -125,7 +125,7 @@ namespace ZaldaNex.Droid.com.notification
                 string body = AndroidUtils.GetVal(message.Data, NOTIFICATION_BODY);
                 string launchImage = AndroidUtils.GetVal(message.Data, NOTIFICATION_LAUNCH_IMAGE);
 
-                int imageSmallResID = 2130837654;
+                int imageSmallResID = Resource.Drawable.ic_launcher;
                 if (string.IsNullOrWhiteSpace(title))
                 {
                     title = AndroidUtils.GetVal(message.Data, NOTIFICATION_TITLE_LOC_KEY);
@@ -228,7 +228,7 @@ namespace ZaldaNex.Droid.com.notification
                 }
 
                 builder
-                    .SetLargeIcon(BitmapFactory.DecodeResource(context.Resources, 2130837654))
+                    .SetLargeIcon(BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.ic_launcher))
                     .SetSmallIcon(imageSmallResID)
                     .SetTicker("")
                     .SetAutoCancel(true)
