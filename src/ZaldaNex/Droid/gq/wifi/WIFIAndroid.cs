@@ -363,7 +363,7 @@ namespace ZaldaNex.Droid.gq.wifi
             int id = getExternalIdentifier(ctx, sNamespace, key, "string");
             if (id != 0)
             {
-                return getExternalResources(ctx, sNamespace).GetString((int)id);
+                return getExternalResources(ctx, sNamespace).GetString(id);
             }
             else
             {
