@@ -12,10 +12,10 @@ namespace ZaldaNex.Droid.gq.socket
     {
         public const String TAG = "SocketAndroid";
 
-        private byte[] datalength = new byte[4096];
+        private byte[] buffer = new byte[4096];
 
         private Socket client;
-        private int i;
+        private int bytesRead;
         private System.IO.Stream stream;
         private Task thread;
 
@@ -120,29 +120,29 @@ namespace ZaldaNex.Droid.gq.socket
                         {
                             OnStart();
                         }
-                        client.SendBufferSize = datalength.Length;
+                        client.SendBufferSize = buffer.Length;
 
                         while (State == Wifi.StateConnection.Connected && client.IsConnected)
                         {
                             try
                             {
                                 // A fresh buffer on each pass, so a handler that keeps the array
-                                // does not see it overwritten. It is cut to the count read, i.
-                                datalength = new byte[4096];
+                                // does not see it overwritten. It is cut to the count read.
+                                buffer = new byte[4096];
 
-                                i = stream.Read(datalength, 0, datalength.Length);
+                                bytesRead = stream.Read(buffer, 0, buffer.Length);
 
                                 // No byte read means the peer closed the connection; the loop
                                 // ends and OnClose follows.
-                                if (i <= 0)
+                                if (bytesRead <= 0)
                                 {
                                     break;
                                 }
-                                Array.Resize(ref datalength, i);
+                                Array.Resize(ref buffer, bytesRead);
 
                                 if (OnRecive != null)
                                 {
-                                    OnRecive(datalength);
+                                    OnRecive(buffer);
                                 }
                             }
                             catch (Java.Lang.Exception ex)
