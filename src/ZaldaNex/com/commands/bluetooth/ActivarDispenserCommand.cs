@@ -14,7 +14,7 @@ namespace ZaldaNex.com.commands.bluetooth
 
         public ActivarDispenserCommand()
         {
-            Comando = 8449;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

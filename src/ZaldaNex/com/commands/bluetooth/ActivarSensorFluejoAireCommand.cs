@@ -14,7 +14,7 @@ namespace ZaldaNex.com.commands.bluetooth
 
         public ActivarSensorFluejoAireCommand()
         {
-            Comando = 8451;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -14,7 +14,7 @@ namespace ZaldaNex.com.commands.bluetooth
 
         public ActivarSwitchAerosolCommand()
         {
-            Comando = 8450;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -17,7 +17,7 @@ namespace ZaldaNex.com.commands.bluetooth
 
         public ActualizarDiaHoraCommand()
         {
-            Comando = 8448;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

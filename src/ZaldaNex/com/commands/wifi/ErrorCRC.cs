@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public ErrorCRC()
         {
-            Comando = 82;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public ErrorComando()
         {
-            Comando = 85;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

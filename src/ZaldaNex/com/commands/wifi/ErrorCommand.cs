@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public ErrorCommand()
         {
-            Comando = 512;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public ErrorLongitud()
         {
-            Comando = 83;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

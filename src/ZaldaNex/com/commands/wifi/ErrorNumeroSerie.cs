@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public ErrorNumeroSerie()
         {
-            Comando = 81;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

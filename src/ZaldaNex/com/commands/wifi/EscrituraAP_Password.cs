@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraAP_Password()
         {
-            Comando = 34;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraAP_SSID()
         {
-            Comando = 33;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

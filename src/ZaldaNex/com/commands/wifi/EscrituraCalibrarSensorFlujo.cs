@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraCalibrarSensorFlujo()
         {
-            Comando = 261;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraContadorDisparos()
         {
-            Comando = 269;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraContadorNoDisparos()
         {
-            Comando = 270;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraDesconectarseWifi()
         {
-            Comando = 272;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

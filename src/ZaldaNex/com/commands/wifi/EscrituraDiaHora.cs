@@ -15,7 +15,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraDiaHora()
         {
-            Comando = 257;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -21,7 +21,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraNumeroSerie()
         {
-            Comando = 41;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraOnOffDispenser()
         {
-            Comando = 258;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

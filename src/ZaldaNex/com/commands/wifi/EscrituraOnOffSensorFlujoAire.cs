@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraOnOffSensorFlujoAire()
         {
-            Comando = 259;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraOnOffSensorSwitch()
         {
-            Comando = 260;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraPuffInmediato()
         {
-            Comando = 271;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -16,7 +16,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraSTA_Password()
         {
-            Comando = 36;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -14,7 +14,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraTablaConexion()
         {
-            Comando = 263;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -18,7 +18,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraTablaDisparos()
         {
-            Comando = 267;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

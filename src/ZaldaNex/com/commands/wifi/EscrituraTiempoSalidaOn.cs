@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraTiempoSalidaOn()
         {
-            Comando = 265;
+            Comando = COMANDO;
             AllowPreRecorded = true;
         }
 

@@ -15,7 +15,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraURL_1()
         {
-            Comando = 38;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

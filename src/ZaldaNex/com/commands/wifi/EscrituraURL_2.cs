@@ -15,7 +15,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraURL_2()
         {
-            Comando = 39;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -15,7 +15,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public EscrituraURL_Dinamico()
         {
-            Comando = 37;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaAP_Password()
         {
-            Comando = 66;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

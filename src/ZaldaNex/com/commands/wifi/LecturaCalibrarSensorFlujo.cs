@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaCalibrarSensorFlujo()
         {
-            Comando = 262;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

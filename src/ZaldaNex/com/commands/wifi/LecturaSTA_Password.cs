@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaSTA_Password()
         {
-            Comando = 68;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

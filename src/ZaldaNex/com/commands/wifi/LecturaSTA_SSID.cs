@@ -13,7 +13,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaSTA_SSID()
         {
-            Comando = 67;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

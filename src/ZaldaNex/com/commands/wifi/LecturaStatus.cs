@@ -32,7 +32,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaStatus()
         {
-            Comando = 256;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

@@ -14,7 +14,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaTablaConexion()
         {
-            Comando = 264;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

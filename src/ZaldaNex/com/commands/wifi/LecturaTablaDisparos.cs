@@ -18,7 +18,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public LecturaTablaDisparos()
         {
-            Comando = 268;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)

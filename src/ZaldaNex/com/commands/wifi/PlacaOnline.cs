@@ -11,7 +11,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public PlacaOnline()
         {
-            Comando = 73;
+            Comando = COMANDO;
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)
