@@ -39,17 +39,17 @@ namespace ZaldaNex.com.commands
                             }
                             else
                             {
-                                byte b2 = buffer[pos];
+                                byte valor = buffer[pos];
                                 // The escape byte XORs the next byte with 32, reversing
                                 // WriteBytes; for example, 125 followed by 94 gives 126. An escape
                                 // at the end of the buffer reads past it and throws, which the
                                 // catch absorbs.
-                                if (b2 == BaseCommand.CambioValor)
+                                if (valor == BaseCommand.CambioValor)
                                 {
                                     pos++;
-                                    b2 = (byte)(buffer[pos] ^ 32);
+                                    valor = (byte)(buffer[pos] ^ 32);
                                 }
-                                mainBufferList.Add(b2);
+                                mainBufferList.Add(valor);
                             }
                         }
 

@@ -65,9 +65,9 @@ namespace ZaldaNex.com.commands.wifi
                 // 125 then 95.
                 if (dataTemp1[i] == BaseCommand.InicioTrama || dataTemp1[i] == BaseCommand.FinTrama || dataTemp1[i] == BaseCommand.CambioValor)
                 {
-                    byte b2 = dataTemp1[i];
+                    byte reservado = dataTemp1[i];
                     data2.Add(BaseCommand.CambioValor);
-                    data2.Add((byte)(b2 ^ 32));
+                    data2.Add((byte)(reservado ^ 32));
                 }
                 else
                 {
@@ -88,7 +88,7 @@ namespace ZaldaNex.com.commands.wifi
         {
             VersionProtocol = Utils.ToUInt16(bytes, 0);
             IdentificacionCliente = Utils.ToUInt16(bytes, 2);
-            IdentificacionProducto = (byte)bytes[4];
+            IdentificacionProducto = bytes[4];
             NumeroSerie = Utils.ToUInt32(bytes, 5, false);
             Comando = Utils.ToUInt16(bytes, 9);
 
