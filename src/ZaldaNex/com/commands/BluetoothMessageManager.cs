@@ -17,10 +17,7 @@ namespace ZaldaNex.com.commands
             List<BaseBluetoothCommand> comandos_temp = new List<BaseBluetoothCommand>();
             try
             {
-                byte[] mainBuffer = buffer;
-
-                BaseBluetoothCommand command = null;
-                command = GetCommand(mainBuffer);
+                BaseBluetoothCommand command = GetCommand(buffer);
                 if (command != null)
                 {
                     comandos_temp.Add(command);

@@ -77,8 +77,7 @@ namespace ZaldaNex.com.commands.bluetooth
         {
             byte[] mensaje = base.WriteBytes();
             byte[] crc = Utils.GetBytes(CRC16.ComputeChecksum(mensaje));
-            byte[] bytes = Utils.Combine(mensaje, crc);
-            return bytes;
+            return Utils.Combine(mensaje, crc);
         }
         public override void ProsesarReadMensaje(byte[] bytes)
         {
@@ -473,8 +472,7 @@ namespace ZaldaNex.com.commands.bluetooth
         {
             byte[] mensaje = base.WriteBytes();
             byte[] crc = Utils.GetBytes(CRC16.ComputeChecksum(mensaje));
-            byte[] bytes = Utils.Combine(mensaje, crc);
-            return bytes;
+            return Utils.Combine(mensaje, crc);
         }
 
         public EscribirFirmwareBluetoothCommand()
@@ -1126,8 +1124,7 @@ namespace ZaldaNex.com.commands.bluetooth
         {
             byte[] mensaje = base.WriteBytes();
             byte[] crc = Utils.GetBytes(CRC16.ComputeChecksum(mensaje));
-            byte[] bytes = Utils.Combine(mensaje, crc);
-            return bytes;
+            return Utils.Combine(mensaje, crc);
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)
@@ -1185,8 +1182,7 @@ namespace ZaldaNex.com.commands.bluetooth
         {
             byte[] mensaje = base.WriteBytes();
             byte[] crc = Utils.GetBytes(CRC16.ComputeChecksum(mensaje));
-            byte[] bytes = Utils.Combine(mensaje, crc);
-            return bytes;
+            return Utils.Combine(mensaje, crc);
         }
 
         public override void ProsesarReadMensaje(byte[] bytes)
