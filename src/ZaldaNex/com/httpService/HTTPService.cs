@@ -249,9 +249,7 @@ namespace ZaldaNex.com.httpService
                 command = command.Comando,
                 value = command.ProsesarWriteMensaje()
             };
-            var ret = await send<ReturnData>("Mobile/SendCommand", data);
-
-            return ret;
+            return await send<ReturnData>("Mobile/SendCommand", data);
 
         }
 
@@ -292,15 +290,13 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> GetVersion(string version)
         {
-            var ret = await send<ReturnData>("Mobile/GetVersion/" + version);
-            return ret;
+            return await send<ReturnData>("Mobile/GetVersion/" + version);
 
         }
 
         public async Task<ReturnData> GetRole(string role)
         {
-            var ret = await send<ReturnData>("Mobile/GetRole/" + role);
-            return ret;
+            return await send<ReturnData>("Mobile/GetRole/" + role);
         }
 
         /// <summary>
@@ -311,31 +307,25 @@ namespace ZaldaNex.com.httpService
         {
             var data = new GQ_UsuarioDto() { NombreUsuario = usuario, Password = clave };
 
-            var ret = await send<ReturnData<GQ_UsuarioDto>>("Login/Login", data);
-
-            return ret;
+            return await send<ReturnData<GQ_UsuarioDto>>("Login/Login", data);
 
         }
 
         public async Task<ReturnData> LogOut()
         {
-            var ret = await send<ReturnData>("Login/Logout");
-
-            return ret;
+            return await send<ReturnData>("Login/Logout");
 
         }
 
         public async Task<ReturnData> DeleteDeviceOf(string idEquipo, string idUsuario)
         {
 
-            var ret = await send<ReturnData>("Mobile/DeleteDeviceOf/" + idEquipo + "/" + idUsuario);
-
-            return ret;
+            return await send<ReturnData>("Mobile/DeleteDeviceOf/" + idEquipo + "/" + idUsuario);
         }
 
         public async Task<ReturnData> SetDeviceParams(IOT_EquipoDto equipo, string nombre, string LocacionId, string UbicacionId)
         {
-            var ret = await send<ReturnData>("Mobile/SetDeviceParams", new
+            return await send<ReturnData>("Mobile/SetDeviceParams", new
             {
                 Id = equipo.Id,
                 ic = equipo.IdentificacionCliente,
@@ -346,8 +336,6 @@ namespace ZaldaNex.com.httpService
                 UbicacionId = UbicacionId
             });
 
-            return ret;
-
 
 
 
@@ -356,47 +344,35 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> GetNewSerialNumber(int IdentificacionProducto)
         {
-            var ret = await send<ReturnData>("Mobile/GetNewSerialNumber/" + IdentificacionProducto);
-
-            return ret;
+            return await send<ReturnData>("Mobile/GetNewSerialNumber/" + IdentificacionProducto);
         }
 
         public async Task<ReturnData> GetSchedule(IOT_EquipoDto equipo)
         {
             // The schedule is returned as a jagged ushort array, indexed first by row and then by
             // value.
-            var ret = await send<ReturnData<ushort[][]>>("Mobile/GetSchedule/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
-
-            return ret;
+            return await send<ReturnData<ushort[][]>>("Mobile/GetSchedule/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
         }
 
         public async Task<ReturnData> GetScheduleIntervalo(IOT_EquipoDto equipo)
         {
-            var ret = await send<ReturnData<Dictionary<string, List<IntervaloDto>>>>("Mobile/GetScheduleIntervalo/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
-
-            return ret;
+            return await send<ReturnData<Dictionary<string, List<IntervaloDto>>>>("Mobile/GetScheduleIntervalo/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
         }
 
         public async Task<ReturnData> GetScheduleBluetooth(IOT_EquipoDto equipo)
         {
-            var ret = await send<ReturnData<Dictionary<string, List<IntervaloDto>>>>("Mobile/GetScheduleBluetooth/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
-
-            return ret;
+            return await send<ReturnData<Dictionary<string, List<IntervaloDto>>>>("Mobile/GetScheduleBluetooth/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
         }
 
         public async Task<ReturnData> GetEstadoActual(IOT_EquipoDto equipo)
         {
-            var ret = await send<ReturnData<IOT_Equipo_EstadoDto>>("Mobile/GetEstadoActual/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
-
-            return ret;
+            return await send<ReturnData<IOT_Equipo_EstadoDto>>("Mobile/GetEstadoActual/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
         }
 
         public async Task<ReturnData> GetData(IOT_EquipoDto equipo)
         {
 
-            var ret = await send<ReturnData>($"Mobile/GetData/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
-
-            return ret;
+            return await send<ReturnData>($"Mobile/GetData/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
         }
 
         public async Task<ReturnData> GetDevice(IOT_EquipoDto equipo)
@@ -493,17 +469,13 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> GetDevicesAdmin()
         {
-            var ret = await send<ReturnData>("Mobile/GetDevicesAdmin");
-
-            return ret;
+            return await send<ReturnData>("Mobile/GetDevicesAdmin");
         }
 
         public async Task<ReturnData> ValidarNumeroSerie(string identificador)
         {
             // The identifier is URL-encoded because it is placed in the path.
-            var ret = await send<ReturnData>("Mobile/ValidarNumerSerie/" + WebUtility.UrlEncode(identificador));
-
-            return ret;
+            return await send<ReturnData>("Mobile/ValidarNumerSerie/" + WebUtility.UrlEncode(identificador));
 
         }
 
@@ -513,9 +485,7 @@ namespace ZaldaNex.com.httpService
             // mutates the caller's DTO.
             data.Perfiles = new List<long?>();
 
-            var ret = await send<ReturnData>("Mobile/CreateUser", data);
-
-            return ret;
+            return await send<ReturnData>("Mobile/CreateUser", data);
 
 
 
@@ -523,50 +493,38 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> ValidateUniqueUser(string user)
         {
-            var ret = await send<ReturnData>("Mobile/ValidateUniqueUser/" + WebUtility.UrlEncode(user));
-
-            return ret;
+            return await send<ReturnData>("Mobile/ValidateUniqueUser/" + WebUtility.UrlEncode(user));
 
 
         }
 
         public async Task<ReturnData> ValidateUniqueMail(string mail)
         {
-            var ret = await send<ReturnData>("Mobile/ValidateUniqueMail/" + WebUtility.UrlEncode(mail));
-
-            return ret;
+            return await send<ReturnData>("Mobile/ValidateUniqueMail/" + WebUtility.UrlEncode(mail));
         }
 
         public async Task<ReturnData> RecoverPassword(string user)
         {
-            var ret = await send<ReturnData>("Mobile/RecoverPassword/" + WebUtility.UrlEncode(user));
-
-            return ret;
+            return await send<ReturnData>("Mobile/RecoverPassword/" + WebUtility.UrlEncode(user));
         }
 
         public async Task<ReturnData> ChangeEmail(GQ_UsuarioDto data)
         {
             data.Perfiles = new List<long?>();
 
-            var ret = await send<ReturnData<GQ_UsuarioDto>>("Mobile/ChangeEmail", data);
-
-            return ret;
+            return await send<ReturnData<GQ_UsuarioDto>>("Mobile/ChangeEmail", data);
 
         }
 
         public async Task<ReturnData> ChangePassword(GQ_UsuarioDto data)
         {
             data.Perfiles = new List<long?>();
-            var ret = await send<ReturnData<GQ_UsuarioDto>>("Mobile/ChangePassword", data);
-
-            return ret;
+            return await send<ReturnData<GQ_UsuarioDto>>("Mobile/ChangePassword", data);
         }
 
         public async Task<ReturnData> RecoveredPassword(GQ_UsuarioDto data)
         {
-            var ret = await send<ReturnData>("Mobile/RecoveredPassword", data);
-
-            return ret;
+            return await send<ReturnData>("Mobile/RecoveredPassword", data);
 
 
 
@@ -575,11 +533,7 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> IsDeviceConected(byte ip, uint ns)
         {
-            var ret = await send<ReturnData>("Mobile/IsDeviceConected/" + ip + "/" + ns);
-
-
-
-            return ret;
+            return await send<ReturnData>("Mobile/IsDeviceConected/" + ip + "/" + ns);
         }
 
 
@@ -587,37 +541,27 @@ namespace ZaldaNex.com.httpService
         {
 
 
-            var ret = await send<ReturnData<IOT_EquipoDto>>("Mobile/VincularDevice", data);
-
-            return ret;
+            return await send<ReturnData<IOT_EquipoDto>>("Mobile/VincularDevice", data);
         }
 
         public async Task<ReturnData> SendSchedule(ScheduleDto senData)
         {
-            var data = await send<ReturnData>("Mobile/SendSchedule", senData);
-
-            return data;
+            return await send<ReturnData>("Mobile/SendSchedule", senData);
         }
 
         public async Task<ReturnData> ObtenerNumeros(byte IdentificacionProducto)
         {
-            var ret = await send<ReturnData<List<int>>>("Mobile/ObtenerNumeros/" + IdentificacionProducto);
-
-            return ret;
+            return await send<ReturnData<List<int>>>("Mobile/ObtenerNumeros/" + IdentificacionProducto);
         }
 
         public async Task<ReturnData> GetLocaciones()
         {
-            var ret = await send<ReturnData>("Mobile/GetLocaciones");
-
-            return ret;
+            return await send<ReturnData>("Mobile/GetLocaciones");
         }
 
         public async Task<ReturnData> SetDeviceLocacionId(string idLocacion, string idEquipo)
         {
-            var ret = await send<ReturnData>("Mobile/SetLocacionInEquipo/" + idLocacion + "/" + idEquipo);
-
-            return ret;
+            return await send<ReturnData>("Mobile/SetLocacionInEquipo/" + idLocacion + "/" + idEquipo);
 
         }
 
@@ -627,15 +571,13 @@ namespace ZaldaNex.com.httpService
             // device state loses them after saving.
             equipoSeleccionado.EstadoActual.Datos.HorasConexion = null;
             equipoSeleccionado.EstadoActual.Datos.Schedule = null;
-            var ret = await send<ReturnData>("Mobile/DeviceDataUpdate", equipoSeleccionado.EstadoActual);
-            return ret;
+            return await send<ReturnData>("Mobile/DeviceDataUpdate", equipoSeleccionado.EstadoActual);
         }
 
         public async Task<ReturnData> GuardarScheduleIntervalo(IOT_EquipoDto equipoSeleccionado, int dia, List<IntervaloDto> v)
         {
             // The day and device Id travel in the path, and the interval list is the JSON body.
-            var ret = await send<ReturnData>("Mobile/DeviceDataUpdate/" + equipoSeleccionado.Id + "/" + dia, v);
-            return ret;
+            return await send<ReturnData>("Mobile/DeviceDataUpdate/" + equipoSeleccionado.Id + "/" + dia, v);
         }
 
         public async Task<ReturnData> GetFirmwareVersion(IOT_EquipoDto equipo)
@@ -646,9 +588,7 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> GetFirmwareVersion(byte IdentificacionProducto)
         {
-            var ret = await send<ReturnData<IOT_FirmwareDto>>("Mobile/GetFirmwareVersion/" + IdentificacionProducto);
-
-            return ret;
+            return await send<ReturnData<IOT_FirmwareDto>>("Mobile/GetFirmwareVersion/" + IdentificacionProducto);
 
         }
 
@@ -663,38 +603,25 @@ namespace ZaldaNex.com.httpService
 
 
 
-            var ret = await send<ReturnData<List<string>>>("Mobile/GetFirmwareFile/" + IdentificacionProducto);
-
-            return ret;
+            return await send<ReturnData<List<string>>>("Mobile/GetFirmwareFile/" + IdentificacionProducto);
         }
 
         public async Task<ReturnData> ChangeFragrance(IOT_EquipoDto equipo, UInt16 FragaciaId)
         {
             // The path segments must be in this order: product, serial, fragrance.
-            var ret = await send<ReturnData<TelviLioPuffData>>("Mobile/ChangeFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie + "/" + FragaciaId);
-
-
-
-            return ret;
+            return await send<ReturnData<TelviLioPuffData>>("Mobile/ChangeFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie + "/" + FragaciaId);
         }
 
         public async Task<ReturnData> ChangeFragrance(IOT_EquipoDto equipo, ushort FragaciaId, long UsuarioFraganciaId)
         {
             // This overload also passes the user-fragrance link ID as a fourth path segment.
-            var ret = await send<ReturnData<TelviLioPuffData>>("Mobile/ChangeFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie + "/" + FragaciaId + "/" + UsuarioFraganciaId);
-
-
-
-            return ret;
+            return await send<ReturnData<TelviLioPuffData>>("Mobile/ChangeFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie + "/" + FragaciaId + "/" + UsuarioFraganciaId);
         }
 
         public async Task<ReturnData> RemoveFragrance(IOT_EquipoDto equipo)
         {
 
-            var ret = await send<ReturnData<TelviLioPuffData>>("Mobile/RemoveFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
-
-
-            return ret;
+            return await send<ReturnData<TelviLioPuffData>>("Mobile/RemoveFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie);
         }
 
         public async Task<ReturnData> GetFragranceByUsuarioFraganciaId(long UsuarioFraganciaId)
@@ -713,43 +640,31 @@ namespace ZaldaNex.com.httpService
 
         public async Task<ReturnData> GetFragrances()
         {
-            var ret = await send<ReturnData<List<IOT_FraganciaDto>>>("Mobile/GetFragrances/");
-
-
-
-            return ret;
+            return await send<ReturnData<List<IOT_FraganciaDto>>>("Mobile/GetFragrances/");
         }
 
         public async Task<ReturnData> GetTamanos()
         {
-            var ret = await send<ReturnData<List<IOT_FraganciaDto>>>("Mobile/GetTamanos/");
-            return ret;
+            return await send<ReturnData<List<IOT_FraganciaDto>>>("Mobile/GetTamanos/");
 
 
         }
 
         public async Task<ReturnData> GetMyFragrances(long UsuarioId)
         {
-            var ret = await send<ReturnData<List<IOT_FraganciaDto>>>("Mobile/GetMyFragrances/" + UsuarioId);
-
-
-
-            return ret;
+            return await send<ReturnData<List<IOT_FraganciaDto>>>("Mobile/GetMyFragrances/" + UsuarioId);
         }
 
         public async Task<ReturnData> DeleteFragrance(IOT_EquipoDto equipo, UInt16 FragaciaId, long UsuarioFraganciaId)
         {
-            var ret = await send<ReturnData<TelviLioPuffData>>("Mobile/DeleteFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie + "/" + FragaciaId + "/" + UsuarioFraganciaId);
-            return ret;
+            return await send<ReturnData<TelviLioPuffData>>("Mobile/DeleteFragrance/" + equipo.IdentificacionProducto + "/" + equipo.NumeroSerie + "/" + FragaciaId + "/" + UsuarioFraganciaId);
         }
 
         public async Task<ReturnData> SetRemindMeLaterTimeReorder(long UsuarioFraganciaId)
         {
 
 
-            var ret = await send<ReturnData>("Mobile/SetRemindMeLaterTimeReorder/" + UsuarioFraganciaId);
-
-            return ret;
+            return await send<ReturnData>("Mobile/SetRemindMeLaterTimeReorder/" + UsuarioFraganciaId);
         }
     }
 }
