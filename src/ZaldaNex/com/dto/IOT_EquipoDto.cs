@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZaldaNex.com.constantes;
 using ZaldaNex.gq.localize;
 using static ZaldaNex.com.style.MediaApp;
 
@@ -52,13 +53,13 @@ namespace ZaldaNex.com.dto
 				Xamarin.Forms.ImageSource result = null;
 				if (!String.IsNullOrWhiteSpace(this.Id))
 				{
-					if (IdentificacionProducto == 2) /*Wifi <=> classicV2 */
+					if (IdentificacionProducto == Constantes.PRODUCTO_WIFI) /*Wifi <=> classicV2 */
 					{
 						// Only ConeccionEstado 1 shows connected; 0, 2, 3 or a missing
 						// EstadoActual all show the disconnected icon.
-						result = EstadoActual?.ConeccionEstado == 1 ? Images.Icon_Puff_Connected.Get() : Images.Icon_Puff_Disconnected.Get();
+						result = EstadoActual?.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO ? Images.Icon_Puff_Connected.Get() : Images.Icon_Puff_Disconnected.Get();
 					}
-					else if (IdentificacionProducto == 3) /* Bluetooth es ClassicV3 */
+					else if (IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH) /* Bluetooth es ClassicV3 */
 					{
 						result = Images.Icon_Puff_Bluetooth.Get();
 					}

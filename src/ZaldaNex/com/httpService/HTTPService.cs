@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.wifi;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using Microsoft.AppCenter.Crashes;
@@ -430,7 +431,7 @@ namespace ZaldaNex.com.httpService
                     // Only devices with IdentificacionProducto 3 are kept. RecordCount is then
                     // reset to the filtered count on this page, not the server total. Example: a
                     // page with 10 devices, 4 of them product 3, gives RecordCount 4.
-                    data.Data = data.Data.Where(x => x.IdentificacionProducto == 3).ToList();
+                    data.Data = data.Data.Where(x => x.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH).ToList();
                     data.RecordCount = data.Data.Count;
                     foreach (var item in data.Data)
                     {
@@ -455,7 +456,7 @@ namespace ZaldaNex.com.httpService
                 var data = (PagingDeviceDto)ret.data;
                 if (data.Data != null)
                 {
-                    data.Data = data.Data.Where(x => x.IdentificacionProducto == 3).ToList();
+                    data.Data = data.Data.Where(x => x.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH).ToList();
                     data.RecordCount = data.Data.Count;
                     foreach (var item in data.Data)
                     {
