@@ -119,7 +119,7 @@ namespace ZaldaNex.com.component
 
         /////////////////// 변수
 
-        private string state = "enable";
+        private string state = STATE_ENABLE;
         private SKCanvasView canvasView;
         private Entry entry;
 

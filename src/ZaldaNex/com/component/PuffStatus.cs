@@ -20,7 +20,7 @@ namespace ZaldaNex.com.component
 		/// Bound two-way and defaulting to the not-paired state. Values outside the STATE_
 		/// constants fall back to ColorState.DefaultColor and the plain circle branch when drawn.
 		/// </summary>
-		public static readonly BindableProperty StateProperty = BindableProperty.Create(nameof(State), typeof(string), typeof(PuffStatus), "notpair", BindingMode.TwoWay);
+		public static readonly BindableProperty StateProperty = BindableProperty.Create(nameof(State), typeof(string), typeof(PuffStatus), STATE_NOT_PAIR, BindingMode.TwoWay);
 
 		public const string STATE_PAIR = "pair";
 		public const string STATE_NOT_PAIR = "notpair";

@@ -127,7 +127,7 @@ namespace ZaldaNex.com.component {
 		/// <summary>
 		/// Key passed to ColorState.Get when painting; it must be one of the STATE_ constants.
 		/// </summary>
-		private string state = "enable";
+		private string state = STATE_ENABLE;
 
 		private Label entry;
 		private SKCanvasView canvasView;
