@@ -351,11 +351,11 @@ namespace ZaldaNex.com.component
                     // The product identification chooses which control panel type opens. A value
                     // of 3 opens the bluetooth panel and a value of 2 opens the wifi panel. Any
                     // other value falls through, and the tap does nothing.
-                    if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+                    if (ModelData.EquipoSeleccionado.IdentificacionProducto == constantes.Constantes.PRODUCTO_BLUETOOTH)
                     {
                         NavigationPageComponent.Instance.GotoNextPage(new layout.device.bluetooth.DeviceControlPanelView(), true, true);
                     }
-                    if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+                    if (ModelData.EquipoSeleccionado.IdentificacionProducto == constantes.Constantes.PRODUCTO_WIFI)
                     {
                         NavigationPageComponent.Instance.GotoNextPage(new layout.device.wifi.DeviceControlPanelView(), true, true);
                     }

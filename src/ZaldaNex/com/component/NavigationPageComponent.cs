@@ -1466,7 +1466,7 @@ namespace ZaldaNex.com.component
         public async Task<List<String>> GetFirmwareFile()
         {
             // This returns null when the HTTP call reports an error. Callers must handle null.
-            var response = await ManagerController.Http.GetFirmwareFile(3);
+            var response = await ManagerController.Http.GetFirmwareFile(constantes.Constantes.PRODUCTO_BLUETOOTH);
             if (response.isError)
             {
                 return null;

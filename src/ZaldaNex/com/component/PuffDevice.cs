@@ -96,11 +96,11 @@ namespace ZaldaNex.com.component
 					{
 						// Only product ids 3 and 2 set the type text; any other id leaves the
 						// previous text showing while the label is still made visible.
-						if (Equipo.IdentificacionProducto == 3)
+						if (Equipo.IdentificacionProducto == constantes.Constantes.PRODUCTO_BLUETOOTH)
 						{
 							this.LblTipoDevice.Text = gq.localize.L10n.Traslate("type_device_bt");
 						}
-						else if (Equipo.IdentificacionProducto == 2)
+						else if (Equipo.IdentificacionProducto == constantes.Constantes.PRODUCTO_WIFI)
 						{
 							this.LblTipoDevice.Text = gq.localize.L10n.Traslate("type_device_wifi");
 						}
