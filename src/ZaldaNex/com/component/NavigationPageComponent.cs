@@ -490,7 +490,7 @@ namespace ZaldaNex.com.component
                 BaseLayout.Children.Add(
                                            contentPage,
                                            Constraint.Constant(0),
-                                           Constraint.RelativeToView(HeaderLayout, (parent, view) => view.Y + (view.IsVisible ? view.Height - 5 : 0)),
+                                           Constraint.RelativeToView(HeaderLayout, (parent, view) => view.Y + (view.IsVisible ? view.Height - ShadowHeight : 0)),
                                            Constraint.RelativeToParent(parent => parent.Width),
                                            Constraint.RelativeToView(FooterLayout, (parent, view) => (parent.Height - (view.IsVisible ? view.Height : 0)) - (HeaderLayout.IsVisible ? HeaderLayout.Height : 0) + ShadowHeight)
                                        );
