@@ -290,7 +290,7 @@ namespace ZaldaNex.com.component
 
 			float strokeWidth = 1 * App.Screen.Density;
 
-			float radius = (float)Math.Min(width, height) / 2;
+			float radius = Math.Min(width, height) / 2;
 
 			canvas.Clear();
 
