@@ -1042,9 +1042,8 @@ namespace ZaldaNex.com.component
             Device.BeginInvokeOnMainThread(() =>
             {
                 HeaderTitle = Current.HeaderTitle;
-                foreach (var dialog in Dialogs)
+                foreach (var item in Dialogs)
                 {
-                    var item = dialog;
                     if (BaseLayout.Children.Contains(item))
                     {
                         item.Animate("animateDialogEnd", s =>
