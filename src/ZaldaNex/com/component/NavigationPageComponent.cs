@@ -987,9 +987,9 @@ namespace ZaldaNex.com.component
         {
             //inicializa el reset
             BluetoothFirmwareController.Instance.ResetState();
-            var dcif = new BluetoothDeviceUpdateFirmware();
-            dcif.Firmware = Firmware;
-            return CreateCustomDialog(dcif);
+            var firmwareDialog = new BluetoothDeviceUpdateFirmware();
+            firmwareDialog.Firmware = Firmware;
+            return CreateCustomDialog(firmwareDialog);
         }
 
         /// <summary>
