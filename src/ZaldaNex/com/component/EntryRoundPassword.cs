@@ -225,8 +225,8 @@ namespace ZaldaNex.com.component
             float roundY = RoundY * layout.App.Screen.Density;
 
             // Tamanho
-            float X = info.Width - strokeWidth;
-            float Y = info.Height - strokeWidth;
+            float width = info.Width - strokeWidth;
+            float height = info.Height - strokeWidth;
 
             // Ponto de Origem
             float posX = strokeWidth / 2;
@@ -244,7 +244,7 @@ namespace ZaldaNex.com.component
                 IsAntialias = true,
                 Color = ButtonColor.Get(state)
             };
-            canvas.DrawRoundRect(SkiaSharp.SKRect.Create(posX, posY, X, Y), roundX, roundY, paint);
+            canvas.DrawRoundRect(SkiaSharp.SKRect.Create(posX, posY, width, height), roundX, roundY, paint);
 
             paint = new SkiaSharp.SKPaint
             {
@@ -253,7 +253,7 @@ namespace ZaldaNex.com.component
                 Color = StrokeColor.Get(state),
                 StrokeWidth = strokeWidth
             };
-            canvas.DrawRoundRect(SkiaSharp.SKRect.Create(posX, posY, X, Y), roundX, roundY, paint);
+            canvas.DrawRoundRect(SkiaSharp.SKRect.Create(posX, posY, width, height), roundX, roundY, paint);
 
 
 
@@ -264,11 +264,11 @@ namespace ZaldaNex.com.component
                 IsAntialias = true,
                 Color = TextColor.ToSKColor(),
                 StrokeWidth = strokeWidth,
-                TextSize = Y * 0.75f
+                TextSize = height * 0.75f
             };
             // The icon is drawn in the square at the right edge, one inner height wide, matching
             // the area that the touch handler treats as the icon.
-            canvas.DrawIconifiedText("{{fa-eye}}", posX + X - Y, Y - Y * 0.25f, paint);
+            canvas.DrawIconifiedText("{{fa-eye}}", posX + width - height, height - height * 0.25f, paint);
 
 
 
