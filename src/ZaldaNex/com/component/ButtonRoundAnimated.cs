@@ -260,8 +260,8 @@ namespace ZaldaNex.com.component
             // gives 6 px, so the rectangle starts at 3 px and is info.Width - 6 wide.
             var px_Width = info.Width - px_StrokeWidth;
             var px_Height = info.Height - px_StrokeWidth;
-            var px_PositionXY = px_StrokeWidth / 2;
-            var px_PositionXY2 = px_StrokeWidth / 2;
+            var px_PositionX = px_StrokeWidth / 2;
+            var px_PositionY = px_StrokeWidth / 2;
 
             canvas.Clear();
 
@@ -273,15 +273,15 @@ namespace ZaldaNex.com.component
                 // progress fill uses the animated colour. Only the text colour follows the current
                 // state.
                 paintButton = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true, Color = ButtonColor.Get(STATE_UP) };
-                canvas.DrawRoundRect(SKRect.Create(px_PositionXY, px_PositionXY2, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
+                canvas.DrawRoundRect(SKRect.Create(px_PositionX, px_PositionY, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
 
                 paintButton = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true, Color = ButtonColor.Get(STATE_ANIMATED) };
                 // The fill width grows with the fraction. On a 300 px inner width, pocentaje 0.5
                 // fills 150 px from the left edge.
-                canvas.DrawRoundRect(SKRect.Create(px_PositionXY, px_PositionXY2, Convert.ToSingle(px_Width * pocentaje), px_Height), px_RoundX, px_RoundY, paintButton);
+                canvas.DrawRoundRect(SKRect.Create(px_PositionX, px_PositionY, Convert.ToSingle(px_Width * pocentaje), px_Height), px_RoundX, px_RoundY, paintButton);
 
                 paintButton = new SKPaint { Style = SKPaintStyle.Stroke, IsAntialias = true, Color = StrokeColor.Get(STATE_UP), StrokeWidth = px_StrokeWidth };
-                canvas.DrawRoundRect(SKRect.Create(px_PositionXY, px_PositionXY2, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
+                canvas.DrawRoundRect(SKRect.Create(px_PositionX, px_PositionY, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
 
                 paintButton = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true, Color = TextColor.Get(state), TextSize = FontSize * Screen.Density, Typeface = Typeface };
 
@@ -300,10 +300,10 @@ namespace ZaldaNex.com.component
             else
             {
                 paintButton = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true, Color = ButtonColor.Get(state) };
-                canvas.DrawRoundRect(SKRect.Create(px_PositionXY, px_PositionXY2, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
+                canvas.DrawRoundRect(SKRect.Create(px_PositionX, px_PositionY, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
 
                 paintButton = new SKPaint { Style = SKPaintStyle.Stroke, IsAntialias = true, Color = StrokeColor.Get(state), StrokeWidth = px_StrokeWidth };
-                canvas.DrawRoundRect(SKRect.Create(px_PositionXY, px_PositionXY2, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
+                canvas.DrawRoundRect(SKRect.Create(px_PositionX, px_PositionY, px_Width, px_Height), px_RoundX, px_RoundY, paintButton);
 
                 paintButton = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = true, Color = TextColor.Get(state), TextSize = FontSize * Screen.Density, Typeface = Typeface, StrokeWidth = 1 * Screen.Density };
 
