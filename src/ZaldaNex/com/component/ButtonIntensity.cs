@@ -300,16 +300,16 @@ namespace ZaldaNex.com.component{
 			
 				
 				var x = cx + cellW*p;
-				var sta = (IndexSelect==p)?state:STATE_UP;
-			    using(SKPaint color =new SKPaint {
+				var segmentState = (IndexSelect==p)?state:STATE_UP;
+			    using(SKPaint fillPaint =new SKPaint {
                     Style = SKPaintStyle.Fill,
                     IsAntialias = true,
-                    Color = (p<=IndexSelected)?ButtonColorSelected.Get(sta):ButtonColor.Get(sta)
+                    Color = (p<=IndexSelected)?ButtonColorSelected.Get(segmentState):ButtonColor.Get(segmentState)
 				})
 				using(SKPaint stroker =new SKPaint {
                     Style = SKPaintStyle.Stroke,
                     IsAntialias = true,
-                    Color = (p<=IndexSelected)?StrokeColorSelected.Get(sta):StrokeColor.Get(sta),
+                    Color = (p<=IndexSelected)?StrokeColorSelected.Get(segmentState):StrokeColor.Get(segmentState),
                     StrokeWidth = stroke
 				})
 				using (var path = new SKPath()){
@@ -350,7 +350,7 @@ namespace ZaldaNex.com.component{
 					// border stays on top of the fill.
 					path.Close();
 					canvas.Save();
-					canvas.DrawPath(path, color);
+					canvas.DrawPath(path, fillPaint);
 					canvas.Restore();
 					
 					//Border
@@ -363,7 +363,7 @@ namespace ZaldaNex.com.component{
 				using(SKPaint fontPaint = new SKPaint {
 				    Style = SKPaintStyle.Fill,
 		            IsAntialias = true,
-		            Color = (p<=IndexSelected)?TextColorSelected.Get(sta):TextColor.Get(sta),
+		            Color = (p<=IndexSelected)?TextColorSelected.Get(segmentState):TextColor.Get(segmentState),
 		            TextSize = FontSize*Screen.Density,
 		            Typeface = Typeface
 				}){
