@@ -73,7 +73,7 @@ namespace ZaldaNex.com.component {
 			get => (double)GetValue(FontSizeProperty);
 			set {
 				SetValue(ReadRoundButton.FontSizeProperty, value);
-				this.entry.FontSize = value;
+				this.label.FontSize = value;
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace ZaldaNex.com.component {
 			get => (string)GetValue(FontFamilyProperty);
 			set {
 				SetValue(ReadRoundButton.FontFamilyProperty, value);
-				this.entry.FontFamily = value;
+				this.label.FontFamily = value;
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace ZaldaNex.com.component {
 			get => (Color)GetValue(TextColorProperty);
 			set {
 				SetValue(ReadRoundButton.TextColorProperty, value);
-				this.entry.TextColor = value;
+				this.label.TextColor = value;
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace ZaldaNex.com.component {
 			get => (FontAttributes)GetValue(FontAttributesProperty);
 			set {
 				SetValue(ReadRoundButton.FontAttributesProperty, value);
-				this.entry.FontAttributes = value;
+				this.label.FontAttributes = value;
 			}
 		}
 
@@ -111,13 +111,13 @@ namespace ZaldaNex.com.component {
 		}
 
 		public TextAlignment HorizontalTextAlignment {
-			get => this.entry.HorizontalTextAlignment;
-			set => this.entry.HorizontalTextAlignment = value;
+			get => this.label.HorizontalTextAlignment;
+			set => this.label.HorizontalTextAlignment = value;
 		}
 
 		public string Text {
-			get => this.entry.Text;
-			set => this.entry.Text = value;
+			get => this.label.Text;
+			set => this.label.Text = value;
 		}
 
 		public const string STATE_ENABLE = "enable";
@@ -129,7 +129,7 @@ namespace ZaldaNex.com.component {
 		/// </summary>
 		private string state = STATE_ENABLE;
 
-		private Label entry;
+		private Label label;
 		private SKCanvasView canvasView;
 
 		/// <summary>
@@ -140,7 +140,7 @@ namespace ZaldaNex.com.component {
 			this.HorizontalOptions = LayoutOptions.Start;
 			this.VerticalOptions = LayoutOptions.Center;
 
-			this.entry = new Label {
+			this.label = new Label {
 				BackgroundColor = Color.Transparent,
 				Margin = new Thickness(10, -5),
 				TextColor = this.TextColor,
@@ -164,7 +164,7 @@ namespace ZaldaNex.com.component {
 			tap.Tapped += (sender, e) => {
 				this.CanvasView_Touch(null, null);
 			};
-			this.entry.GestureRecognizers.Add(tap);
+			this.label.GestureRecognizers.Add(tap);
 
 			// The canvas is added first, so the label draws above it and receives taps over its
 			// area.
@@ -173,7 +173,7 @@ namespace ZaldaNex.com.component {
 				Constraint.RelativeToParent((parent) => { return parent.Width; }),
 				Constraint.RelativeToParent((parent) => { return parent.Height; }));
 
-			this.Children.Add(this.entry,
+			this.Children.Add(this.label,
 					Constraint.Constant(0), Constraint.Constant(0),
 					Constraint.RelativeToParent((parent) => { return parent.Width - 32; }),
 					Constraint.RelativeToParent((parent) => { return parent.Height; }));
@@ -276,16 +276,16 @@ namespace ZaldaNex.com.component {
 
 			// A change to IsEnabled or IsError, through the setters or SetValue, picks the state;
 			// error wins over enabled or disabled.
-			if ((propertyName.ToLower().Equals("isenabled") || propertyName.ToLower().Equals("iserror")) && this.entry != null) {
-				this.entry.IsEnabled = this.IsEnabled;
+			if ((propertyName.ToLower().Equals("isenabled") || propertyName.ToLower().Equals("iserror")) && this.label != null) {
+				this.label.IsEnabled = this.IsEnabled;
 				this.state = this.IsError ? STATE_ERROR : (this.IsEnabled ? STATE_ENABLE : STATE_DISABLE);
 			}
 
-			if (this.entry != null) {
-				this.entry.TextColor = this.TextColor;
-				this.entry.FontAttributes = this.FontAttributes;
-				this.entry.FontFamily = this.FontFamily;
-				this.entry.FontSize = this.FontSize;
+			if (this.label != null) {
+				this.label.TextColor = this.TextColor;
+				this.label.FontAttributes = this.FontAttributes;
+				this.label.FontFamily = this.FontFamily;
+				this.label.FontSize = this.FontSize;
 			}
 
 			// Every property change triggers a repaint. The null check covers calls made before
