@@ -132,7 +132,7 @@ namespace ZaldaNex.com.component
             InvalidateSurface();
             Task.Factory.StartNew(() =>
             {
-                Task.Delay(500).ContinueWith((t2) =>
+                Task.Delay(500).ContinueWith((t) =>
                 {
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
