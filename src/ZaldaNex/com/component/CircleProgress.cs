@@ -444,10 +444,10 @@ namespace ZaldaNex.com.component
                 })
                 {
                     // Each line of Text is trimmed and centered horizontally on its own.
-                    var lstT = Text.Split('\n');
+                    var textLines = Text.Split('\n');
                     var textBounds = new SKRect();
                     var line = 0;
-                    foreach (var t in lstT)
+                    foreach (var t in textLines)
                     {
                         paint.MeasureText(t.Trim(), ref textBounds);
 
@@ -457,7 +457,7 @@ namespace ZaldaNex.com.component
                         // The block is meant to center around the middle. For example, with 2
                         // lines of height 20 at density 1, the baselines land at center - 20 and
                         // center + 0.
-                        canvas.DrawText(t.Trim(), xText, yText + textBounds.Height * line - lstT.Length * textBounds.Height / 2, paint);
+                        canvas.DrawText(t.Trim(), xText, yText + textBounds.Height * line - textLines.Length * textBounds.Height / 2, paint);
                         line++;
                     }
 
