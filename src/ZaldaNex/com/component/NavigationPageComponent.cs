@@ -490,7 +490,7 @@ namespace ZaldaNex.com.component
                 BaseLayout.Children.Add(
                                            contentPage,
                                            Constraint.Constant(0),
-                                           Constraint.RelativeToView(HeaderLayout, (parent, view) => view.Y + (view.IsVisible ? view.Height - 5 : 0)),
+                                           Constraint.RelativeToView(HeaderLayout, (parent, view) => view.Y + (view.IsVisible ? view.Height - ShadowHeight : 0)),
                                            Constraint.RelativeToParent(parent => parent.Width),
                                            Constraint.RelativeToView(FooterLayout, (parent, view) => (parent.Height - (view.IsVisible ? view.Height : 0)) - (HeaderLayout.IsVisible ? HeaderLayout.Height : 0) + ShadowHeight)
                                        );
@@ -987,9 +987,9 @@ namespace ZaldaNex.com.component
         {
             //inicializa el reset
             BluetoothFirmwareController.Instance.ResetState();
-            var dcif = new BluetoothDeviceUpdateFirmware();
-            dcif.Firmware = Firmware;
-            return CreateCustomDialog(dcif);
+            var firmwareDialog = new BluetoothDeviceUpdateFirmware();
+            firmwareDialog.Firmware = Firmware;
+            return CreateCustomDialog(firmwareDialog);
         }
 
         /// <summary>
@@ -1042,9 +1042,8 @@ namespace ZaldaNex.com.component
             Device.BeginInvokeOnMainThread(() =>
             {
                 HeaderTitle = Current.HeaderTitle;
-                foreach (var dialog in Dialogs)
+                foreach (var item in Dialogs)
                 {
-                    var item = dialog;
                     if (BaseLayout.Children.Contains(item))
                     {
                         item.Animate("animateDialogEnd", s =>
@@ -1466,7 +1465,7 @@ namespace ZaldaNex.com.component
         public async Task<List<String>> GetFirmwareFile()
         {
             // This returns null when the HTTP call reports an error. Callers must handle null.
-            var response = await ManagerController.Http.GetFirmwareFile(3);
+            var response = await ManagerController.Http.GetFirmwareFile(constantes.Constantes.PRODUCTO_BLUETOOTH);
             if (response.isError)
             {
                 return null;
