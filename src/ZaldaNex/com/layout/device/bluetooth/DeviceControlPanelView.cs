@@ -147,26 +147,26 @@ namespace ZaldaNex.com.layout.device.bluetooth
             {
                 Style = StyleApp.ButtonFooterStyle,
                 Text = L10n.Traslate("device.controlpanelview.footeradvancedsetup"),
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 ButtonType = TipoBotonFooter.ADVANCE_SETUP
             };
             ShopButton = new ButtonFooter()
             {
                 Style = StyleApp.ButtonFooterStyle,
                 Text = L10n.Traslate("device.controlpanelview.footershop"),
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 ButtonType = TipoBotonFooter.SHOP_NOW
             };
             Changebutton = new ButtonFooter()
             {
                 Style = StyleApp.ButtonFooterStyle,
                 Text = L10n.Traslate("device.controlpanelview.footerchangerefill"),
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 ButtonType = TipoBotonFooter.CHANGE_REFILL
             };
-            AdvanceSetupButton.OnClick += new EventHandler(AdvanceSetupButton_OnClick);
-            ShopButton.OnClick += new EventHandler(ShopButton_OnClick);
-            Changebutton.OnClick += new EventHandler(Changebutton_OnClick);
+            AdvanceSetupButton.OnClick += AdvanceSetupButton_OnClick;
+            ShopButton.OnClick += ShopButton_OnClick;
+            Changebutton.OnClick += Changebutton_OnClick;
             TxtNombre = new EntryRoundButton()
             {
                 Style = StyleApp.EntryRoundIconStyle,
@@ -175,7 +175,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 Text = ModelData.EquipoSeleccionado.Nombre,
                 IsVisible = false
             };
-            TxtNombre.OnClick += new EventHandler(GuardarNombre_OnClick);
+            TxtNombre.OnClick += GuardarNombre_OnClick;
 
             LblNombreDispositivo = new Label()
             {
@@ -253,15 +253,15 @@ namespace ZaldaNex.com.layout.device.bluetooth
             // the width of each side column.
             grid.ColumnDefinitions.Add(new ColumnDefinition()
             {
-                Width = new GridLength((double)App.Screen.ScreenWidthCol_2, GridUnitType.Star)
+                Width = new GridLength(App.Screen.ScreenWidthCol_2, GridUnitType.Star)
             });
             grid.ColumnDefinitions.Add(new ColumnDefinition()
             {
-                Width = new GridLength((double)App.Screen.ScreenWidthCol_8, GridUnitType.Star)
+                Width = new GridLength(App.Screen.ScreenWidthCol_8, GridUnitType.Star)
             });
             grid.ColumnDefinitions.Add(new ColumnDefinition()
             {
-                Width = new GridLength((double)App.Screen.ScreenWidthCol_2, GridUnitType.Star)
+                Width = new GridLength(App.Screen.ScreenWidthCol_2, GridUnitType.Star)
             });
             BtnTestSpray = new ButtonRound()
             {
@@ -308,7 +308,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     }
                 }
             };
-            BtnTestSpray.OnClick += new EventHandler(BtnTestSpray_OnClick);
+            BtnTestSpray.OnClick += BtnTestSpray_OnClick;
 
             Image AirflowIcon = new Image
             {
@@ -350,7 +350,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.Start,
                 Orientation = StackOrientation.Vertical,
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 Spacing = -2,
                 Children =
                         {
@@ -429,7 +429,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                             })
                         }
             };
-            BtnAirFlow.OnClick += new EventHandler(BtnAirFlow_OnClick);
+            BtnAirFlow.OnClick += BtnAirFlow_OnClick;
             StackLayout panelRightFlu = new StackLayout()
             {
                 Padding = new Thickness(0),
@@ -437,14 +437,14 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.End,
                 Orientation = StackOrientation.Vertical,
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 Children =
                         {
                             BtnTestSpray
                         }
             };
-            grid.Children.Add((View)icon, 0, 0);
-            grid.Children.Add((View)new StackLayout()
+            grid.Children.Add(icon, 0, 0);
+            grid.Children.Add(new StackLayout()
             {
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
@@ -458,7 +458,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                         LblLastSync
                     }
             }, 1, 0);
-            grid.Children.Add((View)IconEdit, 2, 0);
+            grid.Children.Add(IconEdit, 2, 0);
 
             FrameRound frameRound = new FrameRound();
             StackLayout flu = new StackLayout()
@@ -526,8 +526,8 @@ namespace ZaldaNex.com.layout.device.bluetooth
                             }
                     }
             };
-            BtnIntensity.OnClick += new EventHandler(BtnIntensity_OnClick);
-            BtnPause.OnClick += new EventHandler(BtnPause_OnClick);
+            BtnIntensity.OnClick += BtnIntensity_OnClick;
+            BtnPause.OnClick += BtnPause_OnClick;
             RelativeLayout relativePrincipal = new RelativeLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -535,10 +535,10 @@ namespace ZaldaNex.com.layout.device.bluetooth
             };
             // The frame begins 70 units down and the content begins 80 units down, so the header
             // grid overlaps the top of the frame. RaiseChild draws the content above both.
-            relativePrincipal.Children.Add((View)frameRound, Constraint.Constant(0.0), Constraint.Constant(70.0), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Width)), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Height - (double)70)));
-            relativePrincipal.Children.Add((View)grid, Constraint.Constant(0.0), Constraint.Constant(0.0), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Width)), Constraint.Constant(80.0));
-            relativePrincipal.Children.Add((View)flu, Constraint.Constant(0.0), Constraint.Constant(80.0), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Width)), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Height - (double)80)));
-            relativePrincipal.RaiseChild((View)flu);
+            relativePrincipal.Children.Add(frameRound, Constraint.Constant(0.0), Constraint.Constant(70.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 70));
+            relativePrincipal.Children.Add(grid, Constraint.Constant(0.0), Constraint.Constant(0.0), Constraint.RelativeToParent(p => p.Width), Constraint.Constant(80.0));
+            relativePrincipal.Children.Add(flu, Constraint.Constant(0.0), Constraint.Constant(80.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 80));
+            relativePrincipal.RaiseChild(flu);
 
             Children.Add(relativePrincipal);
 
@@ -637,7 +637,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
 
         public override View CreateFooter()
         {
-            var PanelFooter = new StackLayout()
+            return new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -652,7 +652,6 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     Changebutton
                 }
             };
-            return PanelFooter;
         }
 
         private void BtnAirFlow_OnClick(object sender, EventArgs e)
@@ -859,7 +858,6 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     dias = dias - dia * 7;
                     // diaS selects the "dia_semana_N" localized day name used below.
                     int diaS = (int)dias.GetValueOrDefault();
-                    DeviceControlPanelView panel = this;
                     int? dcrest = (ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null && ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos != null) ? (int)((ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos - ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos) * 100) : (int?)null;
                     int? maximoDisparo = ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null ? (int)ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos : (int?)null;
                     // Remaining refill as a whole percent, using integer division after
@@ -869,7 +867,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     int? restante = dcrest != null && maximoDisparo != null ? (int?)(dcrest.GetValueOrDefault() / maximoDisparo.GetValueOrDefault()) : new int?();
                     // Convert.ToSingle of a null int? returns 0, so a missing shot count or
                     // maximum shows as an empty refill and can open the refill popups below.
-                    panel.porcentage = Convert.ToSingle(restante);
+                    porcentage = Convert.ToSingle(restante);
                     var date = ModelData.EquipoSeleccionado.EstadoActual?.Fecha.ToString(L10n.Traslate("format_fecha_time_short"));
                     string tiempo = L10n.Traslate("dia_semana_" + diaS) + " - " + horaActividad.ToString(L10n.Traslate("format_hora_short"));
                     if (ModelData.EquipoSeleccionado.EstadoActual?.Datos?.Alimentacion == 1)
