@@ -34,7 +34,7 @@ namespace ZaldaNex.com.layout.contact
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children = {
                     ImageHeader,
-                    (View) new Label
+                    new Label
                     {
                         Text = "",
                         VerticalOptions = LayoutOptions.FillAndExpand,

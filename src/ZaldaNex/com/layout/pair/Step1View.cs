@@ -147,7 +147,7 @@ namespace ZaldaNex.com.layout.pair
 		            }
 
 		            if (!IsCancelTask) {
-		                if (((BluetoothPairController.ResultScan)taskScan.Result).ScanState == BluetoothPairController.ScanState.OK) {
+		                if (taskScan.Result.ScanState == BluetoothPairController.ScanState.OK) {
 		                    IsBluetooth = true;
 							Device.BeginInvokeOnMainThread(() => {
 							    btnContinue.IsEnabled = true;
@@ -156,7 +156,7 @@ namespace ZaldaNex.com.layout.pair
 					        // ScanState None asks for a rescan through Dialog4F and any other
 					        // failure through Dialog4L; closing either dialog starts
 					        // CheckearDispositivos again.
-					        if (((BluetoothPairController.ResultScan)taskScan.Result).ScanState == BluetoothPairController.ScanState.None) {
+					        if (taskScan.Result.ScanState == BluetoothPairController.ScanState.None) {
 					            NavigationPageComponent.Instance.ShowDialog4F(delegate(object r) {
 					                CheckearDispositivos();
 					            });
