@@ -348,7 +348,7 @@ namespace ZaldaNex.com.layout.device
 
         public override View CreateFooter()
         {
-            var stackFooter = new StackLayout
+            return new StackLayout
             {
                 Padding = new Thickness(0, 0, 0, 0),
                 Margin = new Thickness(0, 0, 0, 0),
@@ -366,8 +366,6 @@ namespace ZaldaNex.com.layout.device
                     Changebutton
                 }
             };
-
-            return stackFooter;
         }
 
         void BtnCancel_OnClick(object sender, EventArgs e)

@@ -171,8 +171,8 @@ namespace ZaldaNex.com.layout.device
                 Margin = new Thickness(15, 10),
                 WidthRequest = App.Screen.ScreenWidthCol_4,
                 HeightRequest = App.Screen.ScreenWidthCol_4,
-                StrokeUpWidth = (float)14,
-                StrokeDownWidth = (float)8,
+                StrokeUpWidth = 14,
+                StrokeDownWidth = 8,
                 Text = ModelData.FraganciaActual != null ? "" : L10n.Traslate("device.changefragrance.norefillselected"),                
                 TextFragrance = "",
                 TextDesc = "",
@@ -502,7 +502,7 @@ namespace ZaldaNex.com.layout.device
 
         public override View CreateFooter()
         {
-            StackLayout slFooter = new StackLayout()
+            return new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -516,8 +516,6 @@ namespace ZaldaNex.com.layout.device
                     ControlPanelButton
                 }
             };
-
-            return slFooter;
         }
 
         private void BtnDeleteCurrentFragrance_OnClick(object sender, EventArgs e)

@@ -180,7 +180,7 @@ namespace ZaldaNex.com.layout.device.wifi
         }
         public override View CreateFooter()
         {
-            var footer = new StackLayout
+            return new StackLayout
             {
                 Padding = 0,
                 Margin = 0,
@@ -190,7 +190,6 @@ namespace ZaldaNex.com.layout.device.wifi
                 Orientation = StackOrientation.Horizontal,
                 Children = { btnWeekView, btnDefault, btnConfirm }
             };
-            return footer;
         }
         public override Thickness MarginWorkLayout()
         {

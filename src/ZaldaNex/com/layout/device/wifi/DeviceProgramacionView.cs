@@ -69,7 +69,7 @@ namespace ZaldaNex.com.layout.device.wifi
 
         public override View CreateFooter()
         {
-            var footer = new StackLayout
+            return new StackLayout
             {
                 Padding = 0,
                 Margin = 0,
@@ -79,7 +79,6 @@ namespace ZaldaNex.com.layout.device.wifi
                 Orientation = StackOrientation.Horizontal,
                 Children = { btnDayView, btnDefault, btnConfirm }
             };
-            return footer;
         }
 
         public override Thickness MarginWorkLayout()
