@@ -237,7 +237,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             // Cell.Hour is in seconds, and dividing by 1800 gives the half-hour slot. For example,
             // 09:30 = 34200 s gives 34200 / 1800 = slot 19. The toggle changes the shared
             // controller data, so the week view sees it too, before anything is sent.
-            BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / BluetoothControlPanelController.HOUR] = !BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / BluetoothControlPanelController.HOUR];
             // Assigning the array again makes the grid redraw with the toggled cell.
             g.GridData = BluetoothControlPanelController.Instance.GridData;
         }

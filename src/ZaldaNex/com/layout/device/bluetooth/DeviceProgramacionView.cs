@@ -123,7 +123,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
 
         private void G_OnClick(CellInfo cell)
         {
-            BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / BluetoothControlPanelController.HOUR] = !BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / BluetoothControlPanelController.HOUR];
             g.GridData = BluetoothControlPanelController.Instance.GridData;
         }
 

@@ -276,7 +276,7 @@ namespace ZaldaNex.com.layout.device.wifi
         {
             // Toggles the slot in the controller's shared array, so the week view sees the same
             // edit. Nothing reaches the device until Confirm.
-            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR];
 
             // Assigned again so the grid redraws with the changed value.
             g.GridData = WiFiControlPanelController.Instance.GridData;

@@ -140,7 +140,7 @@ namespace ZaldaNex.com.layout.device.wifi
         {
             // Toggles the slot in the controller's shared array, which the day pages also edit. It
             // is sent only on Confirm.
-            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR];
 
             g.GridData = WiFiControlPanelController.Instance.GridData;
         }
