@@ -123,11 +123,9 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 }
             );
 
-            var HeaderText = Days[Index];
-
             g.OnSwapLeft += Grid_OnSwapLeft;
             g.OnSwapRight += Grid_OnSwapRight;
-            labelHeader.Text = HeaderText;
+            labelHeader.Text = Days[Index];
 
             // Hides the hourglass that DesHabilitarBotones shows. A new page built after
             // navigation would otherwise leave it visible.

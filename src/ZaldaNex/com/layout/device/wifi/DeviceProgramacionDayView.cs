@@ -167,12 +167,10 @@ namespace ZaldaNex.com.layout.device.wifi
                 }
             });
 
-            string dd = Days[Index];
-
             g.OnSwapLeft += Grid_OnSwapLeft;
             g.OnSwapRight += Grid_OnSwapRight;
 
-            txtDay.Text = dd;
+            txtDay.Text = Days[Index];
 
             // Hides the hourglass once the page is built, including when it was reached from a day
             // change.
