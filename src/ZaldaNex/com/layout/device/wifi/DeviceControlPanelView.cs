@@ -548,8 +548,7 @@ namespace ZaldaNex.com.layout.device.wifi
                     {
                     // Stores the fetched grid on the controller before sending it, so later
                     // screens read the same grid.
-                    var data = await WiFiControlPanelController.Instance.GetScheduleGrid();
-                    WiFiControlPanelController.Instance.GridData = data;
+                    WiFiControlPanelController.Instance.GridData = await WiFiControlPanelController.Instance.GetScheduleGrid();
                     enviado = await WiFiControlPanelController.Instance.SendScheduleInterval(WiFiControlPanelController.Instance.GridData);
                     }
                     catch (Exception ex)
