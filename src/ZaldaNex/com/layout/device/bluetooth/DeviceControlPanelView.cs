@@ -848,8 +848,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     var horaActividad = ModelData.EquipoSeleccionado.EstadoActual.Datos.Hora != null ? ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(dt).TotalSeconds) : TimeSpan.Zero;
                     double? dias;
                     dias = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia != null ? (double?)ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia : null;
-                    var d = horaActividad.TotalDays;
-                    dias = (dias != null) ? dias + d : null;
+                    dias = (dias != null) ? dias + horaActividad.TotalDays : null;
                     // Folds the running day count into a 1..7 range in whole weeks. Example: dias
                     // 10.4 gives dia = (int)(9.4 / 7) = 1, then dias = 3.4 and diaS = 3. When Dia
                     // is null, dias stays null and diaS is 0, so the refill level below is still
