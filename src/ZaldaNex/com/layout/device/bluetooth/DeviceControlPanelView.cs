@@ -850,11 +850,11 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     dias = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia != null ? (double?)ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia : null;
                     dias = (dias != null) ? dias + horaActividad.TotalDays : null;
                     // Folds the running day count into a 1..7 range in whole weeks. Example: dias
-                    // 10.4 gives dia = (int)(9.4 / 7) = 1, then dias = 3.4 and diaS = 3. When Dia
+                    // 10.4 gives semanas = (int)(9.4 / 7) = 1, then dias = 3.4 and diaS = 3. When Dia
                     // is null, dias stays null and diaS is 0, so the refill level below is still
                     // computed.
-                    var dia = (int)((dias.GetValueOrDefault() - 1) / 7.0);
-                    dias = dias - dia * 7;
+                    var semanas = (int)((dias.GetValueOrDefault() - 1) / 7.0);
+                    dias = dias - semanas * 7;
                     // diaS selects the "dia_semana_N" localized day name used below.
                     int diaS = (int)dias.GetValueOrDefault();
                     int? dcrest = (ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null && ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos != null) ? (int)((ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos - ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos) * 100) : (int?)null;

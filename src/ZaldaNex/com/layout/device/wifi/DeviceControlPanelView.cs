@@ -719,8 +719,8 @@ namespace ZaldaNex.com.layout.device.wifi
                     var diffInTicks = DateTime.Now.Ticks - ModelData.EquipoSeleccionado.EstadoActual.Fecha.Ticks;
                     TimeSpan hora = ModelData.EquipoSeleccionado.EstadoActual.Datos.Hora != null ? ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(diffInTicks).TotalSeconds) : TimeSpan.Zero;
                     var diaTotal = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia + hora.TotalDays;
-                    var diaSemana = ((int)(diaTotal.GetValueOrDefault() - 1) / 7);
-                    var dia = (int)(diaTotal.GetValueOrDefault() - diaSemana * 7);
+                    var semanas = ((int)(diaTotal.GetValueOrDefault() - 1) / 7);
+                    var dia = (int)(diaTotal.GetValueOrDefault() - semanas * 7);
                     
                     // Remaining shots as a percent of the maximum. For example, with maximum 1000
                     // and counter 250, (1000 - 250) * 100 / 1000 gives 75. If this throws, the
