@@ -343,7 +343,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 IsVisible = false
             };
 
-            StackLayout stackPanelRight = new StackLayout()
+            StackLayout leftButtonContainer = new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -430,7 +430,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                         }
             };
             BtnAirFlow.OnClick += BtnAirFlow_OnClick;
-            StackLayout panelRightFlu = new StackLayout()
+            StackLayout rightButtonContainer = new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -461,7 +461,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             grid.Children.Add(IconEdit, 2, 0);
 
             FrameRound frameRound = new FrameRound();
-            StackLayout flu = new StackLayout()
+            StackLayout mainFragrance = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -480,9 +480,9 @@ namespace ZaldaNex.com.layout.device.bluetooth
                             VerticalOptions = LayoutOptions.EndAndExpand,
                             Children =
                             {
-                                stackPanelRight,
+                                leftButtonContainer,
                                 new Label() { HorizontalOptions = LayoutOptions.FillAndExpand },
-                                panelRightFlu
+                                rightButtonContainer
                             }
                         },
                         new Label()
@@ -537,8 +537,8 @@ namespace ZaldaNex.com.layout.device.bluetooth
             // grid overlaps the top of the frame. RaiseChild draws the content above both.
             relativePrincipal.Children.Add(frameRound, Constraint.Constant(0.0), Constraint.Constant(70.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 70));
             relativePrincipal.Children.Add(grid, Constraint.Constant(0.0), Constraint.Constant(0.0), Constraint.RelativeToParent(p => p.Width), Constraint.Constant(80.0));
-            relativePrincipal.Children.Add(flu, Constraint.Constant(0.0), Constraint.Constant(80.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 80));
-            relativePrincipal.RaiseChild(flu);
+            relativePrincipal.Children.Add(mainFragrance, Constraint.Constant(0.0), Constraint.Constant(80.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 80));
+            relativePrincipal.RaiseChild(mainFragrance);
 
             Children.Add(relativePrincipal);
 
