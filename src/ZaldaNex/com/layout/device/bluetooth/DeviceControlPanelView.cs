@@ -609,7 +609,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             if (ModelData.EquipoSeleccionado.EstadoActual?.Datos?.EstadoDispenser == 0)
             {
                 BluetoothControlPanelController.Instance.BluetoothSendActivarDispenser(1);
-                ModelData.EquipoSeleccionado.EstadoActual.Datos.EstadoDispenser = (byte)1;
+                ModelData.EquipoSeleccionado.EstadoActual.Datos.EstadoDispenser = 1;
                 BtnPause.Toggle = false;
             }
 
