@@ -147,26 +147,26 @@ namespace ZaldaNex.com.layout.device.bluetooth
             {
                 Style = StyleApp.ButtonFooterStyle,
                 Text = L10n.Traslate("device.controlpanelview.footeradvancedsetup"),
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 ButtonType = TipoBotonFooter.ADVANCE_SETUP
             };
             ShopButton = new ButtonFooter()
             {
                 Style = StyleApp.ButtonFooterStyle,
                 Text = L10n.Traslate("device.controlpanelview.footershop"),
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 ButtonType = TipoBotonFooter.SHOP_NOW
             };
             Changebutton = new ButtonFooter()
             {
                 Style = StyleApp.ButtonFooterStyle,
                 Text = L10n.Traslate("device.controlpanelview.footerchangerefill"),
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 ButtonType = TipoBotonFooter.CHANGE_REFILL
             };
-            AdvanceSetupButton.OnClick += new EventHandler(AdvanceSetupButton_OnClick);
-            ShopButton.OnClick += new EventHandler(ShopButton_OnClick);
-            Changebutton.OnClick += new EventHandler(Changebutton_OnClick);
+            AdvanceSetupButton.OnClick += AdvanceSetupButton_OnClick;
+            ShopButton.OnClick += ShopButton_OnClick;
+            Changebutton.OnClick += Changebutton_OnClick;
             TxtNombre = new EntryRoundButton()
             {
                 Style = StyleApp.EntryRoundIconStyle,
@@ -175,7 +175,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 Text = ModelData.EquipoSeleccionado.Nombre,
                 IsVisible = false
             };
-            TxtNombre.OnClick += new EventHandler(GuardarNombre_OnClick);
+            TxtNombre.OnClick += GuardarNombre_OnClick;
 
             LblNombreDispositivo = new Label()
             {
@@ -253,15 +253,15 @@ namespace ZaldaNex.com.layout.device.bluetooth
             // the width of each side column.
             grid.ColumnDefinitions.Add(new ColumnDefinition()
             {
-                Width = new GridLength((double)App.Screen.ScreenWidthCol_2, GridUnitType.Star)
+                Width = new GridLength(App.Screen.ScreenWidthCol_2, GridUnitType.Star)
             });
             grid.ColumnDefinitions.Add(new ColumnDefinition()
             {
-                Width = new GridLength((double)App.Screen.ScreenWidthCol_8, GridUnitType.Star)
+                Width = new GridLength(App.Screen.ScreenWidthCol_8, GridUnitType.Star)
             });
             grid.ColumnDefinitions.Add(new ColumnDefinition()
             {
-                Width = new GridLength((double)App.Screen.ScreenWidthCol_2, GridUnitType.Star)
+                Width = new GridLength(App.Screen.ScreenWidthCol_2, GridUnitType.Star)
             });
             BtnTestSpray = new ButtonRound()
             {
@@ -308,7 +308,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     }
                 }
             };
-            BtnTestSpray.OnClick += new EventHandler(BtnTestSpray_OnClick);
+            BtnTestSpray.OnClick += BtnTestSpray_OnClick;
 
             Image AirflowIcon = new Image
             {
@@ -343,14 +343,14 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 IsVisible = false
             };
 
-            StackLayout stackPanelRight = new StackLayout()
+            StackLayout leftButtonContainer = new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.Start,
                 Orientation = StackOrientation.Vertical,
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 Spacing = -2,
                 Children =
                         {
@@ -429,22 +429,22 @@ namespace ZaldaNex.com.layout.device.bluetooth
                             })
                         }
             };
-            BtnAirFlow.OnClick += new EventHandler(BtnAirFlow_OnClick);
-            StackLayout panelRightFlu = new StackLayout()
+            BtnAirFlow.OnClick += BtnAirFlow_OnClick;
+            StackLayout rightButtonContainer = new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.End,
                 Orientation = StackOrientation.Vertical,
-                WidthRequest = (double)App.Screen.ScreenWidthCol_4,
+                WidthRequest = App.Screen.ScreenWidthCol_4,
                 Children =
                         {
                             BtnTestSpray
                         }
             };
-            grid.Children.Add((View)icon, 0, 0);
-            grid.Children.Add((View)new StackLayout()
+            grid.Children.Add(icon, 0, 0);
+            grid.Children.Add(new StackLayout()
             {
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
@@ -458,10 +458,10 @@ namespace ZaldaNex.com.layout.device.bluetooth
                         LblLastSync
                     }
             }, 1, 0);
-            grid.Children.Add((View)IconEdit, 2, 0);
+            grid.Children.Add(IconEdit, 2, 0);
 
             FrameRound frameRound = new FrameRound();
-            StackLayout flu = new StackLayout()
+            StackLayout mainFragrance = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -480,9 +480,9 @@ namespace ZaldaNex.com.layout.device.bluetooth
                             VerticalOptions = LayoutOptions.EndAndExpand,
                             Children =
                             {
-                                stackPanelRight,
+                                leftButtonContainer,
                                 new Label() { HorizontalOptions = LayoutOptions.FillAndExpand },
-                                panelRightFlu
+                                rightButtonContainer
                             }
                         },
                         new Label()
@@ -526,8 +526,8 @@ namespace ZaldaNex.com.layout.device.bluetooth
                             }
                     }
             };
-            BtnIntensity.OnClick += new EventHandler(BtnIntensity_OnClick);
-            BtnPause.OnClick += new EventHandler(BtnPause_OnClick);
+            BtnIntensity.OnClick += BtnIntensity_OnClick;
+            BtnPause.OnClick += BtnPause_OnClick;
             RelativeLayout relativePrincipal = new RelativeLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -535,10 +535,10 @@ namespace ZaldaNex.com.layout.device.bluetooth
             };
             // The frame begins 70 units down and the content begins 80 units down, so the header
             // grid overlaps the top of the frame. RaiseChild draws the content above both.
-            relativePrincipal.Children.Add((View)frameRound, Constraint.Constant(0.0), Constraint.Constant(70.0), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Width)), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Height - (double)70)));
-            relativePrincipal.Children.Add((View)grid, Constraint.Constant(0.0), Constraint.Constant(0.0), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Width)), Constraint.Constant(80.0));
-            relativePrincipal.Children.Add((View)flu, Constraint.Constant(0.0), Constraint.Constant(80.0), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Width)), Constraint.RelativeToParent((Func<RelativeLayout, double>)(p => p.Height - (double)80)));
-            relativePrincipal.RaiseChild((View)flu);
+            relativePrincipal.Children.Add(frameRound, Constraint.Constant(0.0), Constraint.Constant(70.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 70));
+            relativePrincipal.Children.Add(grid, Constraint.Constant(0.0), Constraint.Constant(0.0), Constraint.RelativeToParent(p => p.Width), Constraint.Constant(80.0));
+            relativePrincipal.Children.Add(mainFragrance, Constraint.Constant(0.0), Constraint.Constant(80.0), Constraint.RelativeToParent(p => p.Width), Constraint.RelativeToParent(p => p.Height - 80));
+            relativePrincipal.RaiseChild(mainFragrance);
 
             Children.Add(relativePrincipal);
 
@@ -609,7 +609,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             if (ModelData.EquipoSeleccionado.EstadoActual?.Datos?.EstadoDispenser == 0)
             {
                 BluetoothControlPanelController.Instance.BluetoothSendActivarDispenser(1);
-                ModelData.EquipoSeleccionado.EstadoActual.Datos.EstadoDispenser = (byte)1;
+                ModelData.EquipoSeleccionado.EstadoActual.Datos.EstadoDispenser = 1;
                 BtnPause.Toggle = false;
             }
 
@@ -637,7 +637,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
 
         public override View CreateFooter()
         {
-            var PanelFooter = new StackLayout()
+            return new StackLayout()
             {
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -652,7 +652,6 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     Changebutton
                 }
             };
-            return PanelFooter;
         }
 
         private void BtnAirFlow_OnClick(object sender, EventArgs e)
@@ -849,17 +848,15 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     var horaActividad = ModelData.EquipoSeleccionado.EstadoActual.Datos.Hora != null ? ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(dt).TotalSeconds) : TimeSpan.Zero;
                     double? dias;
                     dias = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia != null ? (double?)ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia : null;
-                    var d = horaActividad.TotalDays;
-                    dias = (dias != null) ? dias + d : null;
+                    dias = (dias != null) ? dias + horaActividad.TotalDays : null;
                     // Folds the running day count into a 1..7 range in whole weeks. Example: dias
-                    // 10.4 gives dia = (int)(9.4 / 7) = 1, then dias = 3.4 and diaS = 3. When Dia
+                    // 10.4 gives semanas = (int)(9.4 / 7) = 1, then dias = 3.4 and diaS = 3. When Dia
                     // is null, dias stays null and diaS is 0, so the refill level below is still
                     // computed.
-                    var dia = (int)((dias.GetValueOrDefault() - 1) / 7.0);
-                    dias = dias - dia * 7;
+                    var semanas = (int)((dias.GetValueOrDefault() - 1) / 7.0);
+                    dias = dias - semanas * 7;
                     // diaS selects the "dia_semana_N" localized day name used below.
                     int diaS = (int)dias.GetValueOrDefault();
-                    DeviceControlPanelView panel = this;
                     int? dcrest = (ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null && ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos != null) ? (int)((ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos - ModelData.EquipoSeleccionado.EstadoActual.Datos.ContadorDisparos) * 100) : (int?)null;
                     int? maximoDisparo = ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos != null ? (int)ModelData.EquipoSeleccionado.EstadoActual.Datos.MaximoDisparos : (int?)null;
                     // Remaining refill as a whole percent, using integer division after
@@ -869,7 +866,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
                     int? restante = dcrest != null && maximoDisparo != null ? (int?)(dcrest.GetValueOrDefault() / maximoDisparo.GetValueOrDefault()) : new int?();
                     // Convert.ToSingle of a null int? returns 0, so a missing shot count or
                     // maximum shows as an empty refill and can open the refill popups below.
-                    panel.porcentage = Convert.ToSingle(restante);
+                    porcentage = Convert.ToSingle(restante);
                     var date = ModelData.EquipoSeleccionado.EstadoActual?.Fecha.ToString(L10n.Traslate("format_fecha_time_short"));
                     string tiempo = L10n.Traslate("dia_semana_" + diaS) + " - " + horaActividad.ToString(L10n.Traslate("format_hora_short"));
                     if (ModelData.EquipoSeleccionado.EstadoActual?.Datos?.Alimentacion == 1)

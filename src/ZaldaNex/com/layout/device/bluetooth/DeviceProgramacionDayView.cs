@@ -123,11 +123,9 @@ namespace ZaldaNex.com.layout.device.bluetooth
                 }
             );
 
-            var HeaderText = Days[Index];
-
             g.OnSwapLeft += Grid_OnSwapLeft;
             g.OnSwapRight += Grid_OnSwapRight;
-            labelHeader.Text = HeaderText;
+            labelHeader.Text = Days[Index];
 
             // Hides the hourglass that DesHabilitarBotones shows. A new page built after
             // navigation would otherwise leave it visible.
@@ -237,7 +235,7 @@ namespace ZaldaNex.com.layout.device.bluetooth
             // Cell.Hour is in seconds, and dividing by 1800 gives the half-hour slot. For example,
             // 09:30 = 34200 s gives 34200 / 1800 = slot 19. The toggle changes the shared
             // controller data, so the week view sees it too, before anything is sent.
-            BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / BluetoothControlPanelController.HOUR] = !BluetoothControlPanelController.Instance.GridData[cell.Day, cell.Hour / BluetoothControlPanelController.HOUR];
             // Assigning the array again makes the grid redraw with the toggled cell.
             g.GridData = BluetoothControlPanelController.Instance.GridData;
         }

@@ -548,8 +548,7 @@ namespace ZaldaNex.com.layout.device.wifi
                     {
                     // Stores the fetched grid on the controller before sending it, so later
                     // screens read the same grid.
-                    var data = await WiFiControlPanelController.Instance.GetScheduleGrid();
-                    WiFiControlPanelController.Instance.GridData = data;
+                    WiFiControlPanelController.Instance.GridData = await WiFiControlPanelController.Instance.GetScheduleGrid();
                     enviado = await WiFiControlPanelController.Instance.SendScheduleInterval(WiFiControlPanelController.Instance.GridData);
                     }
                     catch (Exception ex)
@@ -720,8 +719,8 @@ namespace ZaldaNex.com.layout.device.wifi
                     var diffInTicks = DateTime.Now.Ticks - ModelData.EquipoSeleccionado.EstadoActual.Fecha.Ticks;
                     TimeSpan hora = ModelData.EquipoSeleccionado.EstadoActual.Datos.Hora != null ? ModelData.EquipoSeleccionado.EstadoActual.Datos.GetHora(TimeSpan.FromTicks(diffInTicks).TotalSeconds) : TimeSpan.Zero;
                     var diaTotal = ModelData.EquipoSeleccionado.EstadoActual.Datos.Dia + hora.TotalDays;
-                    var diaSemana = ((int)(diaTotal.GetValueOrDefault() - 1) / 7);
-                    var dia = (int)(diaTotal.GetValueOrDefault() - diaSemana * 7);
+                    var semanas = ((int)(diaTotal.GetValueOrDefault() - 1) / 7);
+                    var dia = (int)(diaTotal.GetValueOrDefault() - semanas * 7);
                     
                     // Remaining shots as a percent of the maximum. For example, with maximum 1000
                     // and counter 250, (1000 - 250) * 100 / 1000 gives 75. If this throws, the

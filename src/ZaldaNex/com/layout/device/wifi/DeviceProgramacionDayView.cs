@@ -167,12 +167,10 @@ namespace ZaldaNex.com.layout.device.wifi
                 }
             });
 
-            string dd = Days[Index];
-
             g.OnSwapLeft += Grid_OnSwapLeft;
             g.OnSwapRight += Grid_OnSwapRight;
 
-            txtDay.Text = dd;
+            txtDay.Text = Days[Index];
 
             // Hides the hourglass once the page is built, including when it was reached from a day
             // change.
@@ -180,7 +178,7 @@ namespace ZaldaNex.com.layout.device.wifi
         }
         public override View CreateFooter()
         {
-            var footer = new StackLayout
+            return new StackLayout
             {
                 Padding = 0,
                 Margin = 0,
@@ -190,7 +188,6 @@ namespace ZaldaNex.com.layout.device.wifi
                 Orientation = StackOrientation.Horizontal,
                 Children = { btnWeekView, btnDefault, btnConfirm }
             };
-            return footer;
         }
         public override Thickness MarginWorkLayout()
         {
@@ -277,7 +274,7 @@ namespace ZaldaNex.com.layout.device.wifi
         {
             // Toggles the slot in the controller's shared array, so the week view sees the same
             // edit. Nothing reaches the device until Confirm.
-            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR];
 
             // Assigned again so the grid redraws with the changed value.
             g.GridData = WiFiControlPanelController.Instance.GridData;

@@ -69,7 +69,7 @@ namespace ZaldaNex.com.layout.device.wifi
 
         public override View CreateFooter()
         {
-            var footer = new StackLayout
+            return new StackLayout
             {
                 Padding = 0,
                 Margin = 0,
@@ -79,7 +79,6 @@ namespace ZaldaNex.com.layout.device.wifi
                 Orientation = StackOrientation.Horizontal,
                 Children = { btnDayView, btnDefault, btnConfirm }
             };
-            return footer;
         }
 
         public override Thickness MarginWorkLayout()
@@ -141,7 +140,7 @@ namespace ZaldaNex.com.layout.device.wifi
         {
             // Toggles the slot in the controller's shared array, which the day pages also edit. It
             // is sent only on Confirm.
-            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / 1800];
+            WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR] = !WiFiControlPanelController.Instance.GridData[cell.Day, cell.Hour / WiFiControlPanelController.HOUR];
 
             g.GridData = WiFiControlPanelController.Instance.GridData;
         }
