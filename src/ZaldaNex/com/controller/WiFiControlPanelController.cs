@@ -142,9 +142,9 @@ namespace ZaldaNex.com.controller
                 // A new polling loop is started only when there is no loop still running.
                 // StartService after StopService may therefore find the old loop finishing its
                 // delay and leave it running.
-                if (task == null || task.IsCompleted || task.IsCanceled || task.IsFaulted)
+                if (pollingTask == null || pollingTask.IsCompleted || pollingTask.IsCanceled || pollingTask.IsFaulted)
                 {
-                   task = Task.Factory.StartNew(async () =>
+                   pollingTask = Task.Factory.StartNew(async () =>
                     {
                         // Polling happens every 15 s for as long as isActualizacion is set.
                         // StopService only clears the flag, so the loop ends after the current
@@ -166,7 +166,7 @@ namespace ZaldaNex.com.controller
             }
         }
 
-        Task task = null;
+        Task pollingTask = null;
 
     public const int HOUR = 1800;
 
@@ -388,7 +388,7 @@ namespace ZaldaNex.com.controller
                         // Days that already exist in the interval format with a list are copied
                         // across unchanged. Only the remaining days get converted from the older
                         // ushort slot arrays.
-                        var ak = (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo ?? new Dictionary<string, List<IntervaloDto>>()).ToList();
+                        var intervalosExistentes = (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo ?? new Dictionary<string, List<IntervaloDto>>()).ToList();
 
                         ModelData.EquipoSeleccionado.EstadoActual.Datos.Schedule = (ushort[][])ModeloAnterior.data;
 
@@ -407,11 +407,11 @@ namespace ZaldaNex.com.controller
                             {
                                 asignado = false;
 
-                                for (int i = 0; i < ak.Count; i++)
+                                for (int i = 0; i < intervalosExistentes.Count; i++)
                                 {
-                                    if (ak[i].Key == pos.ToString() && ak[i].Value != null)
+                                    if (intervalosExistentes[i].Key == pos.ToString() && intervalosExistentes[i].Value != null)
                                     {
-                                        ScheduleIntervalo.Add(pos.ToString(), ak[i].Value);
+                                        ScheduleIntervalo.Add(pos.ToString(), intervalosExistentes[i].Value);
                                         asignado = true;
                                     }
                                 }
@@ -423,7 +423,7 @@ namespace ZaldaNex.com.controller
 
                                     dias.Add(System.Convert.ToByte(pos));
 
-                                    foreach (var item2 in item)
+                                    foreach (var slot in item)
                                     {
 
                                         // In the older format, 65535 marks an empty slot. The
@@ -431,16 +431,16 @@ namespace ZaldaNex.com.controller
                                         // just before the first empty one after it becomes the
                                         // end. A start value of 0 can't be told apart from "not
                                         // yet set".
-                                        if (item2 != 65535 && horario.StartHour == 0)
+                                        if (slot != ushort.MaxValue && horario.StartHour == 0)
                                         {
-                                            horario.StartHour = item2;
+                                            horario.StartHour = slot;
                                         }
-                                        else if (item2 == 65535 && horario.StartHour != 0 && horario.EndHour == 0)
+                                        else if (slot == ushort.MaxValue && horario.StartHour != 0 && horario.EndHour == 0)
                                         {
                                             horario.EndHour = System.Convert.ToUInt16(prior);
                                         }
 
-                                        prior = item2;
+                                        prior = slot;
                                     }
 
                                     // The frequency comes from the gap between the first two
@@ -471,19 +471,19 @@ namespace ZaldaNex.com.controller
 
                                     dias.Add(System.Convert.ToByte(pos));
 
-                                    foreach (var item2 in item)
+                                    foreach (var slot in item)
                                     {
 
-                                        if (item2 != 65535 && horario.StartHour == 0)
+                                        if (slot != ushort.MaxValue && horario.StartHour == 0)
                                         {
-                                            horario.StartHour = item2;
+                                            horario.StartHour = slot;
                                         }
-                                        else if (item2 == 65535 && horario.StartHour != 0 && horario.EndHour == 0)
+                                        else if (slot == ushort.MaxValue && horario.StartHour != 0 && horario.EndHour == 0)
                                         {
                                             horario.EndHour = System.Convert.ToUInt16(prior);
                                         }
 
-                                        prior = item2;
+                                        prior = slot;
                                     }
 
                                     horario.Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime();
