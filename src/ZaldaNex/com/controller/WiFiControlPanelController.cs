@@ -282,7 +282,7 @@ namespace ZaldaNex.com.controller
                             // Each hour column maps to a 1800-unit step, the same as HOUR, so
                             // column 0 starts at 0 and column 23 at 41400. The device values are
                             // these units, not real seconds.
-                            startHour = i * 1800;
+                            startHour = i * HOUR;
                         }
                     }
                     else
@@ -293,7 +293,7 @@ namespace ZaldaNex.com.controller
                             // A run of set hours closes at the first unset hour. For example,
                             // columns 8 through 10 set and 11 unset give StartHour 14400 and
                             // EndHour 19800.
-                            senData.Intervalos.Add(new IntervaloDto() { StartHour = System.Convert.ToUInt16(startHour), EndHour = System.Convert.ToUInt16(i * 1800), Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime() });
+                            senData.Intervalos.Add(new IntervaloDto() { StartHour = System.Convert.ToUInt16(startHour), EndHour = System.Convert.ToUInt16(i * HOUR), Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime() });
                         }
                         startHour = -1;
                     }
