@@ -1120,7 +1120,7 @@ namespace ZaldaNex.com.controller
             {
                 var result = BluetoothController.Instance.ScanCollectionResult
                     .Where(x =>
-                    (BluetoothController.Instance.TypeNumber(x.AdvertisementData) == 55843 &&
+                    (BluetoothController.Instance.TypeNumber(x.AdvertisementData) == BluetoothController.CLIENT_ID &&
                     BluetoothController.Instance.SerialNumberNew(x.AdvertisementData) == ModelData.EquipoSeleccionado.NumeroSerie)
                     || (BluetoothController.Instance.SerialNumberLast(x.AdvertisementData) == ModelData.EquipoSeleccionado.NumeroSerie)
                     ).FirstOrDefault();

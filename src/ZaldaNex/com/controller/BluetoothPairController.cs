@@ -79,7 +79,7 @@ namespace ZaldaNex.com.controller
             BluetoothController.Instance.ScanStop();
 
             //Buscar dispositivo Adecuado
-            var listDevice = BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == 55843u || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
+            var listDevice = BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == BluetoothController.CLIENT_ID || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
             // A matching device either carries type number 55843 in its advertisement or has
             // "aromas" anywhere in its local name, ignoring case.
             if (listDevice.Count == 1)
@@ -107,7 +107,7 @@ namespace ZaldaNex.com.controller
         {
             get
             {
-                return BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == 55843u || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
+                return BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == BluetoothController.CLIENT_ID || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
             }
         }
         public IScanResult SelectedItem { get; private set; }
@@ -292,7 +292,7 @@ namespace ZaldaNex.com.controller
                 // devices use the newer layout, all others the older one.
                 if (NS.Equals((uint)0))
                 {
-                    if (BluetoothController.Instance.TypeNumber(SelectedItem.AdvertisementData) == 55843u)
+                    if (BluetoothController.Instance.TypeNumber(SelectedItem.AdvertisementData) == BluetoothController.CLIENT_ID)
                     {
                         NS = BluetoothController.Instance.SerialNumberNew(SelectedItem.AdvertisementData);
                     }
