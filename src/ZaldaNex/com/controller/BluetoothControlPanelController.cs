@@ -1764,7 +1764,7 @@ namespace ZaldaNex.com.controller
 
         public async Task<IOT_FirmwareDto> GetFirmwareVersionWeb()
         {
-            ReturnData datafirmware = await ManagerController.Http.GetFirmwareVersion((byte)ZaldaNex.com.constantes.Constantes.PRODUCTO_BLUETOOTH);
+            ReturnData datafirmware = await ManagerController.Http.GetFirmwareVersion(ZaldaNex.com.constantes.Constantes.PRODUCTO_BLUETOOTH);
 
             if (!datafirmware.isError)
             {

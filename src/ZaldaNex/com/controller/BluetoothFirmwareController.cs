@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.bluetooth;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.manager;
@@ -375,7 +376,7 @@ namespace ZaldaNex.com.controller
         #endregion
         public async Task<IOT_FirmwareDto> GetFirmwareVersion()
         {
-            var r = await ManagerController.Http.GetFirmwareVersion((byte)3);
+            var r = await ManagerController.Http.GetFirmwareVersion(Constantes.PRODUCTO_BLUETOOTH);
 
             if (!r.isError)
                 return JsonConvert.DeserializeObject<IOT_FirmwareDto>(JsonConvert.SerializeObject(r.data));
@@ -385,7 +386,7 @@ namespace ZaldaNex.com.controller
 
         public async Task<List<string>> GetFirmwareFile()
         {
-            var r = await ManagerController.Http.GetFirmwareFile((byte)3);
+            var r = await ManagerController.Http.GetFirmwareFile(Constantes.PRODUCTO_BLUETOOTH);
 
             if (!r.isError)
                 return (List<string>)r.data;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.bluetooth;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.httpService;
 using ZaldaNex.com.manager;
@@ -317,7 +318,7 @@ namespace ZaldaNex.com.controller
 
                 registrarDevice = new RegistrarDevice();
                 registrarDevice.IdentificacionCliente = 2;
-                registrarDevice.IdentificacionProducto = 3;
+                registrarDevice.IdentificacionProducto = Constantes.PRODUCTO_BLUETOOTH;
                 registrarDevice.NumeroSerie = NS;
                 registrarDevice.TimeZone = "";
                 registrarDevice.Lat = ModelData.GPSPosition?.Latitude;
@@ -369,7 +370,7 @@ namespace ZaldaNex.com.controller
         /// </summary>
         async Task<uint> GetNewSerialNumber()
         {
-            var result = await ManagerController.Http.GetNewSerialNumber(3);
+            var result = await ManagerController.Http.GetNewSerialNumber(Constantes.PRODUCTO_BLUETOOTH);
             if (!result.isError)
             {
                 //New SerialNumber

@@ -1,3 +1,4 @@
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.manager;
 using ZaldaNex.com.model;
@@ -110,12 +111,12 @@ namespace ZaldaNex.com.controller
 
             // Product id 3 goes to the Bluetooth controller and 2 to the Wi-Fi one; any other id
             // returns null without updating anything.
-            if(ModelData.EquipoSeleccionado.IdentificacionProducto==3)
+            if(ModelData.EquipoSeleccionado.IdentificacionProducto==Constantes.PRODUCTO_BLUETOOTH)
             {
                 return await BluetoothControlPanelController.Instance.SetDeviceParams(equipo, 
                     nombreDevice, locacionId, nombreUbicacion, actualizarBluetooth);
             }
-            else if(ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+            else if(ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
             {
                 // actualizarBluetooth is not passed on this path.
                 return await WiFiControlPanelController.Instance.SetDeviceParams(equipo,
@@ -156,11 +157,11 @@ namespace ZaldaNex.com.controller
             try
             {
                 // Unknown product ids and exceptions both report false.
-                if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+                if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
                 {
                     return BluetoothControlPanelController.Instance.BluetoothIsConnected();
                 }
-                else if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+                else if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
                 {
                     return WiFiControlPanelController.Instance.WiFiIsConnected();
                 }
@@ -177,11 +178,11 @@ namespace ZaldaNex.com.controller
         {
             try
             {
-                if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+                if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
                 {
                     return BluetoothControlPanelController.Instance.BluetoothGetStatus();
                 }
-                else if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+                else if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
                 {
                     return WiFiControlPanelController.Instance.WiFiGetStatus();
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.layout.device;
@@ -205,11 +206,11 @@ namespace ZaldaNex.com.controller
                 if (devices.RecordCount == 1)
                 {
                     ModelData.EquipoSeleccionado = devices.Data[0];
-                    if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+                    if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
                     {
                         NavigationPageComponent.Instance.GotoNextPage(new layout.device.wifi.DeviceControlPanelView(), false, true);
                     }
-                    else if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+                    else if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
                     {
                         NavigationPageComponent.Instance.GotoNextPage(new layout.device.bluetooth.DeviceControlPanelView(), false, true);
                     }
