@@ -558,7 +558,7 @@ namespace ZaldaNex.com.controller
                 return;
             switch (e.Comando)
             {
-                case 0x200:
+                case ComandoEjecutadoCommand.COMANDO:
                     if (State == StateBluetoothUpdateFirmware.Update)
                     {
                         if(cmdSend is EscribirFirmwareBluetoothCommand)
@@ -596,8 +596,8 @@ namespace ZaldaNex.com.controller
                         State = StateBluetoothUpdateFirmware.UpdateComplete;
                     }
                     break;
-                case 0x201:
-                case 0x202:
+                case ErrorGeneralCommand.COMANDO:
+                case ErrorCRCCommand.COMANDO:
                     if (State == StateBluetoothUpdateFirmware.Update)
                     {
                         SendCommand();
@@ -631,7 +631,7 @@ namespace ZaldaNex.com.controller
                         StartUpdateFirmware();
                     }
                     break;
-                case 0x110F:
+                case LeerVersionFirmwareCommand.COMANDO:
                     ModelData.EquipoSeleccionado.EstadoActual.VersionFirmware = ((LeerVersionFirmwareCommand)e).Version;
                     ModelData.VersionFirmwareDevice = ((LeerVersionFirmwareCommand)e).Version;
                     break;
