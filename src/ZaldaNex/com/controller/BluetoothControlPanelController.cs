@@ -343,7 +343,7 @@ namespace ZaldaNex.com.controller
         /// </summary>
         public bool BluetoothConnect(long Timewait = 20)
         {
-            bool flag = false;
+            bool result = false;
             if (BluetoothController.Instance.IsScan)
             {
                 return false;
@@ -384,11 +384,11 @@ namespace ZaldaNex.com.controller
                 {
                     Crashes.TrackError(ex);
                     ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
-                    return flag;
+                    return result;
                 }
             }
 
-            return flag;
+            return result;
         }
 
         public void BluetoothSendLeerVersionFirmware()
@@ -1238,8 +1238,7 @@ namespace ZaldaNex.com.controller
                 // The send happens outside the lock, so the await does not hold ObjectSend.
                 if (Commands.Count > 0)
                 {
-                    var c = Commands[0];
-                    await BluetoothController.Instance.Send(c);
+                    await BluetoothController.Instance.Send(Commands[0]);
                 }
             }
             catch (Exception ex)
@@ -1344,7 +1343,7 @@ namespace ZaldaNex.com.controller
 
                         break;
                     case (ushort)ConstanteBluetooth.EscribirCalibracionSensorFlujoAire:
-                        ModelData.EquipoSeleccionado.EstadoActual.Datos.CalibrarSensorFlujo = (ushort)((
+                        ModelData.EquipoSeleccionado.EstadoActual.Datos.CalibrarSensorFlujo = ((
                             EscribirCalibracionSensorFlujoAireCommand)e).Valor;
 
                         break;
