@@ -139,52 +139,52 @@ namespace ZaldaNex.com.controller
         {
             // UInt32.MaxValue is returned when the manufacturer data cannot be read, for example
             // when it is missing or too short.
-            UInt32 l = UInt32.MaxValue;
+            UInt32 serialNumber = UInt32.MaxValue;
 
             try
             {
                 // Reads four bytes from offset 0 of the manufacturer data, with the flag passed as
                 // true; SerialNumberNew reads from offset 2 the same way.
-                l = Utils.ToUInt32(AdvertisementData.ManufacturerData, 0, true);
+                serialNumber = Utils.ToUInt32(AdvertisementData.ManufacturerData, 0, true);
             }
             catch (Exception e)
             {
                 Crashes.TrackError(e);
             }
-            return l;
+            return serialNumber;
         }
 
         public UInt32 SerialNumberNew(IAdvertisementData AdvertisementData)
         {
-            UInt32 l = UInt32.MaxValue;
+            UInt32 serialNumber = UInt32.MaxValue;
 
             try
             {
-                l = Utils.ToUInt32(AdvertisementData.ManufacturerData, 2, true);
+                serialNumber = Utils.ToUInt32(AdvertisementData.ManufacturerData, 2, true);
             }
             catch (Exception e)
             {
                 Crashes.TrackError(e);
             }
-            return l;
+            return serialNumber;
         }
 
 
         public UInt32 TypeNumber(IAdvertisementData AdvertisementData)
         {
-            UInt32 l = UInt32.MaxValue;
+            UInt32 typeNumber = UInt32.MaxValue;
 
             try
             {
                 // Only two bytes are read here, so a successful result always fits in a ushort;
                 // UInt32.MaxValue therefore never matches a real type.
-                l = Utils.ToUInt16(AdvertisementData.ManufacturerData, 0);
+                typeNumber = Utils.ToUInt16(AdvertisementData.ManufacturerData, 0);
             }
             catch (Exception e)
             {
                 Crashes.TrackError(e);
             }
-            return l;
+            return typeNumber;
         }
 
 
