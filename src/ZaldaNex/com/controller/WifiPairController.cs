@@ -239,7 +239,7 @@ namespace ZaldaNex.com.controller
 
         public async Task<ConexionStatus> ConectarSocket()
         {
-            var IsConected = ConexionStatus.Conecting;
+            var status = ConexionStatus.Conecting;
             if (socket == null ||
                 socket.State != gq.socket.StateConnection.Connected)
             {
@@ -268,7 +268,7 @@ namespace ZaldaNex.com.controller
                                             // PairDevice can attach its own handlers without
                                             // duplicated processing.
                                             socket.RemoveEvents();
-                                            IsConected = ConexionStatus.Conected;
+                                            status = ConexionStatus.Conected;
                                         }
                                         break;
                                     }
@@ -281,7 +281,7 @@ namespace ZaldaNex.com.controller
                                         // is taken from the pool and written to the device. The
                                         // reply then comes back through ESCRITURAWIFI or LECTURA
                                         // commands rather than this handler, so the lambda returns
-                                        // without setting IsConected. The caller keeps waiting
+                                        // without setting status. The caller keeps waiting
                                         // until the socket drops or a PING arrives.
                                         if (cmd.NumeroSerie == 0)
                                         {
@@ -315,12 +315,12 @@ namespace ZaldaNex.com.controller
                                             // cannot be addressed, so the connection is closed and
                                             // reported as NoSerialNamber.
                                             socket.Desconectar();
-                                            IsConected = ConexionStatus.NoSerialNamber;
+                                            status = ConexionStatus.NoSerialNamber;
                                         }
                                         else
                                         {
                                             socket.RemoveEvents();
-                                            IsConected = ConexionStatus.Conected;
+                                            status = ConexionStatus.Conected;
                                         }
                                         break;
                                     }
@@ -339,7 +339,7 @@ namespace ZaldaNex.com.controller
                             Task.Factory.StartNew(async () =>
                             {
                                 await Task.Delay(3000);
-                                IsConected = ConexionStatus.Disconected;
+                                status = ConexionStatus.Disconected;
                                 socket.RemoveEvents();
                                 socket.Desconectar();
                             });
@@ -360,7 +360,7 @@ namespace ZaldaNex.com.controller
 
                     // Waits in 1 s steps until one of the socket handlers sets a final status.
                     // There is no timeout, so only a status change or a cancel ends this loop.
-                    while (IsConected == ConexionStatus.Conecting && !isCancel)
+                    while (status == ConexionStatus.Conecting && !isCancel)
                     {
                         await Task.Delay(1000);
                     }
@@ -368,21 +368,21 @@ namespace ZaldaNex.com.controller
                 }
                 else
                 {
-                    IsConected = ConexionStatus.Disconected;
+                    status = ConexionStatus.Disconected;
                 }
             }
             else
             {
                 // An already connected socket is reused. A cancel still reports Disconected so
                 // that PairDevice stops.
-                IsConected = isCancel ? ConexionStatus.Disconected : ConexionStatus.Conected;
+                status = isCancel ? ConexionStatus.Disconected : ConexionStatus.Conected;
             }
-            if (IsConected != ConexionStatus.Conected)
+            if (status != ConexionStatus.Conected)
             {
                 Step = Steps.None;
             }
             UpdateView();
-            return IsConected;
+            return status;
             
         }
 
