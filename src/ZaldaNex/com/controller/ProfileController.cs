@@ -59,7 +59,7 @@ namespace ZaldaNex.com.controller
                             {
                                 ModelData.UsuarioSeleccionado = (GQ_UsuarioDto)resultChangeEmail.data;
                                 //Actualizar  AccounStore
-                                Account accountActual = (await SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex")).FirstOrDefault() as Account;
+                                Account accountActual = (await SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex")).FirstOrDefault();
 
                                 //Repetir UserName
                                 ModelData.UserName = accountActual.Username = ModelData.UsuarioSeleccionado.EMail;
@@ -122,7 +122,7 @@ namespace ZaldaNex.com.controller
                         if (!result.isError)
                         {
                             //Actualizar  AccounStore
-                            Account accountActual = (await SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex")).FirstOrDefault() as Account;
+                            Account accountActual = (await SecureStorageAccountStore.FindAccountsForServiceAsync("com.gq.zaldanex")).FirstOrDefault();
 
                             //Repetir Password
                             ModelData.Password = accountActual.Properties["Password"] = password;
