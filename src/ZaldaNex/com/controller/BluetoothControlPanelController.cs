@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.bluetooth;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService;
 using ZaldaNex.com.httpService.data;
@@ -383,7 +384,7 @@ namespace ZaldaNex.com.controller
                 catch (Exception ex)
                 {
                     Crashes.TrackError(ex);
-                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
+                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_DESCONECTADO;
                     return result;
                 }
             }
@@ -414,7 +415,7 @@ namespace ZaldaNex.com.controller
                 // Connected means the link is up and at least one reply has arrived. Replies set
                 // state 1.
                 return BluetoothController.Instance.Connection == ConnectionStatus.Connected
-                && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == 1;
+                && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO;
             }
             catch (Exception ex)
             {
@@ -565,7 +566,7 @@ namespace ZaldaNex.com.controller
                                     Timer = DateTime.Now.Ticks;
                                     // If the unit was found before and the link had worked, the
                                     // code reconnects directly. Otherwise it scans from scratch.
-                                    if (DeviceSelected != null && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == 1)
+                                    if (DeviceSelected != null && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO)
                                     {
                                         ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 3;
                                         Connect();
@@ -623,7 +624,7 @@ namespace ZaldaNex.com.controller
                 if (ModelData.EquipoSeleccionado != null &&
                     ModelData.EquipoSeleccionado.EstadoActual != null)
                 {
-                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
+                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_DESCONECTADO;
                 }
             }
             catch (Exception ex)
@@ -1152,7 +1153,7 @@ namespace ZaldaNex.com.controller
         /// </summary>
         private void Connect()
         {
-            if (ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado != 1)
+            if (ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado != Constantes.CONEXION_ESTADO_CONECTADO)
             {
                 isSendClave = false;
                 ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 2;
@@ -1274,7 +1275,7 @@ namespace ZaldaNex.com.controller
                 else
                 {
                     isSendClave = false;
-                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
+                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_DESCONECTADO;
 
                 }
 
@@ -1310,7 +1311,7 @@ namespace ZaldaNex.com.controller
 
                 ModelData.EquipoSeleccionado.EstadoActual.Fecha = DateTime.Now;
                 ModelData.EquipoSeleccionado.EstadoActual.Command = e.Comando;
-                ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 1;
+                ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_CONECTADO;
                 switch (e.Comando)
                 {
                     case (ushort)ConstanteBluetooth.ActivarDispenser:

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.manager;
@@ -118,7 +119,7 @@ namespace ZaldaNex.com.controller
             {
                 // Only ConeccionEstado 1 counts as connected. A missing device or state gives
                 // false.
-                return ModelData.EquipoSeleccionado?.EstadoActual?.ConeccionEstado == 1;
+                return ModelData.EquipoSeleccionado?.EstadoActual?.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO;
             }
             catch (Exception ex) 
             {
