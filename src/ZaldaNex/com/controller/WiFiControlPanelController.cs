@@ -93,7 +93,7 @@ namespace ZaldaNex.com.controller
     {
             Task.Factory.StartNew(async () =>
             {
-                ReturnData result = await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffDispenser() { EstadoDispenser = v });
+                await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffDispenser() { EstadoDispenser = v });
                 await Task.Delay(500);
                 // The local state is set to the requested value whether or not the command
                 // succeeded. The next status poll overwrites it with the device's actual state.
@@ -106,7 +106,7 @@ namespace ZaldaNex.com.controller
     {
             Task.Factory.StartNew(async () =>
             {
-                ReturnData result = await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffSensorFlujoAire() { EstadoSensorAire = v });
+                await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffSensorFlujoAire() { EstadoSensorAire = v });
                 await Task.Delay(500);
                 ModelData.EquipoSeleccionado.EstadoActual.Datos.EstadoSensorAire = v;
                 NavigationPageComponent.Current.RefreshData();
