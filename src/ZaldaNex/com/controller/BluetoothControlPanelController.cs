@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.bluetooth;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService;
 using ZaldaNex.com.httpService.data;
@@ -343,7 +344,7 @@ namespace ZaldaNex.com.controller
         /// </summary>
         public bool BluetoothConnect(long Timewait = 20)
         {
-            bool flag = false;
+            bool result = false;
             if (BluetoothController.Instance.IsScan)
             {
                 return false;
@@ -383,12 +384,12 @@ namespace ZaldaNex.com.controller
                 catch (Exception ex)
                 {
                     Crashes.TrackError(ex);
-                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
-                    return flag;
+                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_DESCONECTADO;
+                    return result;
                 }
             }
 
-            return flag;
+            return result;
         }
 
         public void BluetoothSendLeerVersionFirmware()
@@ -414,7 +415,7 @@ namespace ZaldaNex.com.controller
                 // Connected means the link is up and at least one reply has arrived. Replies set
                 // state 1.
                 return BluetoothController.Instance.Connection == ConnectionStatus.Connected
-                && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == 1;
+                && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO;
             }
             catch (Exception ex)
             {
@@ -565,7 +566,7 @@ namespace ZaldaNex.com.controller
                                     Timer = DateTime.Now.Ticks;
                                     // If the unit was found before and the link had worked, the
                                     // code reconnects directly. Otherwise it scans from scratch.
-                                    if (DeviceSelected != null && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == 1)
+                                    if (DeviceSelected != null && ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO)
                                     {
                                         ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 3;
                                         Connect();
@@ -623,7 +624,7 @@ namespace ZaldaNex.com.controller
                 if (ModelData.EquipoSeleccionado != null &&
                     ModelData.EquipoSeleccionado.EstadoActual != null)
                 {
-                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
+                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_DESCONECTADO;
                 }
             }
             catch (Exception ex)
@@ -1120,7 +1121,7 @@ namespace ZaldaNex.com.controller
             {
                 var result = BluetoothController.Instance.ScanCollectionResult
                     .Where(x =>
-                    (BluetoothController.Instance.TypeNumber(x.AdvertisementData) == 55843 &&
+                    (BluetoothController.Instance.TypeNumber(x.AdvertisementData) == BluetoothController.CLIENT_ID &&
                     BluetoothController.Instance.SerialNumberNew(x.AdvertisementData) == ModelData.EquipoSeleccionado.NumeroSerie)
                     || (BluetoothController.Instance.SerialNumberLast(x.AdvertisementData) == ModelData.EquipoSeleccionado.NumeroSerie)
                     ).FirstOrDefault();
@@ -1152,7 +1153,7 @@ namespace ZaldaNex.com.controller
         /// </summary>
         private void Connect()
         {
-            if (ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado != 1)
+            if (ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado != Constantes.CONEXION_ESTADO_CONECTADO)
             {
                 isSendClave = false;
                 ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 2;
@@ -1238,8 +1239,7 @@ namespace ZaldaNex.com.controller
                 // The send happens outside the lock, so the await does not hold ObjectSend.
                 if (Commands.Count > 0)
                 {
-                    var c = Commands[0];
-                    await BluetoothController.Instance.Send(c);
+                    await BluetoothController.Instance.Send(Commands[0]);
                 }
             }
             catch (Exception ex)
@@ -1275,7 +1275,7 @@ namespace ZaldaNex.com.controller
                 else
                 {
                     isSendClave = false;
-                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 0;
+                    ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_DESCONECTADO;
 
                 }
 
@@ -1311,7 +1311,7 @@ namespace ZaldaNex.com.controller
 
                 ModelData.EquipoSeleccionado.EstadoActual.Fecha = DateTime.Now;
                 ModelData.EquipoSeleccionado.EstadoActual.Command = e.Comando;
-                ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = 1;
+                ModelData.EquipoSeleccionado.EstadoActual.ConeccionEstado = Constantes.CONEXION_ESTADO_CONECTADO;
                 switch (e.Comando)
                 {
                     case (ushort)ConstanteBluetooth.ActivarDispenser:
@@ -1344,7 +1344,7 @@ namespace ZaldaNex.com.controller
 
                         break;
                     case (ushort)ConstanteBluetooth.EscribirCalibracionSensorFlujoAire:
-                        ModelData.EquipoSeleccionado.EstadoActual.Datos.CalibrarSensorFlujo = (ushort)((
+                        ModelData.EquipoSeleccionado.EstadoActual.Datos.CalibrarSensorFlujo = ((
                             EscribirCalibracionSensorFlujoAireCommand)e).Valor;
 
                         break;
@@ -1764,7 +1764,7 @@ namespace ZaldaNex.com.controller
 
         public async Task<IOT_FirmwareDto> GetFirmwareVersionWeb()
         {
-            ReturnData datafirmware = await ManagerController.Http.GetFirmwareVersion((byte)ZaldaNex.com.constantes.Constantes.PRODUCTO_BLUETOOTH);
+            ReturnData datafirmware = await ManagerController.Http.GetFirmwareVersion(ZaldaNex.com.constantes.Constantes.PRODUCTO_BLUETOOTH);
 
             if (!datafirmware.isError)
             {

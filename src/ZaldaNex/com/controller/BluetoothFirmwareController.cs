@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.bluetooth;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.manager;
@@ -375,7 +376,7 @@ namespace ZaldaNex.com.controller
         #endregion
         public async Task<IOT_FirmwareDto> GetFirmwareVersion()
         {
-            var r = await ManagerController.Http.GetFirmwareVersion((byte)3);
+            var r = await ManagerController.Http.GetFirmwareVersion(Constantes.PRODUCTO_BLUETOOTH);
 
             if (!r.isError)
                 return JsonConvert.DeserializeObject<IOT_FirmwareDto>(JsonConvert.SerializeObject(r.data));
@@ -385,7 +386,7 @@ namespace ZaldaNex.com.controller
 
         public async Task<List<string>> GetFirmwareFile()
         {
-            var r = await ManagerController.Http.GetFirmwareFile((byte)3);
+            var r = await ManagerController.Http.GetFirmwareFile(Constantes.PRODUCTO_BLUETOOTH);
 
             if (!r.isError)
                 return (List<string>)r.data;
@@ -557,7 +558,7 @@ namespace ZaldaNex.com.controller
                 return;
             switch (e.Comando)
             {
-                case 0x200:
+                case ComandoEjecutadoCommand.COMANDO:
                     if (State == StateBluetoothUpdateFirmware.Update)
                     {
                         if(cmdSend is EscribirFirmwareBluetoothCommand)
@@ -595,8 +596,8 @@ namespace ZaldaNex.com.controller
                         State = StateBluetoothUpdateFirmware.UpdateComplete;
                     }
                     break;
-                case 0x201:
-                case 0x202:
+                case ErrorGeneralCommand.COMANDO:
+                case ErrorCRCCommand.COMANDO:
                     if (State == StateBluetoothUpdateFirmware.Update)
                     {
                         SendCommand();
@@ -630,7 +631,7 @@ namespace ZaldaNex.com.controller
                         StartUpdateFirmware();
                     }
                     break;
-                case 0x110F:
+                case LeerVersionFirmwareCommand.COMANDO:
                     ModelData.EquipoSeleccionado.EstadoActual.VersionFirmware = ((LeerVersionFirmwareCommand)e).Version;
                     ModelData.VersionFirmwareDevice = ((LeerVersionFirmwareCommand)e).Version;
                     break;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.commands.bluetooth;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.httpService;
 using ZaldaNex.com.manager;
@@ -79,7 +80,7 @@ namespace ZaldaNex.com.controller
             BluetoothController.Instance.ScanStop();
 
             //Buscar dispositivo Adecuado
-            var listDevice = BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == 55843u || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
+            var listDevice = BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == BluetoothController.CLIENT_ID || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
             // A matching device either carries type number 55843 in its advertisement or has
             // "aromas" anywhere in its local name, ignoring case.
             if (listDevice.Count == 1)
@@ -107,7 +108,7 @@ namespace ZaldaNex.com.controller
         {
             get
             {
-                return BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == 55843u || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
+                return BluetoothController.Instance.ScanCollectionResult.Where(x => BluetoothController.Instance.TypeNumber(x.AdvertisementData) == BluetoothController.CLIENT_ID || (x.AdvertisementData.LocalName ?? "").ToLower().Contains("aromas")).ToList();
             }
         }
         public IScanResult SelectedItem { get; private set; }
@@ -292,7 +293,7 @@ namespace ZaldaNex.com.controller
                 // devices use the newer layout, all others the older one.
                 if (NS.Equals((uint)0))
                 {
-                    if (BluetoothController.Instance.TypeNumber(SelectedItem.AdvertisementData) == 55843u)
+                    if (BluetoothController.Instance.TypeNumber(SelectedItem.AdvertisementData) == BluetoothController.CLIENT_ID)
                     {
                         NS = BluetoothController.Instance.SerialNumberNew(SelectedItem.AdvertisementData);
                     }
@@ -317,7 +318,7 @@ namespace ZaldaNex.com.controller
 
                 registrarDevice = new RegistrarDevice();
                 registrarDevice.IdentificacionCliente = 2;
-                registrarDevice.IdentificacionProducto = 3;
+                registrarDevice.IdentificacionProducto = Constantes.PRODUCTO_BLUETOOTH;
                 registrarDevice.NumeroSerie = NS;
                 registrarDevice.TimeZone = "";
                 registrarDevice.Lat = ModelData.GPSPosition?.Latitude;
@@ -369,7 +370,7 @@ namespace ZaldaNex.com.controller
         /// </summary>
         async Task<uint> GetNewSerialNumber()
         {
-            var result = await ManagerController.Http.GetNewSerialNumber(3);
+            var result = await ManagerController.Http.GetNewSerialNumber(Constantes.PRODUCTO_BLUETOOTH);
             if (!result.isError)
             {
                 //New SerialNumber

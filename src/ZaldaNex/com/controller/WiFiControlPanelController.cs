@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.httpService.data;
 using ZaldaNex.com.manager;
@@ -92,7 +93,7 @@ namespace ZaldaNex.com.controller
     {
             Task.Factory.StartNew(async () =>
             {
-                ReturnData result = await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffDispenser() { EstadoDispenser = v });
+                await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffDispenser() { EstadoDispenser = v });
                 await Task.Delay(500);
                 // The local state is set to the requested value whether or not the command
                 // succeeded. The next status poll overwrites it with the device's actual state.
@@ -105,7 +106,7 @@ namespace ZaldaNex.com.controller
     {
             Task.Factory.StartNew(async () =>
             {
-                ReturnData result = await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffSensorFlujoAire() { EstadoSensorAire = v });
+                await ManagerController.Http.SendCommand(ModelData.EquipoSeleccionado, new ZaldaNex.com.commands.wifi.EscrituraOnOffSensorFlujoAire() { EstadoSensorAire = v });
                 await Task.Delay(500);
                 ModelData.EquipoSeleccionado.EstadoActual.Datos.EstadoSensorAire = v;
                 NavigationPageComponent.Current.RefreshData();
@@ -118,7 +119,7 @@ namespace ZaldaNex.com.controller
             {
                 // Only ConeccionEstado 1 counts as connected. A missing device or state gives
                 // false.
-                return ModelData.EquipoSeleccionado?.EstadoActual?.ConeccionEstado == 1;
+                return ModelData.EquipoSeleccionado?.EstadoActual?.ConeccionEstado == Constantes.CONEXION_ESTADO_CONECTADO;
             }
             catch (Exception ex) 
             {
@@ -142,9 +143,9 @@ namespace ZaldaNex.com.controller
                 // A new polling loop is started only when there is no loop still running.
                 // StartService after StopService may therefore find the old loop finishing its
                 // delay and leave it running.
-                if (task == null || task.IsCompleted || task.IsCanceled || task.IsFaulted)
+                if (pollingTask == null || pollingTask.IsCompleted || pollingTask.IsCanceled || pollingTask.IsFaulted)
                 {
-                   task = Task.Factory.StartNew(async () =>
+                   pollingTask = Task.Factory.StartNew(async () =>
                     {
                         // Polling happens every 15 s for as long as isActualizacion is set.
                         // StopService only clears the flag, so the loop ends after the current
@@ -166,7 +167,7 @@ namespace ZaldaNex.com.controller
             }
         }
 
-        Task task = null;
+        Task pollingTask = null;
 
     public const int HOUR = 1800;
 
@@ -282,7 +283,7 @@ namespace ZaldaNex.com.controller
                             // Each hour column maps to a 1800-unit step, the same as HOUR, so
                             // column 0 starts at 0 and column 23 at 41400. The device values are
                             // these units, not real seconds.
-                            startHour = i * 1800;
+                            startHour = i * HOUR;
                         }
                     }
                     else
@@ -293,7 +294,7 @@ namespace ZaldaNex.com.controller
                             // A run of set hours closes at the first unset hour. For example,
                             // columns 8 through 10 set and 11 unset give StartHour 14400 and
                             // EndHour 19800.
-                            senData.Intervalos.Add(new IntervaloDto() { StartHour = System.Convert.ToUInt16(startHour), EndHour = System.Convert.ToUInt16(i * 1800), Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime() });
+                            senData.Intervalos.Add(new IntervaloDto() { StartHour = System.Convert.ToUInt16(startHour), EndHour = System.Convert.ToUInt16(i * HOUR), Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime() });
                         }
                         startHour = -1;
                     }
@@ -388,7 +389,7 @@ namespace ZaldaNex.com.controller
                         // Days that already exist in the interval format with a list are copied
                         // across unchanged. Only the remaining days get converted from the older
                         // ushort slot arrays.
-                        var ak = (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo ?? new Dictionary<string, List<IntervaloDto>>()).ToList();
+                        var intervalosExistentes = (ModelData.EquipoSeleccionado.EstadoActual.Datos.ScheduleIntervalo ?? new Dictionary<string, List<IntervaloDto>>()).ToList();
 
                         ModelData.EquipoSeleccionado.EstadoActual.Datos.Schedule = (ushort[][])ModeloAnterior.data;
 
@@ -407,11 +408,11 @@ namespace ZaldaNex.com.controller
                             {
                                 asignado = false;
 
-                                for (int i = 0; i < ak.Count; i++)
+                                for (int i = 0; i < intervalosExistentes.Count; i++)
                                 {
-                                    if (ak[i].Key == pos.ToString() && ak[i].Value != null)
+                                    if (intervalosExistentes[i].Key == pos.ToString() && intervalosExistentes[i].Value != null)
                                     {
-                                        ScheduleIntervalo.Add(pos.ToString(), ak[i].Value);
+                                        ScheduleIntervalo.Add(pos.ToString(), intervalosExistentes[i].Value);
                                         asignado = true;
                                     }
                                 }
@@ -423,7 +424,7 @@ namespace ZaldaNex.com.controller
 
                                     dias.Add(System.Convert.ToByte(pos));
 
-                                    foreach (var item2 in item)
+                                    foreach (var slot in item)
                                     {
 
                                         // In the older format, 65535 marks an empty slot. The
@@ -431,16 +432,16 @@ namespace ZaldaNex.com.controller
                                         // just before the first empty one after it becomes the
                                         // end. A start value of 0 can't be told apart from "not
                                         // yet set".
-                                        if (item2 != 65535 && horario.StartHour == 0)
+                                        if (slot != ushort.MaxValue && horario.StartHour == 0)
                                         {
-                                            horario.StartHour = item2;
+                                            horario.StartHour = slot;
                                         }
-                                        else if (item2 == 65535 && horario.StartHour != 0 && horario.EndHour == 0)
+                                        else if (slot == ushort.MaxValue && horario.StartHour != 0 && horario.EndHour == 0)
                                         {
                                             horario.EndHour = System.Convert.ToUInt16(prior);
                                         }
 
-                                        prior = item2;
+                                        prior = slot;
                                     }
 
                                     // The frequency comes from the gap between the first two
@@ -471,19 +472,19 @@ namespace ZaldaNex.com.controller
 
                                     dias.Add(System.Convert.ToByte(pos));
 
-                                    foreach (var item2 in item)
+                                    foreach (var slot in item)
                                     {
 
-                                        if (item2 != 65535 && horario.StartHour == 0)
+                                        if (slot != ushort.MaxValue && horario.StartHour == 0)
                                         {
-                                            horario.StartHour = item2;
+                                            horario.StartHour = slot;
                                         }
-                                        else if (item2 == 65535 && horario.StartHour != 0 && horario.EndHour == 0)
+                                        else if (slot == ushort.MaxValue && horario.StartHour != 0 && horario.EndHour == 0)
                                         {
                                             horario.EndHour = System.Convert.ToUInt16(prior);
                                         }
 
-                                        prior = item2;
+                                        prior = slot;
                                     }
 
                                     horario.Frecuency = ModelData.EquipoSeleccionado.FrecuencyTime();
