@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using ZaldaNex.gq.localize;
 using Xamarin.Forms;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.controller;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.manager;
@@ -411,11 +412,11 @@ namespace ZaldaNex.com.layout.device
                         // IdentificacionProducto picks the panel: 2 opens the Wi-Fi panel and 3
                         // opens the Bluetooth panel. Any other value stores the selection but
                         // opens no panel.
-                        if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+                        if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
                         {
                             NavigationPageComponent.Instance.GotoNextPage(new device.wifi.DeviceControlPanelView(), false, true);
                         } else
-                        if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+                        if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
                         {
                             NavigationPageComponent.Instance.GotoNextPage(new device.bluetooth.DeviceControlPanelView(), false, true);
                         }                        

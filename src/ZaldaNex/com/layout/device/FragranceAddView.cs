@@ -1,6 +1,7 @@
 using System;
 using ZaldaNex.com.component;
 using ZaldaNex.com.controller;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.dto;
 using ZaldaNex.com.layout.device.bluetooth;
 using ZaldaNex.com.layout.device.wifi;
@@ -567,11 +568,11 @@ namespace ZaldaNex.com.layout.device
         {
             // Product identification 3 goes to the Bluetooth programming page and 2 to the Wi-Fi
             // one. Any other value does nothing.
-            if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+            if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
             {
                 NavigationPageComponent.Instance.GotoNextPage(new bluetooth.DeviceProgramacionView(), false, true);
             }
-            else if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+            else if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
             {
                 NavigationPageComponent.Instance.GotoNextPage(new wifi.DeviceProgramacionView(), false, true);
             }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 using ZaldaNex.com.component;
+using ZaldaNex.com.constantes;
 using ZaldaNex.com.style;
 using ZaldaNex.com.dto;
 
@@ -582,12 +583,12 @@ namespace ZaldaNex.com.layout.device
         {
             // Product id 3 opens the Bluetooth setup page and 2 the Wi-Fi one; any other value
             // makes this button do nothing.
-            if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+            if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
             {
                 NavigationPageComponent.Instance.GotoNextPage(new DeviceProgramacionView(), true, true);
             }
             else
-            if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+            if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
             {
                 NavigationPageComponent.Instance.GotoNextPage(new wifi.DeviceProgramacionView(), true, true);
             }
@@ -602,12 +603,12 @@ namespace ZaldaNex.com.layout.device
         {
             // Same product split as advanced setup: 3 for Bluetooth, 2 for Wi-Fi, anything else
             // stays on this page.
-            if (ModelData.EquipoSeleccionado.IdentificacionProducto == 3)
+            if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_BLUETOOTH)
             {
                 NavigationPageComponent.Instance.GotoNextPage(new DeviceControlPanelView(), false, true);
             }
             else
-            if (ModelData.EquipoSeleccionado.IdentificacionProducto == 2)
+            if (ModelData.EquipoSeleccionado.IdentificacionProducto == Constantes.PRODUCTO_WIFI)
             {
                 NavigationPageComponent.Instance.GotoNextPage(new wifi.DeviceControlPanelView(), false, true);
             }
