@@ -22,9 +22,7 @@ namespace ZaldaNex.com.commands.wifi
 
         public override byte[] ProsesarWriteMensaje()
         {
-            byte[] bytesRet = new byte[0];
-
-            return bytesRet;
+            return new byte[0];
         }
     }
 }

@@ -22,8 +22,7 @@ namespace ZaldaNex.com.commands.wifi
         public override byte[] ProsesarWriteMensaje()
         {
             // The payload is always empty.
-            byte[] bytesRet = new byte[0];
-            return bytesRet;
+            return new byte[0];
         }
     }
 }
